@@ -1,0 +1,11 @@
+namespace VeldaRel.Bridger
+{
+    /// <summary>
+    /// None is 0 and Question is 1.
+    /// </summary>
+    public enum DradarelSubActivityType
+    {
+        DradarelSubActivityTypeNone,
+        DradarelSubActivityTypeQuestion,
+    }
+}

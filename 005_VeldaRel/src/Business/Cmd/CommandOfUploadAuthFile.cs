@@ -1,0 +1,46 @@
+using VeldaRel.Business.Http;
+using VeldaRel.Business.Model;
+using VeldaRel.Business.Params;
+using VeldaRel.Common.Const;
+using VeldaRel.Log;
+
+namespace VeldaRel.Business.Cmd
+{
+    /// <summary>
+    /// 认证文件上传
+    /// </summary>
+    public class CommandOfUploadAuthFile : Command<ClientResult<UploadCourseModel>>
+    {
+        public CommandOfUploadAuthFile()
+        {
+            Uid = 121;
+            WithoutToken = false;
+            Type = RequestType.Post;
+        }
+        public override void Handle()
+        {
+            string uri = Uri();
+            LogHelper.Write(string.Format("{0} begin", uri));
+
+            try
+            {
+                var param = (AuthFileParams)DeliveryParam;
+                var responseContent = WebServer.Instance().UploadAuthenFileStream(param.Stream, param.FileName).Result;
+                if (responseContent == SiteConst.DisconnectedFlag)
+                {
+                    Disconnected = true;
+                    return;
+                }
+                HandleResponseContent(responseContent);
+            }
+            catch (System.Exception ex)
+            {
+                HandleException(ex);
+            }
+            finally
+            {
+                LogHelper.Write(string.Format("{0} end", uri));
+            }
+        }
+    }
+}

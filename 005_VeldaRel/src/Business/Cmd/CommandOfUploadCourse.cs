@@ -1,0 +1,50 @@
+using System;
+using VeldaRel.Business.Http;
+using VeldaRel.Business.Model;
+using VeldaRel.Common.Const;
+using VeldaRel.Log;
+
+namespace VeldaRel.Business.Cmd
+{
+    public class CommandOfUploadCourse : Command<ClientResult<UploadCourseModel>>
+    {
+        public CommandOfUploadCourse()
+        {
+            this.Uid = (int)CmdType.UploadCourse;
+            this.WithoutToken = false;
+            this.Type = RequestType.Post;
+        }
+
+        public override string Uri()
+        {
+            return "api/FileUpload/UploadFile";
+        }
+
+        public override void Handle()
+        {
+            var uri = Uri();
+            LogHelper.Write(string.Format("{0} begin", uri));
+            try
+            {
+                var task = WebServer.Instance().UploadCourse((string)this.DeliveryParam);
+                var str = task.Result;
+                if (str == SiteConst.DisconnectedFlag)
+                {
+                    Disconnected = true;
+                }
+                else
+                {
+                    HandleResponseContent(str);
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex);
+            }
+            finally
+            {
+                LogHelper.Write(string.Format("{0} end", uri));
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace VeldaRel.Business.Cmd
+{
+    public class CommandOfWrongAnswerDetailsIsQuestionInfosInStudent : BaseCommandOfGetQuestionInfo
+    {
+        public CommandOfWrongAnswerDetailsIsQuestionInfosInStudent()
+            : base(CmdType.WrongAnswerDetailsInStudent)
+        {
+        }
+    }
+}

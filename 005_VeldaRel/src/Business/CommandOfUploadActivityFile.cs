@@ -1,0 +1,55 @@
+using System;
+using VeldaRel.Bridger;
+using VeldaRel.Business.Params;
+using VeldaRel.Config;
+using System.Windows;
+
+namespace VeldaRel.Business
+{
+    /// <summary>
+    /// 上传随堂检测文件到服务器
+    /// </summary>
+    public class CommandOfUploadActivityFile : Command
+    {
+        public CommandOfUploadActivityFile()
+        {
+            this.Uid = 89;
+            this.WithoutToken = false;
+            this.Type = RequestType.Post;
+        }
+
+        public override string Uri()
+        {
+            return "api/FileUpload/UploadClassActivity";
+        }
+       
+        /// <summary>
+        /// Replaces the base Handle. DeliveryParam must be a string, and .Result blocks the calling
+        /// thread until the upload ends.
+        /// </summary>
+        public override void Handle()
+        {
+            try
+            {
+                var result = WebServer.UploadActivityFile((string)this.DeliveryParam).Result;
+                // This is checked before parsing, because the marker is not a JSON reply. On
+                // disconnect no result is handled.
+                if (result == Common.SiteConst.DisconnectedFlag)
+                {
+                    this.Disconnected = true;
+                    return;
+                }
+
+                var tmp = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.ClientResult<Model.UploadCourseModel>>(result);
+                HandleRequestResult(tmp);
+
+            }
+            catch (Exception ex)
+            {
+                // Exceptions from the upload or the parsing end here and are not rethrown, so the
+                // caller reads the outcome from the command.
+                HandleException(ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace VeldaRel.Business
+{
+    /// <summary>
+    /// Values are Post 0 and Get 1.
+    /// </summary>
+    public enum RequestType
+    {
+        Post, Get
+    }
+}

@@ -1,0 +1,5 @@
+using System;
+namespace VeldaRel.Common.Other
+{
+    public delegate void VolumeChangedEventHandle(Single volume);
+}

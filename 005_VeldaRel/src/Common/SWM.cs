@@ -1,0 +1,25 @@
+namespace VeldaRel.Common
+{
+    /// <summary>
+    /// Several names share a value, for example SW_NORMAL and SW_SHOWNORMAL are both 1, and SW_MAX
+    /// equals SW_FORCEMINIMIZE at 11.
+    /// </summary>
+    public enum SWM
+    {
+        SW_HIDE = 0,
+        SW_SHOWNORMAL = 1,
+        SW_NORMAL = 1,
+        SW_SHOWMINIMIZED = 2,
+        SW_SHOWMAXIMIZED = 3,
+        SW_MAXIMIZE = 3,
+        SW_SHOWNOACTIVATE = 4,
+        SW_SHOW = 5,
+        SW_MINIMIZE = 6,
+        SW_SHOWMINNOACTIVE = 7,
+        SW_SHOWNA = 8,
+        SW_RESTORE = 9,
+        SW_SHOWDEFAULT = 10,
+        SW_FORCEMINIMIZE = 11,
+        SW_MAX = 11
+    }
+}

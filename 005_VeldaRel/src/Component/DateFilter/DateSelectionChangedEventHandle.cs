@@ -1,0 +1,4 @@
+namespace VeldaRel.Component.DateFilter
+{
+    public delegate void DateSelectionChangedEventHandle();
+}

@@ -1,0 +1,4 @@
+namespace VeldaRel.Component.IncrementalViewer
+{
+    public delegate void LoadActionHandleEventHandle(LoadAction loadAction);
+}

@@ -1,0 +1,4 @@
+namespace VeldaRel.Component.NewEdit
+{
+    public delegate void DeleteEventHandle();
+}

@@ -1,0 +1,7 @@
+namespace VeldaRel.Component.Waiting
+{
+    /// <summary>
+    /// 重新加载事件
+    /// </summary>
+    public delegate void TryLoadEventHandle();
+}

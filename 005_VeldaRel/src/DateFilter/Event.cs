@@ -1,0 +1,7 @@
+namespace VeldaRel.DateFilter
+{
+    /// <summary>
+    /// Raised with no arguments.
+    /// </summary>
+    public delegate void DateSelectionChangedEventHandle();
+}

@@ -1,0 +1,11 @@
+using System.Windows;
+using System.Windows.Media.Animation;
+using Telerik.Windows.Data;
+
+namespace VeldaRel.ScrollListBox.XAML
+{
+    /// <summary>
+    /// 增加条目事件
+    /// </summary>
+    public delegate void AddItemEventHandle();
+}

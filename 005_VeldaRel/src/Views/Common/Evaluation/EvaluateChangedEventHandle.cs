@@ -1,0 +1,5 @@
+using System;
+namespace VeldaRel.Views.Common.Evaluation
+{
+    public delegate void EvaluateChangedEventHandle(Double score);
+}

@@ -1,0 +1,4 @@
+namespace VeldaRel.Views.Common.Notice
+{
+    public delegate void WatchMoreNoticeEventHandle();
+}

@@ -1,0 +1,5 @@
+using VeldaRel.Common.Const;
+namespace VeldaRel.Views.Common.Record
+{
+    public delegate void BackgroundPatternChangedEventHandle(BackgroundPattern pattern);
+}
