@@ -147,6 +147,15 @@ namespace fc_talking_manager_org_datalib
                     pos = tailPos + 1;
                     continue;
                 }
+                // Text before the last '[' of the span, e.g. "[a" in "[a[b]", comes before the
+                // emoticon.
+                if (emojisz.Length < tailPos - headPos + 1)
+                {
+                    MessageItem msgText4 = new MessageItem();
+                    msgText4.msgType = EnumType.MessageType.msgText;
+                    msgText4.msgContent = message;
+                    listMsg.Add(msgText4);
+                }
                 string path = emoticon.path;
                 MessageItem msg = new MessageItem();
                 msg.msgType = EnumType.MessageType.msgIcon;

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using VeldaRel.Bridger.Common;
 using VeldaRel.Bridger.Whiteboard;
 using VeldaRel.Bridger.ExtInfo;
-using VeldaRel.Business.Constant;
 using VeldaRel.Log;
 
 namespace VeldaRel.Bridger

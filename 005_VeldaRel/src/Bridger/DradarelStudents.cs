@@ -1,6 +1,8 @@
 using VeldaRel.Common;
 using System;
 using System.Runtime.InteropServices;
+using VeldaRel.Bridger.Activity;
+using VeldaRel.Bridger.Common;
 
 namespace VeldaRel.Bridger
 {

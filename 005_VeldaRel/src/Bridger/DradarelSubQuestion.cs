@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using VeldaRel.Bridger.Activity;
-using VeldaRel.Bridger.Business.Constant;
 using VeldaRel.Bridger.Common;
 using VeldaRel.Business.Enum;
 using VeldaRel.Log;

@@ -1,6 +1,7 @@
 using VeldaRel.Common;
 using VeldaRel.Log;
 using System;
+using VeldaRel.Bridger.Common;
 using System.Runtime.InteropServices;
 
 namespace VeldaRel.Bridger

@@ -10,7 +10,7 @@ using Telerik.Windows.Controls;
 
 #endregion
 
-namespace VeldaRel.Business
+namespace VeldaRel.Business.Cmd
 {
     /// <summary>
     /// Runs queued commands one at a time in the background, keeping only the newest per Uid.
@@ -86,6 +86,11 @@ namespace VeldaRel.Business
                     return;
                 _cmdTasks.Clear();
             }
+        }
+
+        public void Exectue(Command cmd)
+        {
+            Add(cmd);
         }
 
         public void Add(Command cmd)

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-namespace VeldaRel.Business
+namespace VeldaRel.ViewModel.Account
 {
     /// <summary>
     /// Process-wide cache of lookup lists, set from outside and emptied by Reset.

@@ -2,9 +2,10 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Management;
+using VeldaRel.Common.Const;
 using VeldaRel.Log;
 
-namespace VeldaRel.Common
+namespace VeldaRel.Common.Other
 {
     public class DeviceManager
     {

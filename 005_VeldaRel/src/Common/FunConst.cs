@@ -10,10 +10,8 @@ using VeldaRel.Bridger.Course;
 using VeldaRel.Common.Const;
 using VeldaRel.Common.Helper;
 using VeldaRel.Log;
-using VeldaRel.Utils.ExtensionClass;
-using VeldaRel.Utils.NetStatus;
 
-namespace VeldaRel.Common
+namespace VeldaRel.Common.Other
 {
     class FunConst
     {
@@ -77,7 +75,7 @@ namespace VeldaRel.Common
         private static string GetDesString(string str)
         {
             string val = DradarelStringConverter.GetUrlUtf8String(str);
-            string val2 = DesEncrypt.Encrypt(val);
+            string val2 = EncryptHelper.Encrypt(val);
 
             return DradarelStringConverter.GetUrlUtf8String(val2);
         }

@@ -1,6 +1,6 @@
 using System;
 
-namespace VeldaRel.Common
+namespace VeldaRel.Common.Converter
 {
     public class TimeConverter
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace VeldaRel.Common
+namespace VeldaRel.Common.Other
 {
     /// <summary>
     /// Static geometry helpers for the whiteboard. Points are WPF coordinates, where Y grows

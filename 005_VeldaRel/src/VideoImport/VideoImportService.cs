@@ -1,9 +1,7 @@
-using fc_talking_manager.API;
-using fc_talking_manager;
 using Newtonsoft.Json.Linq;
 using System.Runtime.InteropServices;
 
-namespace VeldaRel.VideoImport
+namespace VeldaRel.Bridger.Video
 {
     /// <summary>
     /// The progress is a float and, unlike the upload progress, has no documented range. The int
@@ -19,20 +17,6 @@ namespace VeldaRel.VideoImport
     /// The error description is also marshaled as LPStr and matters only when suc is false.
     /// </summary>
     public delegate int ImportCompletedEventHandle(DradarelBaiduVideoImportTask task, bool suc, [In, MarshalAs(UnmanagedType.LPStr)] string errorDescription);
-
-    /// <summary>
-    /// The values are explicit, so reordering the members does not change the numbers that are
-    /// exchanged.
-    /// </summary>
-    public enum DradarelHttpMethod
-    {
-        DradarelHttpMethodNone = 0,
-        DradarelHttpMethodGet = 1,
-        DradarelHttpMethodPut = 2,
-        DradarelHttpMethodPost = 3,
-        DradarelHttpMethodDelete = 4,
-        DradarelHttpMethodHead = 5
-    };
 
     public enum DradarelHttpContentType
     {

@@ -8,7 +8,6 @@ using VeldaRel.Bridger.Activity;
 using VeldaRel.Bridger.ExtInfo;
 using VeldaRel.Business.Model;
 using VeldaRel.Log;
-using VeldaRel.Bridger.Upload;
 using VeldaRel.Business.Params;
 using VeldaRel.Business.Enum;
 namespace VeldaRel.Bridger.Activity

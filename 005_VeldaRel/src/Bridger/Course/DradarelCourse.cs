@@ -87,9 +87,9 @@ namespace VeldaRel.Bridger.Course
 		/// <summary>
 		/// With addRef true the wrapper takes its own reference, for pointers the caller keeps
 		/// using. With false it adopts the reference already held. A zero pointer is stored without
-		/// AddRef.
+		/// AddRef. Borrowed pointers (callbacks, lookups) are the default.
 		/// </summary>
-		public DradarelCourse(IntPtr ptr, bool addRef)
+		public DradarelCourse(IntPtr ptr, bool addRef = true)
 		{
 			BasePtr = ptr;
 			if (addRef && ptr != IntPtr.Zero)

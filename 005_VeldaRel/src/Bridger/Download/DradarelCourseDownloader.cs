@@ -301,4 +301,11 @@ namespace VeldaRel.Bridger.Download
             }));
         }
 	}
+
+	/// <summary>
+	/// Returns 0 when the file was fetched, -1 when it failed.
+	/// </summary>
+	public delegate Int32 CourseDownloadFileEventHandle(string url, string fileName);
+
+	public delegate void CourseDownloadCompletedEventHandle(string url, string name, bool suc, string errorDescription);
 }

@@ -343,7 +343,7 @@ namespace VeldaRel.Bridger.Download
             courseTask.Init(App.LocalDradarelCourseManager(), ExtInfo.DradarelCourseExtInfoManager.Instance());
             return courseTask;
         }
-        public DradarelQuestionDownloadTask CreateQuestionTask(Course.DradarelQuestionManager manager)
+        public DradarelQuestionDownloadTask CreateQuestionTask(DradarelQuestionManager manager)
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeQuestion);
             var questionTask = new DradarelQuestionDownloadTask(task.Ptr(), true);
@@ -414,4 +414,10 @@ namespace VeldaRel.Bridger.Download
         }
 
     }
+
+    public delegate int TaskDownloadOverwriteEventHandle(DradarelDownloadTask task);
+
+    public delegate void TaskDownloadProgressEventHandle(DradarelDownloadTask task, float progress);
+
+    public delegate void TaskDownloadCompletedEventHandle(DradarelDownloadTask task, bool suc, string errordescription);
 }

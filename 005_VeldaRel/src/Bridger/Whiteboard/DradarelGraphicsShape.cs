@@ -1,7 +1,6 @@
 using System;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Channels;
 using System.Windows.Media.Imaging;
 using VeldaRel.Bridger.Common;
 using VeldaRel.Common.BitmapConvert;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows;
 using VeldaRel.Bridger.Common;
-using VeldaRel.Common.Utils;
 using static VeldaRel.Bridger.Common.DradarelStringConverter;
 
 namespace VeldaRel.Bridger.Whiteboard

@@ -3,8 +3,8 @@ namespace VeldaRel.Business.Cmd
     public enum CmdType
     {
         /// <summary>
-        /// Every member has an explicit value, running from 1 to 133 with no gaps or repeats, so a
-        /// new command takes 134. Renumbering changes what an existing number means wherever it is
+        /// Every member has an explicit value, running from 1 to 144 with no gaps or repeats, so a
+        /// new command takes 145. Renumbering changes what an existing number means wherever it is
         /// compared.
         /// </summary>
         CheckVersion                                = 1,
@@ -507,9 +507,22 @@ namespace VeldaRel.Business.Cmd
 
         UpdateGradeListForPermission                = 132,
 
+        GetGradeInClassStduent                      = 133,
+
+        LoadWrongAnswerListInStudent                = 134,
+        SystemNoticeLoadList                        = 135,
+        AddCourseCommemt                            = 136,
+        GetUserGuideList                            = 137,
+        LoadResourceQuestionList                    = 138,
+        LoadResourceCourseList                      = 139,
+        LoadRelevantCloudCourseList                 = 140,
+        GetNoAnswerOrWrongDetail                    = 141,
+        CourseInfo                                  = 142,
+        CloudCourseDetail                           = 143,
+
         /// <summary>
-        /// 133 is the highest value in use.
+        /// 144 is the highest value in use.
         /// </summary>
-        GetGradeInClassStduent                      = 133
+        AddStudentWatchVedioLog                     = 144
     }
 }

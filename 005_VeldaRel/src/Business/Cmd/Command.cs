@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using VeldaRel.Common.Helper;
-using VeldaRel.Business.Eventing;
 using VeldaRel.Business.Enum;
 using VeldaRel.Log;
 using Newtonsoft.Json;
@@ -14,11 +13,7 @@ using VeldaRel.Views.Container;
 using VeldaRel.Bridger.Activity;
 using VeldaRel.Common.Config;
 using VeldaRel.Business.Http;
-using VeldaRel.Bridger.Method.Business;
 using VeldaRel.Bridger.Common;
-using VeldaRel.Bridger.Data;
-using VeldaRel.Bridger.Talk;
-using VeldaRel.Bridger.Account;
 
 
 namespace VeldaRel.Business.Cmd
@@ -219,12 +214,6 @@ namespace VeldaRel.Business.Cmd
             }
         }
         #endregion
-
-        /// <summary>
-        /// Retieve the specific Uri of the HttpRequestMessage this command focuses on
-        /// </summary>
-        /// <returns></returns>
-        public abstract String Uri();
 
         /// <summary>
         /// 子类用于处理数据的方法

@@ -1,8 +1,6 @@
 using System;
 using VeldaRel.Business.Model;
 using VeldaRel.ViewModel.Account;
-using Microsoft.Threading.Tasks;
-using VeldaRel.Business.CmdParam;
 using VeldaRel.Common.Other;
 
 namespace VeldaRel.Business.Cmd

@@ -1,5 +1,4 @@
 using System;
-using Bridger.ConstData;
 using VeldaRel.Bridger.Common;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Bridger.ConstData;
 using VeldaRel.Bridger.Common;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;

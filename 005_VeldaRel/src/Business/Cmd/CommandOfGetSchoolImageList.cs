@@ -27,7 +27,7 @@ namespace VeldaRel.Business.Cmd
         protected override void HandleResponseContent(String json)
         {
             base.HandleResponseContent(json);
-            if (LoadResult == Enum.LoadResult.Successed)
+            if (LoadResult == Business.Enum.LoadResult.Successed)
             {
                 var model = (SchoolImageListModel) this.Model;
                 var url = model.SchoolImageUrl;

@@ -28,7 +28,7 @@ namespace VeldaRel.Business.Cmd
             {
                 var model = (IList<SubjectInfoModel>)this.Model;
                 this.Model = model.Select(t => new SubjectInfoModel()
-                                                   {Id = t.Id, Name = ViewModel.Account.PublicBusiness.GetSubjectName(t.Id)})
+                                                   {Id = t.Id, Name = VeldaRel.ViewModel.Account.PublicBusiness.GetSubjectName(t.Id)})
                     .ToList();
 
                 LoadResult = Enum.LoadResult.Successed;

@@ -24,7 +24,7 @@ namespace VeldaRel.Business.Cmd
                 + param.Account.GetUrlUtf8String()
                 + "&password=" + FunConst.GetPasswordConverterString(param.Password)
                 + "&softtype=5"
-                + "&devicetoken=" + DeviceManager.UniqueId;
+                + "&devicetoken=" + DeviceManager.UniqueId();
             return url;
         }
     }

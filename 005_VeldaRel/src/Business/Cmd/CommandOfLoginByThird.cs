@@ -19,7 +19,7 @@ namespace VeldaRel.Business.Cmd
             var param = ((LoginByThirdParams)UriParam);
             string uri = string.Format("api/Account/LoginByThird?thirdcode={0}&account={1}&password={2}&softtype=5&devicetoken={3}",
                 DradarelStringConverter.GetUrlUtf8String(param.Thirdcode), DradarelStringConverter.GetUrlUtf8String(param.Account),
-                FunConst.GetPasswordConverterString(param.Password), DeviceManager.UniqueId);
+                FunConst.GetPasswordConverterString(param.Password), DeviceManager.UniqueId());
             return uri;
         }
     }

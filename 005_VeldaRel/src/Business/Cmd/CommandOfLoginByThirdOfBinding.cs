@@ -20,7 +20,7 @@ namespace VeldaRel.Business.Cmd
             string uri = string.Format("api/Account/LoginByThirdOfBinding?thirdcode={0}&account={1}&password={2}&wkaccount={3}&wkpassword={4}&softtype=5&devicetoken={5}",
                 DradarelStringConverter.GetUrlUtf8String(param.Thirdcode), DradarelStringConverter.GetUrlUtf8String(param.Account),
                 FunConst.GetPasswordConverterString(param.Password), DradarelStringConverter.GetUrlUtf8String(param.WkAccount),
-                FunConst.GetPasswordConverterString(param.WkPassword), DeviceManager.UniqueId);
+                FunConst.GetPasswordConverterString(param.WkPassword), DeviceManager.UniqueId());
             return uri;
         }
     }

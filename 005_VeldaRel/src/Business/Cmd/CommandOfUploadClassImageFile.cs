@@ -24,7 +24,7 @@ namespace VeldaRel.Business.Cmd
 
             try
             {
-                var param = (AuthFileParams)DeliveryParam;
+                var param = (ClassImageFilePamras)DeliveryParam;
                 var responseContent = WebServer.Instance().UploadClassImageFile(param.Stream, param.FileName).Result;
                 if (responseContent == SiteConst.DisconnectedFlag)
                 {

@@ -1,7 +1,6 @@
 using VeldaRel.Business.Http;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;
-using VeldaRel.Business.Parse;
 using VeldaRel.Common.Const;
 using VeldaRel.Common.Helper;
 using VeldaRel.Log;

@@ -1,18 +1,6 @@
 using System;
 using VeldaRel.Business.Cmd;
-using VeldaRel.Upload;
-using VeldaRel.Business.DataAccess;
-using Config;
-using VeldaRel.Business.DataAccess.Process;
-using Torlarel_Application;
-using Torlarel_Application.Code;
 using VeldaRel.Log;
-using FC_Talking_Manager;
-using fc_talking_manager_org_datalib;
-using NimCore;
-using Torlarel_Application.Ali;
-using QINIU;
-using Torlarel_Application.UploadFile;
 using VeldaRel.Business.Model;
 
 namespace VeldaRel.Business.CoursePublish

@@ -8,6 +8,15 @@ namespace VeldaRel.Business.Enum
         /// </summary>
         Failed,
         Successed,
-        AllLoaded
+        AllLoaded,
+        /// <summary>
+        /// Paged commands' own page states; each command says which page it marks.
+        /// </summary>
+        SomeMore,
+        HasMore,
+        More,
+        HaveMore,
+        NoMore,
+        LoadFail = Failed
     }
 }

@@ -7,6 +7,7 @@ using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;
 using VeldaRel.Views.Common;
 using VeldaRel.Views.Common.Upload;
+using VeldaRel.Views.Common.Whiteboard;
 using VeldaRel.Business.Http;
 using VeldaRel.Common.Config;
 using VeldaRel.Log;

@@ -6,6 +6,7 @@ using VeldaRel.Bridger;
 using VeldaRel.Bridger.Common;
 using VeldaRel.Bridger.Course;
 using VeldaRel.Business.Cmd;
+using VeldaRel.Business.CoursePublish;
 using VeldaRel.Business.Enum;
 using VeldaRel.Business.Params;
 using VeldaRel.Common.Config;

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using VeldaRel.Business.Model;
-using VeldaRel.Common;
-using VeldaRel.Common.DataContract;
-using VeldaRel.Emit.FlipVideo.View;
-using VeldaRel.ImageLoad;
-using VeldaRel.Kernel;
-using VeldaRel.Utility;
+using VeldaRel.Common.Const;
+using VeldaRel.Utils.ImageLoad;
+using VeldaRel.ViewModel.Other;
 
-namespace VeldaRel.Business.ViewModel
+namespace VeldaRel.ViewModel.Class
 {
     public class ClassListViewModel : BasePageList
     {

@@ -180,7 +180,7 @@ namespace VeldaRel.Common.Config
                 FirstAutoLogin = true;
                 Volume = Convert.ToDouble(_iniFile.IniReadValue("Software", "Volume", "1.0"), CultureInfo.InvariantCulture);
                 Logged = Convert.ToBoolean(_iniFile.IniReadValue("manual", "Logged", "false"));
-                ServerUrl = SiteConst.PublicServiceUrl;
+                ServerUrl = _iniFile.IniReadValue("Net", "ServerUrl", SiteConst.PublicServiceUrl);
                 Id = Convert.ToInt32(_iniFile.IniReadValue("manual", "Id", "0"));
                 IsAgencyLogin = Convert.ToBoolean(_iniFile.IniReadValue("manual", "IsAgencyLogin", "false"));
                 IsAgreeProtocol = Convert.ToBoolean(_iniFile.IniReadValue("manual", "IsAgreeProtocol", "false"));

@@ -1213,6 +1213,30 @@ namespace VeldaRel.Common.Const
         }
 
         /// <summary>
+        /// 与服务端通信超时时间值（秒）
+        /// </summary>
+        public static int SerivceTimeout
+        {
+            get { return 30; }
+        }
+
+        /// <summary>
+        /// 上传文件超时时间值（秒）
+        /// </summary>
+        public static int UploadFileTimeout
+        {
+            get { return 600; }
+        }
+
+        /// <summary>
+        /// 上传图片超时时间值（秒）
+        /// </summary>
+        public static int UploadPictureTimeout
+        {
+            get { return 120; }
+        }
+
+        /// <summary>
         /// 下载包文件的超时时间单位为毫秒
         /// </summary>
         public static int DownPackTimeout

@@ -26,13 +26,19 @@ namespace VeldaRel.Common.Const
                 {
                     // Failure here is treated as fatal. The user is told, the error is logged and
                     // the process ends.
-                    System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, "获取不到Appdata路径");
-                    Log.LogHelper.WriteException(ex);
-                    Environment.Exit(0);
+                    ExitForMissingAppData(ex);
                 }
                 // Not reached after Environment.Exit ends the process.
                 return string.Empty;
             }
+        }
+
+        // Kept out of the getter so that reading the path never needs the WPF assemblies loaded.
+        private static void ExitForMissingAppData(Exception ex)
+        {
+            System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, "获取不到Appdata路径");
+            Log.LogHelper.WriteException(ex);
+            Environment.Exit(0);
         }
         public static string LogPath => AppDataPath + "log\\";
 

@@ -1,5 +1,5 @@
 using System;
-using CoreAudioApi;
+using NAudio.CoreAudioApi;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using VeldaRel.Log;
@@ -24,7 +24,7 @@ namespace VeldaRel.Common.Other
                 if (_device == null)
                 {
                     var deviceEnumerator = new MMDeviceEnumerator();
-                    _device = deviceEnumerator.GetDefaultAudioEndpoint(EDataFlow.eRender, ERole.eMultimedia);
+                    _device = deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
                     _device.AudioEndpointVolume.OnVolumeNotification += AudioEndpointVolume_OnVolumeNotification;
                 }
                 OnVolumeChanged(_device.AudioEndpointVolume.MasterVolumeLevelScalar);

@@ -152,7 +152,7 @@ namespace VeldaRel.Common.Other
             try
             {
                 var size = response.ContentLength;
-                var space = DeviceManager.GetPrimaryDiscFreeSpace();
+                var space = DeviceManager.GetCDiscFreeSpace();
                 return size > space;
             }
             catch (Exception)

@@ -1,6 +1,6 @@
 using VeldaRel.Common.Config;
 using VeldaRel.Utils.ImageLoad;
-using VeldaRel.ViewModel.Account.PublicBusiness;
+using static VeldaRel.ViewModel.Account.PublicBusiness;
 
 namespace VeldaRel.Common.Other
 {

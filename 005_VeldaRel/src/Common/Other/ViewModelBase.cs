@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Threading;
-using MvvmFoundation.Wpf;
 
 namespace VeldaRel.Common.Other
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace VeldaRel.Util.Paged
+namespace VeldaRel.Business.Model
 {
     /// <summary>
     /// One page of results plus the overall count needed for paging.

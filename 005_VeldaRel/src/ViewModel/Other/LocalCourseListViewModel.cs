@@ -330,7 +330,7 @@ namespace VeldaRel.ViewModel.Other
                 QuestionCount = dradarelCourse.QuestionCount(),
                 DradarelCourse = dradarelCourse,
                 Tag = string.IsNullOrWhiteSpace(info.tag) ? SiteConst.NullTagStr : info.tag,
-                TemplateType = _userType == DradarelClientType.Teacher ? Business.Enum.CourseTemplateType.Course : Business.Enum.CourseTemplateType.Media,
+                TemplateType = _userType == DradarelClientType.Teacher ? Business.Enum.CourseTemplateType.Local : Business.Enum.CourseTemplateType.Offline,
                 IsTeacher = _userType == DradarelClientType.Teacher
             };
 

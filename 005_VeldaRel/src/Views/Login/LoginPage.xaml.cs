@@ -5,7 +5,6 @@ using VeldaRel.Business.Cmd;
 using VeldaRel.Business.Enum;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;
-using VeldaRel.Business.Response;
 using VeldaRel.Business.Upload;
 using VeldaRel.Common.Config;
 using VeldaRel.Common.Const;

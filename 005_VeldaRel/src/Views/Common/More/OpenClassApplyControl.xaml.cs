@@ -16,7 +16,6 @@ using VeldaRel.Common.Config;
 using VeldaRel.Common.Other;
 using VeldaRel.Component.Control;
 using VeldaRel.Component.DateFilter;
-using VeldaRel.Component.Movie;
 using VeldaRel.Component.Photo;
 using VeldaRel.Views.Container;
 using DispatcherPriority = System.Windows.Threading.DispatcherPriority;

@@ -114,13 +114,13 @@ namespace VeldaRel.Views.Common.Play
 
         private void SetPlayTimeText(int time)
         {
-            var playTimeStr = TimeConverter.SecondToHourString2(time);
+            var playTimeStr = TimeConverter.SecondToHourString(time);
             PlayTimeTextBlock.Text = playTimeStr;
         }
 
         private void SetDurationText(int time)
         {
-            var durationStr = TimeConverter.SecondToHourString2(time);
+            var durationStr = TimeConverter.SecondToHourString(time);
             DurationTextBlock.Text = durationStr;
         }
 

@@ -5,7 +5,7 @@ namespace VeldaRel.Views.Student.LearnStat
     using VeldaRel.Common;
     using VeldaRel.Common.Config;
     using VeldaRel.Common.Const;
-    using VeldaRel.ViewModel.Account.PublicBusiness;
+    using static VeldaRel.ViewModel.Account.PublicBusiness;
     using VeldaRel.ViewModel.WebInterActivity.Student;
     using VeldaRel.ViewModel.WebInterActivity.Teacher;
     using System;

@@ -4,7 +4,7 @@ using System.Windows.Controls.Primitives;
 using VeldaRel.Business.Enum;
 using VeldaRel.Common.Other;
 using VeldaRel.Log;
-using VeldaRel.ViewModel.Account.PublicBusiness;
+using static VeldaRel.ViewModel.Account.PublicBusiness;
 
 namespace VeldaRel.Views.Student.MyClass
 {

@@ -14,7 +14,7 @@ using VeldaRel.Business.Params;
 using VeldaRel.Common.Config;
 using VeldaRel.Common.Const;
 using VeldaRel.Common.Other;
-using VeldaRel.ViewModel.Account.PublicBusiness;
+using static VeldaRel.ViewModel.Account.PublicBusiness;
 using VeldaRel.ViewModel.Question;
 using VeldaRel.Log;
 using VeldaRel.Utils.ImageLoad;
@@ -463,7 +463,7 @@ namespace VeldaRel.Views.Student.WrongQuestion
                     // The download URL is the subjective-file root followed by the AnswerFile
                     // value. The version is narrowed to int.
                     var task = new FcAnswerPackageDownloadTask(infos.SubjectiveGuid, (int) infos.SubjectiveVersion,
-                        RootUrlListModel.SubjectiveFileUrl + infos.AnswerFile,
+                        VeldaRel.ViewModel.Account.PublicBusiness.RootUrlListModel.SubjectiveFileUrl + infos.AnswerFile,
                         App.AnswerPackageManager(),
                         DradarelDownloader.Instance());
                     task.DownloadCompleted += _dradarelDownloader_DownloadCompleted;

@@ -16,6 +16,7 @@ using VeldaRel.Log;
 using VeldaRel.Views.Common.Whiteboard;
 using VeldaRel.Views.Container;
 using VeldaRel.Views.Student.MyClass;
+using VeldaRel.Views.Teacher.MyCourse;
 using VeldaRel.Views.Teacher.MyCourse.Question;
 using VeldaRel.ViewModel.Question;
 using VeldaRel.ViewModel.Total;

@@ -18,7 +18,7 @@ using VeldaRel.Common.Other;
 using VeldaRel.Component.QuestionHtml;
 using VeldaRel.Component.Waiting;
 using VeldaRel.Log;
-using VeldaRel.ViewModel.Account.PublicBusiness;
+using static VeldaRel.ViewModel.Account.PublicBusiness;
 using VeldaRel.ViewModel.Activity;
 using VeldaRel.ViewModel.Answer;
 
@@ -523,7 +523,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
 
                 // The download URL is the subjective file root followed directly by the answer
                 // file name. The version is narrowed to int.
-                var downloadInfo = new FcAnswerPackageDownloadTask(tmpModel.SubjectiveGuid, (int)tmpModel.SubjectiveVersion, RootUrlListModel.SubjectiveFileUrl + tmpModel.AnswerFileName, App.AnswerPackageManager(), DradarelDownloader.Instance());
+                var downloadInfo = new FcAnswerPackageDownloadTask(tmpModel.SubjectiveGuid, (int)tmpModel.SubjectiveVersion, VeldaRel.ViewModel.Account.PublicBusiness.RootUrlListModel.SubjectiveFileUrl + tmpModel.AnswerFileName, App.AnswerPackageManager(), DradarelDownloader.Instance());
                 downloadInfo.DownloadCompleted += _dradarelDownloader_DownloadCompleted;
                 downloadInfo.Start();
 

@@ -1,7 +1,7 @@
 using VeldaRel.Bridger.Course;
 using VeldaRel.Common.Other;
 using VeldaRel.Component.Control;
-using VeldaRel.ViewModel.Account.PublicBusiness;
+using static VeldaRel.ViewModel.Account.PublicBusiness;
 using System.Text;
 using System.Web;
 using System.Windows;

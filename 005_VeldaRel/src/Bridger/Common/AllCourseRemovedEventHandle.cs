@@ -1,0 +1,7 @@
+namespace VeldaRel.Bridger.Common
+{
+    /// <summary>
+    /// A course manager was emptied. Also the native callback form.
+    /// </summary>
+    public delegate void AllCourseRemovedEventHandle();
+}

@@ -1,0 +1,9 @@
+namespace VeldaRel.Business.Model
+{
+    public class AccountAuthenModel
+    {
+        public int IsAuthen { get; set; }
+
+        public string Reason { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace VeldaRel.Business.Model
+{
+    public class ActivityListItemModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace VeldaRel.Business.Model
+{
+    public class AuthenPhoneEmailModel
+    {
+        public string Email { get; set; }
+
+        public string Phone { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VeldaRel.Business.Model
+{
+    public class BaseModel
+    {
+        public int Id { get; set; }
+
+        public DateTime CreateTime { get; set; }
+    }
+}

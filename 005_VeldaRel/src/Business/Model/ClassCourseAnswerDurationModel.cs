@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace VeldaRel.Business.Model
+{
+    public class ClassCourseAnswerDurationModel
+    {
+        public IList<WatchCountStatiModel> AnswerStatiList { get; set; }
+
+        public double AveDuration { get; set; }
+    }
+}

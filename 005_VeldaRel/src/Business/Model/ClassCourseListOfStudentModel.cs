@@ -1,0 +1,7 @@
+namespace VeldaRel.Business.Model
+{
+    public class ClassCourseListOfStudentModel
+    {
+        public string PicUrl { get; set; }
+    }
+}

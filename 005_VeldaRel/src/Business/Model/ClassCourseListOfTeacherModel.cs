@@ -1,0 +1,7 @@
+namespace VeldaRel.Business.Model
+{
+    public class ClassCourseListOfTeacherModel
+    {
+        public string PicUrl { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VeldaRel.Business.Model
+{
+    public class CloudCourseListItemModel
+    {
+        public string PicUrl { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VeldaRel.Business.Model
+{
+    public class CloudQuestionIdAndVersionModel
+    {
+        public long InfoVersion { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace VeldaRel.Business.Model
+{
+    public class CommonTypeModel
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public int TypeCode { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace VeldaRel.Business.Model
+{
+    public class JoinClassModel
+    {
+        public IList<StageFilterModel> StageList { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace VeldaRel.Business.Model
+{
+    public class NoticeClassListModel
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VeldaRel.Business.Model
+{
+    public class SchoolImageModel
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace VeldaRel.Business.Model
+{
+    public class SubjectFilterModel
+    {
+        public int SubjectId { get; set; }
+
+        public string SubjectName { get; set; }
+    }
+}

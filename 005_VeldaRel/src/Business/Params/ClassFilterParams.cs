@@ -1,0 +1,9 @@
+namespace VeldaRel.Business.Params
+{
+    public class ClassFilterParams
+    {
+        public int AccountId { get; set; }
+
+        public string CourseGuid { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace VeldaRel.Business.Params
+{
+    public class CourseCommentParams
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace VeldaRel.Business.Params
+{
+    public class DelCloudCourseQuestionParams
+    {
+        public int CourseId { get; set; }
+
+        public IList<int> QuestionIdList { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace VeldaRel.Business.Params
+{
+    public class LoginByThirdParams
+    {
+        public string Account { get; set; }
+
+        public string Password { get; set; }
+
+        public string Thirdcode { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace VeldaRel.Business.Params
+{
+    public class SchoolClassListToSchoolParam
+    {
+        public int CourseId { get; set; }
+
+        public int GradeId { get; set; }
+
+        public string Guid { get; set; }
+
+        public int SchoolId { get; set; }
+
+        public int StageId { get; set; }
+
+        public int TeacherId { get; set; }
+    }
+}

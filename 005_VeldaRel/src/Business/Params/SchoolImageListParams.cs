@@ -1,0 +1,9 @@
+namespace VeldaRel.Business.Cmd
+{
+    public class SchoolImageListParams
+    {
+        public int AccountId { get; set; }
+
+        public int UserType { get; set; }
+    }
+}

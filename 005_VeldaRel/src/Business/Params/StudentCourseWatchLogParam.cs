@@ -1,0 +1,11 @@
+namespace VeldaRel.Business.Params
+{
+    public class StudentCourseWatchLogParam
+    {
+        public int ClassId { get; set; }
+
+        public int CourseId { get; set; }
+
+        public int StudentId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VeldaRel.Business.Params
+{
+    public class WatchRecordParams
+    {
+        public string strRecord { get; set; }
+    }
+}

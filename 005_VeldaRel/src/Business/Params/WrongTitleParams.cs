@@ -1,0 +1,23 @@
+namespace VeldaRel.Business.Params
+{
+    public class WrongTitleParams
+    {
+        public int GradeId { get; set; }
+
+        public string KeyWord { get; set; }
+
+        public int PageIndex { get; set; }
+
+        public int PageSize { get; set; }
+
+        public int QuestionType { get; set; }
+
+        public int SchoolStageId { get; set; }
+
+        public int StudentId { get; set; }
+
+        public int SubjectId { get; set; }
+
+        public int Type { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VeldaRel.Views.Student.MyClass
+{
+    /// <summary>
+    /// 通知查询
+    /// </summary>
+    public delegate void NotifyQueryEventHandle();
+}

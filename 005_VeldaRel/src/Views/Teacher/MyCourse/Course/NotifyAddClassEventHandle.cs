@@ -1,0 +1,7 @@
+namespace VeldaRel.Views.Teacher.MyCourse.Course
+{
+    /// <summary>
+    /// 通知添加班级
+    /// </summary>
+    public delegate void NotifyAddClassEventHandle();
+}
