@@ -503,7 +503,7 @@ namespace fc_talking_managerlib
 				try
 				{
 					_bLogOutCalled = true;
-					fc_talking_manager_logger.WriteLog("LogOut---------_bLogin = {0} ,_bLogoutProgressing = {1}", _bLogin, _bLoginProgressing);
+					fc_talking_manager_logger.WriteLog("LogOut---------_bLogin = {0} ,_bLogoutProgressing = {1}", _bLogin, _bLogoutProgressing);
 					if (_bLogin && !_bLogoutProgressing)
 					{
 						_bLogoutProgressing = true;
@@ -2177,14 +2177,14 @@ namespace fc_talking_managerlib
 
 				string targetId = "";
 				// For team messages the history key is the receiver (the team). For one-to-one
-				// messages it is the sender.
+				// messages it is the other party, whoever sent the message.
 				if (lastHistoryRes.MsglogCollection[nCount].SessionType == NIMSessionType.kNIMSessionTypeTeam)
 				{
 					targetId = lastHistoryRes.MsglogCollection[nCount].ReceiverID;
 				}
 				else 
 				{
-					targetId = lastHistoryRes.MsglogCollection[nCount].SenderID;
+					targetId = lastHistoryRes.MsglogCollection[nCount].TalkID;
 				}
                 QueryHistory(targetId, lastHistoryRes.MsglogCollection[nCount].SessionType, lastHistoryRes.MsglogCollection[nCount].TimeStamp, 20, clientMsgId,false,false,false);
                 return;

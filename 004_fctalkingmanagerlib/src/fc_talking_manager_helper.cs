@@ -18,7 +18,6 @@ namespace fc_talking_managerlib
     using System.Windows.Documents;
     using System.Windows.Media;
     using System.Windows.Threading;
-    using fc_audiolib;
     using fc_talking_manager_org_datalib;
     using fc_talking_manager_user_control;
     using System.Windows.Media.Imaging;
@@ -195,7 +194,8 @@ namespace fc_talking_managerlib
 				// never cleared.
 				_friendsDictionary.Add(nimFriendProfile.AccountId, nimFriendProfile);
 				//更新缓存
-                 GlobalMethod._allUsersDictionary[nimFriendProfile.AccountId].userName = nimFriendProfile.Alias;
+                UserInfo tempInfo = new UserInfo() { userName = nimFriendProfile.Alias };
+                GlobalMethod._allUsersDictionary.AddOrUpdate(nimFriendProfile.AccountId, tempInfo, (k, oldv) => { return tempInfo; });
 			}
 
             OnLoadStatus(true);
@@ -725,7 +725,7 @@ namespace fc_talking_managerlib
 					NIMVedioMessage msgVideo = msg as NIMVedioMessage;
 					lstMsgItem.Add(new MessageItem() { msgType = EnumType.MessageType.Vedio, msgContent = (msgVideo.VedioAttachment as NIMMessageAttachment).MD5 });
 					//界面不展示msg2DSP
-					return;
+					continue;
 				}
 				else
 				{

@@ -2,8 +2,9 @@ using VeldaRel.Log;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
+using VeldaRel.Bridger.Common;
 
-namespace VeldaRel.Bridger
+namespace VeldaRel.Bridger.Whiteboard
 {
     /// <summary>
     /// Pairs the internal font key registered with the whiteboard with the name shown to users.

@@ -1,8 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 using VeldaRel.Common;
+using VeldaRel.Bridger.ExtInfo;
 
-namespace VeldaRel.Bridger
+namespace VeldaRel.Bridger.Whiteboard
 {
 /// <summary>
 /// A folder of shapes handed out by DradarelGraphicsDirectoryManager. The finalizer only forwards to the
@@ -13,7 +14,7 @@ public class DradarelGraphicsDirectory : DradarelDirectoryItem
     #region dllimport
 
     [DllImport("fc_whiteboard.dll",CallingConvention = CallingConvention.StdCall)]
-    private static extern IntPtr GraphicsDirectoryThumbnail(IntPtr ptr, ref DradarelRGB24 color, [MarshalAs(UnmanagedType.I1)]bool fill);
+    private static extern IntPtr GraphicsDirectoryThumbnail(IntPtr ptr, ref DradarelRgb24 color, [MarshalAs(UnmanagedType.I1)]bool fill);
 
     [DllImport("fc_whiteboard.dll",CallingConvention = CallingConvention.StdCall)]
     private static extern int GraphicsDirectorySetPolygonGraphics(IntPtr ptr, int count, ref DradarelPointF vertexs);
@@ -39,7 +40,7 @@ public class DradarelGraphicsDirectory : DradarelDirectoryItem
     }
     #region 公共接口
 
-    public string Thumbnail(DradarelRGB24 color, bool fill)
+    public string Thumbnail(DradarelRgb24 color, bool fill)
     {
         var ptrString = GraphicsDirectoryThumbnail(BasePtr, ref color, fill);
         // The path is read as ANSI text. A zero pointer gives a null string.

@@ -1,7 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
+using VeldaRel.Bridger.Common;
+using VeldaRel.Business.ViewModel.Whiteboard;
+using VeldaRel.Common.Const;
+using VeldaRel.Views.Common;
 
-namespace VeldaRel.Bridger
+namespace VeldaRel.Bridger.Whiteboard
 {
 /// <summary>
 /// Owns a native manager that is created and released through DradarelKernel.dll, not through the DradarelRef
@@ -48,7 +52,17 @@ public class DradarelGraphicsDirectoryManager : DradarelRef, IDisposable
 
     #endregion
 
+    private static DradarelGraphicsDirectoryManager _manager;
+
     private bool _disposed;
+
+    /// <summary>
+    /// The shape library under the graphics folder of the user's data, created on first use.
+    /// </summary>
+    public static DradarelGraphicsDirectoryManager Instance()
+    {
+        return _manager ?? (_manager = new DradarelGraphicsDirectoryManager(SitePathConst.GraphicsDirectoryManagerPath, SiteConst.GraphicsDirectoryMaxCount));
+    }
 
     /// <summary>
     /// The order matters: the native object must exist before Init hands it the folder path and
@@ -176,6 +190,26 @@ public class DradarelGraphicsDirectoryManager : DradarelRef, IDisposable
     {
         var ret = GraphicsDirectoryManagerClean(BasePtr);
         return ret;
+    }
+
+    /// <summary>
+    /// One list item per shape of the library, drawn in color, solid or hollow. Null when the
+    /// library holds no shape.
+    /// </summary>
+    public WhiteboardShapeListViewModel GetShapeListViewModel(DradarelRgb24 color, bool fill)
+    {
+        var count = ItemCount();
+        if (count <= 0) return null;
+        var vm = new WhiteboardShapeListViewModel();
+        for (var i = 0; i < count; i++)
+        {
+            var graphics = Item(i);
+            if (graphics == null) continue;
+            var shape = new WhiteboardShape { Fill = fill, Color = color, Graphics = graphics };
+            shape.UpdateThumbnail();
+            vm.Items.Add(shape);
+        }
+        return vm;
     }
     #endregion
 }

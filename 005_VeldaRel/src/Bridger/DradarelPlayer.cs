@@ -1,8 +1,13 @@
 using System;
 using System.Runtime.InteropServices;
+using VeldaRel.Bridger.Common;
+using VeldaRel.Bridger.Course;
+using VeldaRel.Bridger.Whiteboard;
 
 namespace VeldaRel.Bridger
 {
+    public delegate Int32 FileStateChangedEventHandle(DradarelPlayerFileState fileState, String description);
+
     /// <summary>
     /// 课件播放对象
     /// </summary>

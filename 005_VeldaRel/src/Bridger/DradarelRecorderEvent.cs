@@ -2,6 +2,13 @@ using System.Runtime.InteropServices;
 
 namespace VeldaRel.Bridger
 {
+    public delegate int RecorderStateChangedEventHandle(DradarelRecorderState state);
+
+    /// <summary>
+    /// time is the recorded length in milliseconds.
+    /// </summary>
+    public delegate void RecordTimeChangedEventHandle(int time);
+
     /// <summary>
     /// Field order must match the native recorder callback table.
     /// </summary>

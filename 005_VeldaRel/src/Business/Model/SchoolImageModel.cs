@@ -1,4 +1,4 @@
-namespace VeldaRel.Business.Model
+namespace VeldaRel
 {
     public class SchoolImageModel
     {

@@ -41,12 +41,6 @@ namespace VeldaRel.Component.IncrementalViewer
             IncreaseListBox.ClickItem += item => ClickItemChanged?.Invoke(item);
             IncreaseListBox.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, e);
             Content = IncreaseListBox;
-
-            var scrollViewer = new FrameworkElementFactory(typeof(ScrollViewer));
-            scrollViewer.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled);
-            scrollViewer.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
-            scrollViewer.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
-            Template = new ControlTemplate(typeof(IncrementalViewer)) { VisualTree = scrollViewer };
             AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
         }
 
@@ -87,9 +81,23 @@ namespace VeldaRel.Component.IncrementalViewer
             _allLoaded = result == LoadResult.AllLoaded;
         }
 
+        /// <summary>
+        /// Content other than the list is put in a ScrollViewer, so it scrolls and pages too.
+        /// </summary>
+        protected override void OnContentChanged(object oldContent, object newContent)
+        {
+            base.OnContentChanged(oldContent, newContent);
+            var element = newContent as UIElement;
+            if (element == null || element == IncreaseListBox || element is ScrollViewer)
+                return;
+            var scrollViewer = new ScrollViewer { HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled };
+            Content = scrollViewer;
+            scrollViewer.Content = element;
+        }
+
         private void OnScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            _scrollViewer = e.OriginalSource as ScrollViewer ?? _scrollViewer;
+            _scrollViewer = (ScrollViewer)e.OriginalSource;
             if (e.VerticalChange > 0 && IsAtBottom())
             {
                 Request(LoadAction.Increase);
@@ -112,19 +120,6 @@ namespace VeldaRel.Component.IncrementalViewer
             }
         }
 
-        public override void OnApplyTemplate()
-        {
-            base.OnApplyTemplate();
-            _scrollViewer = (ScrollViewer)VisualTreeHelperChild();
-        }
-
-        private object VisualTreeHelperChild()
-        {
-            return System.Windows.Media.VisualTreeHelper.GetChildrenCount(this) > 0
-                ? System.Windows.Media.VisualTreeHelper.GetChild(this, 0)
-                : null;
-        }
-
         private bool IsAtBottom()
         {
             return _scrollViewer.VerticalOffset + _scrollViewer.ViewportHeight >= _scrollViewer.ExtentHeight - 1;
@@ -134,7 +129,7 @@ namespace VeldaRel.Component.IncrementalViewer
         {
             if (_loading)
                 return;
-            if (action == LoadAction.Refresh ? !CanRefresh : !CanIncrease || _allLoaded)
+            if (action == LoadAction.Refresh ? !CanRefresh : (!CanIncrease || _allLoaded))
                 return;
             _loading = true;
             if (action == LoadAction.Refresh)

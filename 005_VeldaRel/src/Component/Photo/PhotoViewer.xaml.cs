@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
+using VeldaRel.Bridger;
+using VeldaRel.Bridger.Activity;
 using VeldaRel.Common.BitmapConvert;
 using VeldaRel.Common.Config;
 using VeldaRel.Log;
@@ -33,6 +35,21 @@ namespace VeldaRel.Component.Photo
         public void Init()
         {
             Camera.CameraIndex = CameraConfig.Instance().CameraIndex;
+        }
+
+        /// <summary>
+        /// For a student in class: the next change of the class state ends the shot as a cancel.
+        /// </summary>
+        public void SetInClassBindingEvent()
+        {
+            DradarelInClassStudent.Instance().InClassStateChanged += PhotoViewer_InClassStateChanged;
+        }
+
+        private int PhotoViewer_InClassStateChanged(DradarelInClassStudent inclassStudent, string inclassGuid, DradarelInClassState state, int code, string errorDescription)
+        {
+            DradarelInClassStudent.Instance().InClassStateChanged -= PhotoViewer_InClassStateChanged;
+            OnPhotoFinish(false, null);
+            return 0;
         }
 
         private void OnTakePhoto(object sender, RoutedEventArgs e)
