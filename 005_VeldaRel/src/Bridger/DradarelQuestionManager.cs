@@ -293,7 +293,10 @@ namespace VeldaRel.Bridger
             return question;
         }
 
-        public DradarelQuestion CreateQuestion(String guid)
+        /// <summary>
+        /// A null guid lets the engine give the new question one.
+        /// </summary>
+        public DradarelQuestion CreateQuestion(String guid = null)
         {
             String2Utf8PtrConverter guidPtr = new String2Utf8PtrConverter(guid);
             IntPtr questionPtr = QuestionManagerCreateQuestion(BasePtr, guidPtr.Ptr());

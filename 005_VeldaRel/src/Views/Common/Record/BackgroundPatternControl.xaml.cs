@@ -2,11 +2,11 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using VeldaRel.Common;
-using VeldaRel.Control;
+using VeldaRel.Common.Const;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
 
-namespace VeldaRel.Pages.RecordPlay
+namespace VeldaRel.Views.Common.Record
 {
     public partial class BackgroundPatternControl
     {
@@ -68,7 +68,7 @@ namespace VeldaRel.Pages.RecordPlay
         {
             // The cast is outside the try, so an item that is not a BackgroundBoard throws here
             // instead of reporting null.
-            var item = (Business.ViewModel.BackgroundBoard)this.SystemFlipListBox.SelectedItem;
+            var item = (BackgroundBoard)this.SystemFlipListBox.SelectedItem;
             if (item == null)
             {
                 return;
@@ -101,7 +101,7 @@ namespace VeldaRel.Pages.RecordPlay
 
         private void SolidFlipListBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var item = (Business.ViewModel.BackgroundBoard)this.SolidFlipListBox.SelectedItem;
+            var item = (BackgroundBoard)this.SolidFlipListBox.SelectedItem;
             if (item == null)
             {
                 return;
