@@ -18,6 +18,9 @@ namespace VeldaRel.Bridger
         [DllImport("fc_whiteboard.dll", CallingConvention = CallingConvention.StdCall)]
         private static extern IntPtr AvShapeThumbnail(IntPtr ptr);
 
+        [DllImport("fc_whiteboard.dll", CallingConvention = CallingConvention.StdCall)]
+        private static extern DradarelSize AvShapeSize(IntPtr ptr);
+
         /// <summary>
         /// With addRef true an extra reference is taken for a borrowed pointer; with false the
         /// wrapper adopts the caller's reference.
@@ -51,6 +54,11 @@ namespace VeldaRel.Bridger
             if (BasePtr == IntPtr.Zero) return;
             Release(BasePtr);
             BasePtr = IntPtr.Zero;
+        }
+
+        public DradarelSize Size()
+        {
+            return AvShapeSize(BasePtr);
         }
 
         ~DradarelAvShape()

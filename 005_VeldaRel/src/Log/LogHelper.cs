@@ -31,6 +31,11 @@ namespace VeldaRel.Log
             }
         }
 
+        public static void Write(Exception ex)
+        {
+            WriteException(ex);
+        }
+
         public static void WriteException(Exception ex)
         {
             Write(ex == null ? "null exception" : ex.ToString());

@@ -4,7 +4,7 @@ namespace VeldaRel.Business.Model
 {
     public class ClassListModel
     {
-        public int ClassTypeCode { get; set; }
+        public ClassTypeCode ClassTypeCode { get; set; }
 
         public DateTime CreateTime { get; set; }
 

@@ -1,6 +1,9 @@
 namespace VeldaRel.Business.Model
 {
-    public class CloudQuestionListItemModel
+    public class CloudQuestionListItemModel : BaseModel
     {
+        public string Guid { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -6,6 +6,6 @@ namespace VeldaRel.Business.Model
 
         public string Name { get; set; }
 
-        public int TypeCode { get; set; }
+        public string TypeCode { get; set; }
     }
 }

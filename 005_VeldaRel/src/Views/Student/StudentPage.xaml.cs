@@ -8,7 +8,6 @@ using VeldaRel.Common;
 using VeldaRel.Common.Config;
 using VeldaRel.Common.Const;
 using VeldaRel.Common.Other;
-using VeldaRel.Component.Window;
 using VeldaRel.Log;
 using VeldaRel.Utils;
 using VeldaRel.Views.Common.ClassTest.Student;
@@ -18,13 +17,10 @@ using VeldaRel.Views.Student.LearnStat;
 using VeldaRel.Views.Student.MyClass;
 using VeldaRel.Views.Student.WrongQuestion;
 using VeldaRel.Bridger.Common;
-using VeldaRel.Component.Login;
 using VeldaRel.Component.QuestionHtml;
-using VeldaRel.Component.Tools;
 using VeldaRel.Views.Common.Cache;
 using VeldaRel.Views.Common.Guide;
 using VeldaRel.Views.Common.Notice;
-using VeldaRel.Views.Teacher.MyClassCourse;
 using Gat.Controls;
 using MessageBox = Gat.Controls.MessageBox;
 
@@ -91,7 +87,7 @@ namespace VeldaRel.Views.Student {
     }
 
     private void SetLogoImage() {
-      ImageLoad.ImageTask task = LogoManager.Create();
+      Utils.ImageLoad.ImageTask task = LogoManager.Create();
       LogoImage.DataContext = task;
     }
 

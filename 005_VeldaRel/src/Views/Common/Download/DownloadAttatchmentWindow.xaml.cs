@@ -5,7 +5,6 @@ using VeldaRel.Business.Params;
 using VeldaRel.Business.Model;
 using VeldaRel.Common.Other;
 using VeldaRel.Log;
-using VeldaRel.Views.Common.Login;
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
@@ -15,7 +14,6 @@ using System.Diagnostics;
 using VeldaRel.Common.Config;
 using VeldaRel.ViewModel.Account;
 using CefSharp;
-using VeldaRel.ViewModel.Common.Download;
 
 namespace VeldaRel.Views.Common.Download
 {

@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using VeldaRel.Bridger;
-using VeldaRel.Bridger.Data;
 using VeldaRel.Bridger.Download;
 using VeldaRel.Business.Cmd;
 using VeldaRel.Business.Enum;

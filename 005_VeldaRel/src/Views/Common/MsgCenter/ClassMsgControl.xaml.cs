@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using VeldaRel.Common.Other;
-using VeldaRel.Common.Extend;
 using VeldaRel.Common.Config;
 using VeldaRel.Business.Cmd;
 using VeldaRel.Business.Params;

@@ -7,7 +7,6 @@ using VeldaRel.Common.Const;
 using VeldaRel.Common.Other;
 using VeldaRel.Component.IncrementalViewer;
 using VeldaRel.Log;
-using VeldaRel.Manager;
 using VeldaRel.ViewModel.Ne;
 using NIM.Session;
 using System;

@@ -6,5 +6,9 @@ namespace VeldaRel.Views.Common.Notice
     public class NoticeInfos
     {
         public int Id { get; set; }
+
+        public string Content { get; set; }
+
+        public string Date { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using VeldaRel.Component.VodPlay;
 
 namespace VeldaRel.Views.Common.Play
 {

@@ -12,6 +12,7 @@ namespace VeldaRel.Views.Common.Play
         Local = 1, //本地播放
         Resource = 2, //资源池播放
         Cloud = 3, //麦课播放
-        Preview = 4 // 预览播放
+        Preview = 4, // 预览播放
+        Doc = 5 // 文档课件播放，与本地课件一样打开
     }
 }

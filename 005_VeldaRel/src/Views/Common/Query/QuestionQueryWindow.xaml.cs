@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using VeldaRel.Business.Cmd;
 using VeldaRel.Business.Enum;
-using VeldaRel.Business.Error;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;
 using VeldaRel.Common.Config;

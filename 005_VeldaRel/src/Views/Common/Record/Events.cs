@@ -84,7 +84,7 @@ namespace VeldaRel.Views.Common.Record
     /// <param name="shape"></param>
     /// <param name="first"></param>
     /// <param name="cancel"></param>
-    public delegate void TextInsertEventHandle(DradarelTextShape shape, BitmapImage image, bool first, bool cancel);
+    public delegate void TextInsertEventHandle(DradarelTextShape shape, BitmapImage image, bool first, bool cancel, ShapePosition pos, bool hadPos);
 
     public delegate void InsertShapeEventHandle(WhiteboardShape shape);
 

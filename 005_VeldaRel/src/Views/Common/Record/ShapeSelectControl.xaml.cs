@@ -4,7 +4,6 @@ using VeldaRel.Bridger.Common;
 using VeldaRel.Bridger.Whiteboard;
 using VeldaRel.Common.Other;
 using VeldaRel.Common.Const;
-using VeldaRel.Common.Extension;
 using VeldaRel.Component.Control;
 using VeldaRel.Component.Waiting;
 using VeldaRel.Views.Common.Whiteboard;

@@ -99,7 +99,7 @@ namespace VeldaRel.Views.Common.Upload
                 _ret.Suc = false;
                 toast = "上传到云被取消。";
             }
-            Common.Other.Toaster.Toast(toast);
+            VeldaRel.Common.Other.Toaster.Toast(toast);
             // Closing here ends ShowDialog in Upload, which then returns _ret.
             Close();
         }
@@ -123,7 +123,7 @@ namespace VeldaRel.Views.Common.Upload
             }
             catch (Exception e)
             {
-                Common.Other.Toaster.Toast("出现异常：" + e.Message);
+                VeldaRel.Common.Other.Toaster.Toast("出现异常：" + e.Message);
                 Log.LogHelper.WriteException(e);
                 return new UploadResult() { Suc = false };
             }

@@ -1,3 +1,4 @@
+using VeldaRel.Bridger;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,8 +11,6 @@ using VeldaRel.Bridger.Whiteboard;
 using VeldaRel.Common.BitmapConvert;
 using VeldaRel.Common.Const;
 using VeldaRel.Common.Other;
-using VeldaRel.Data.Local;
-using VeldaRel.Extends;
 using VeldaRel.Log;
 using VeldaRel.Views.Common.Record;
 using Point = System.Windows.Point;
@@ -271,7 +270,7 @@ namespace VeldaRel.Views.Common.Whiteboard
             {
                 if (DradarelWhiteboard == null) return false;
                 bool result;
-                var rect = new DradarelRect(p1, p2);
+                var rect = new DradarelRect { X = (int)Math.Min(p1.X, p2.X), Y = (int)Math.Min(p1.Y, p2.Y), W = (int)Math.Abs(p1.X - p2.X), H = (int)Math.Abs(p1.Y - p2.Y) };
 
                 // Animation shapes are tried first. Ordinary shapes are looked up only when no
                 // animation shape falls inside the rectangle.
@@ -328,7 +327,7 @@ namespace VeldaRel.Views.Common.Whiteboard
             // The handles are re-enabled first, so a previous animation selection does not leave
             // them hidden.
             SetEditMode(false);
-            var dradarelSelectShape = new DradarelSelectedShape { type = DradarelSelectedShapeType.None, image = IntPtr.Zero };
+            var dradarelSelectShape = new DradarelSelectedShape { type = 0, image = IntPtr.Zero };
             if (DradarelWhiteboard.SelectRect(rect, ref dradarelSelectShape) != DradarelErrorCode.Error_Ok)
             {
                 return false;
@@ -348,10 +347,10 @@ namespace VeldaRel.Views.Common.Whiteboard
             {
                 SetEditMode(false);
                 if (DradarelWhiteboard == null) return false;
-                var dradarelSelectShape = new DradarelSelectedShape { type = DradarelSelectedShapeType.None, image = IntPtr.Zero };
+                var dradarelSelectShape = new DradarelSelectedShape { type = 0, image = IntPtr.Zero };
                 // Coordinates are truncated toward zero to short, the board's point type.
                 var dradarelPoint = new DradarelPoint { x = (short)pt.X, y = (short)pt.Y };
-                if (DradarelWhiteboard.SelectAt(dradarelPoint, (ushort)DradarelShapeType.Image, ref dradarelSelectShape) != DradarelErrorCode.Error_Ok)
+                if (DradarelWhiteboard.SelectAt(dradarelPoint, (ushort)DradarelSelectedShapeType.Image, ref dradarelSelectShape) != DradarelErrorCode.Error_Ok)
                 {
                     return false; ;
                 }
@@ -369,8 +368,8 @@ namespace VeldaRel.Views.Common.Whiteboard
         {
             bool result = false;
             // With no type or no image pointer, nothing is changed and false is returned.
-            if (dradarelShape.type == DradarelSelectedShapeType.None || dradarelShape.image == IntPtr.Zero) return result;
-            SelectedShapeType = dradarelShape.type;
+            if (dradarelShape.type == 0 || dradarelShape.image == IntPtr.Zero) return result;
+            SelectedShapeType = (DradarelSelectedShapeType)dradarelShape.type;
             _selectedShapeId = dradarelShape.id;
 
             // The image is converted before ReleaseShape below, while the selected shape is still
@@ -454,7 +453,7 @@ namespace VeldaRel.Views.Common.Whiteboard
 
                         // The board receives Posistion, not the last dragged _newPos. Each point
                         // is truncated to short.
-                        DradarelWhiteboard.SetShapePos(_selectedShapeId, (ushort)DradarelShapeType.Image, polygon, pos);
+                        DradarelWhiteboard.SetShapePos(_selectedShapeId, (ushort)DradarelSelectedShapeType.Image, polygon, pos);
                         LogHelper.Write($"setpos:({polygon.Pt0.x},{polygon.Pt0.y}),({polygon.Pt1.x},{polygon.Pt1.y}),({polygon.Pt2.x},{polygon.Pt2.y})");
                     }
 

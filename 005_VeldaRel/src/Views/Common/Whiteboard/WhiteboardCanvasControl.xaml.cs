@@ -1,3 +1,4 @@
+using VeldaRel.Bridger;
 using VeldaRel.Bridger.Whiteboard;
 using VeldaRel.Business.ViewModel.Whiteboard;
 using VeldaRel.Common.Const;

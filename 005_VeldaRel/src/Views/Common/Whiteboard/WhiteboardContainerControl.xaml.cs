@@ -1,3 +1,4 @@
+using VeldaRel.Bridger;
 using VeldaRel.Bridger.Whiteboard;
 using VeldaRel.Business.ViewModel.Whiteboard;
 using VeldaRel.Common.BitmapConvert;
@@ -271,11 +272,11 @@ namespace VeldaRel.Views.Common.Whiteboard
         {
             // The enum's default value allows 5 screens, and every other mode allows 2.
             int iMaxScreenCount = WhiteboardMode == default(WhiteboardMode) ? 5 : 2;
-            // Only Answer mode uses the PC resolution standard. All other modes use the Pad
-            // standard.
+            // Only Answer mode uses the 8:9 resolution standard (its board is 535 x 654). All other
+            // modes use 16:9, like the 1123 x 630 board.
             DradarelWhiteboardResolutionStandard resStd = WhiteboardMode == WhiteboardMode.Answer
-                ? DradarelWhiteboardResolutionStandard.DradarelWhiteboardResolutionPC
-                : DradarelWhiteboardResolutionStandard.DradarelWhiteboardResolutionPad;
+                ? DradarelWhiteboardResolutionStandard.DradarelWhiteboardResolutionStandard89
+                : DradarelWhiteboardResolutionStandard.DradarelWhiteboardResolutionStandard169;
             var initInfo = new DradarelWhiteboardInitInfo
             {
                 display_resolution = new DradarelSize { w = size.w, h = size.h },
@@ -285,11 +286,11 @@ namespace VeldaRel.Views.Common.Whiteboard
                 mode = DradarelWhiteboardMode.Edit,
                 edit_mode = DradarelWhiteboardEditMode.Pen,
 
-                default_pen_mode = (byte)DradarelPenMode.DradarelPenModePen,
+                default_pen_mode = (byte)DradarelPenMode.Pen,
                 default_pen_size = 4,
                 default_pen_color = new DradarelRgb24 { b = 0xFF, g = 0xFF, r = 0xFF },
 
-                default_background_pattern = (byte)DradarelBackgroundPattern.DradarelBackgroundPatternPureWhite,
+                default_background_pattern = (byte)DradarelBackgroundPatternType.PureWhite,
 
                 max_screen_count = (byte)iMaxScreenCount,
 
@@ -684,7 +685,7 @@ namespace VeldaRel.Views.Common.Whiteboard
             {
                 type = DrawType.Select;
             }
-            else if ((mode == DradarelWhiteboardEditMode.Pen || (mode == DradarelWhiteboardEditMode.Erase && penMode == (int)DradarelPenMode.DradarelPenModeHighlighter))
+            else if ((mode == DradarelWhiteboardEditMode.Pen || (mode == DradarelWhiteboardEditMode.Erase && penMode == (int)DradarelPenMode.Fluorescence))
                 || mode == DradarelWhiteboardEditMode.Indicator)
             {
                 type = DrawType.Stroke;

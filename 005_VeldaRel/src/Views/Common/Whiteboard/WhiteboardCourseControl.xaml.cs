@@ -1,3 +1,4 @@
+using VeldaRel.Bridger;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -1,3 +1,4 @@
+using VeldaRel.Bridger;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -6,8 +6,6 @@ namespace VeldaRel.Views.Student.LearnStat
     using VeldaRel.Common.Config;
     using VeldaRel.Common.Const;
     using static VeldaRel.ViewModel.Account.PublicBusiness;
-    using VeldaRel.ViewModel.WebInterActivity.Student;
-    using VeldaRel.ViewModel.WebInterActivity.Teacher;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -12,8 +12,6 @@ using VeldaRel.Business.Upload;
 using VeldaRel.Bridger;
 using VeldaRel.Bridger.Activity;
 using VeldaRel.Bridger.Download;
-using VeldaRel.Bridger.Questionnaire;
-using VeldaRel.Bridger.Resource;
 using VeldaRel.Common.Config;
 using VeldaRel.Common.Const;
 using VeldaRel.Common.Converter;

@@ -6,7 +6,6 @@ using VeldaRel.Business.Enum;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;
 using VeldaRel.Common.Const;
-using VeldaRel.Common.Enum;
 using VeldaRel.Common.Other;
 using VeldaRel.Common.Config;
 using VeldaRel.Component.IncrementalViewer;

@@ -22,7 +22,6 @@ using VeldaRel.Views.Common.Download;
 using VeldaRel.Views.Common.Notice;
 using VeldaRel.Views.Common.Play;
 using VeldaRel.Views.Common.Query;
-using VeldaRel.Views.Common.Terminal;
 using VeldaRel.Views.Common.VideoImport;
 using VeldaRel.Views.Container;
 using VeldaRel.Views.Teacher.MyCourse.ExtInfo;

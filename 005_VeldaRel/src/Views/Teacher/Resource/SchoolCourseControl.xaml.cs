@@ -14,17 +14,14 @@ using VeldaRel.Business.ResourceDownload;
 using VeldaRel.Common.Config;
 using VeldaRel.Common.Other;
 using VeldaRel.Component.IncrementalViewer;
-using VeldaRel.Component.Other;
 using VeldaRel.Views.Common.Play;
 using VeldaRel.Views.Common.VideoImport;
 using VeldaRel.Views.Container;
 using VeldaRel.Views.Student.MyClass;
-using VeldaRel.Views.Teacher.MyCourse.AddCourse;
 using VeldaRel.Views.Teacher.MyCourse.Course;
 using VeldaRel.Component.Control;
 using VeldaRel.ViewModel.Other;
 using VeldaRel.Views.Teacher.MyCourse.ExtInfo;
-using VeldaRel.ViewModel.Teacher;
 
 namespace VeldaRel.Views.Teacher.Resource
 {

@@ -7,7 +7,6 @@ using System.Windows.Shapes;
 using System.IO;
 using VeldaRel.Business.Upload;
 using VeldaRel.Business.CoursePublish;
-using VeldaRel.Common.Common;
 using VeldaRel.Log;
 using VeldaRel.Common.Other;
 using VeldaRel.Common.Const;

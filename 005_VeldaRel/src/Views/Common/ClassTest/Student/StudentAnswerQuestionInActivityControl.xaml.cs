@@ -12,7 +12,6 @@ using VeldaRel.Common.Config;
 using VeldaRel.Common.Const;
 using VeldaRel.Common.Converter;
 using VeldaRel.Common.Other;
-using VeldaRel.Common.PathString;
 using VeldaRel.Component.QuestionHtml;
 using VeldaRel.Log;
 using VeldaRel.ViewModel.Answer;

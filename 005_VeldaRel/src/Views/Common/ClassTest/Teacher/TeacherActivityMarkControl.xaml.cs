@@ -469,7 +469,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
                 return answerJson;
             }
 
-            answerJson = JsonConvert.SerializeObject(answer.Data);
+            answerJson = answer.Data;
 
             return answerJson;
         }

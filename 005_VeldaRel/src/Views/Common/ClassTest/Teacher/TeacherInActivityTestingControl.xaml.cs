@@ -8,18 +8,13 @@ using CefSharp;
 using VeldaRel.Bridger;
 using VeldaRel.Bridger.Activity;
 using VeldaRel.Common.Converter;
-using VeldaRel.Common.File;
 using VeldaRel.Common.Other;
-using VeldaRel.Component.Alert;
 using VeldaRel.Component.QuestionHtml;
-using VeldaRel.Component.Statistics;
 using VeldaRel.ViewModel.Answer;
 using VeldaRel.ViewModel.Total;
-using VeldaRel.Views.Common.Attention;
 using VeldaRel.Views.Common.ClassTest.Common;
 using VeldaRel.Views.Common.Notice;
 using VeldaRel.Business.Enum;
-using VeldaRel.Component.PagerComponent;
 using VeldaRel.Log;
 using VeldaRel.Common.Const;
 

@@ -26,7 +26,6 @@ using VeldaRel.Views.Common.Notice;
 using VeldaRel.Views.Common.Play;
 using VeldaRel.Views.Common.VideoImport;
 using VeldaRel.Views.Container;
-using VeldaRel.Views.Student.Home.Teacher;
 using VeldaRel.Views.Student.MyClass;
 using VeldaRel.Views.Teacher.MyClass.Class;
 using VeldaRel.Views.Common.Query;

@@ -22,7 +22,6 @@ using VeldaRel.Log;
 using VeldaRel.ViewModel.Other;
 using VeldaRel.ViewModel.Account;
 using VeldaRel.ViewModel.Answer;
-using VeldaRel.ViewModel.Mark;
 using VeldaRel.Views.Common.Messge;
 using Newtonsoft.Json;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VeldaRel.Bridger.Download;
-using VeldaRel.Bridger.Http;
 using VeldaRel.Business.Cmd;
 using VeldaRel.Business.Enum;
 using VeldaRel.Business.Model;
@@ -16,7 +15,6 @@ using VeldaRel.ViewModel.Total;
 using VeldaRel.Bridger;
 using VeldaRel.Views.Common.Notice;
 using VeldaRel.Views.Container;
-using VeldaRel.DradarelLib.Control;
 
 namespace VeldaRel.Views.Teacher.MyClass.Course
 {
@@ -304,7 +302,7 @@ namespace VeldaRel.Views.Teacher.MyClass.Course
 
         private void ToastMessage(string message)
         {
-            Toaster.Toast(message, null, false, placementMode: System.Windows.Controls.Primitives.PlacementMode.Center, showTime: 2000);
+            Toaster.Toast(message, null, false, placement: System.Windows.Controls.Primitives.PlacementMode.Center, interval: 2000);
         }
         #endregion
 

@@ -25,8 +25,6 @@ using VeldaRel.Business.Upload;
 using VeldaRel.Business.ResourceDownload;
 using VeldaRel.Bridger.ExtInfo;
 using VeldaRel.Views.Teacher.MyCourse.Question;
-using VeldaRel.Common.Expand;
-using VeldaRel.Common.Interaction;
 using VeldaRel.Component.Waiting;
 using VeldaRel.Views.Common.Play;
 using VeldaRel.Views.Common.Query;
@@ -833,9 +831,9 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
         // 点击课件列表课件项事件
         private void CourseIncrementalViewer_OnClickItemChanged(ListBoxItem sender)
         {
-            // Item clicks open the detail panel only in the Normal toolbar state. Taps made while
+            // Item clicks open the detail panel only in the PreEdit toolbar state. Taps made while
             // selecting for deletion do not show details.
-            if (CourseNewEditBar.State != ToolbarState.Normal)
+            if (CourseNewEditBar.State != ToolbarState.PreEdit)
             {
                 return;
             }

@@ -118,7 +118,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
                 // time, not when the upload started.
                 OnUpdateClassList(_sourceType, _publishInfo.Course, _publishInfo.CourseId, _intoType, classList.Count);
 
-                Toaster.Toast(isPublish ? "发布成功" : "上传成功", timeout:2000);
+                Toaster.Toast(isPublish ? "发布成功" : "上传成功", interval:2000);
                 // false means recording is not resumed.
                 DoComplete(false);
             }
@@ -803,7 +803,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
 
         private void ToastMessage(string message)
         {
-            Toaster.Toast(message,timeout:2000);
+            Toaster.Toast(message,interval:2000);
         }
         #endregion
         

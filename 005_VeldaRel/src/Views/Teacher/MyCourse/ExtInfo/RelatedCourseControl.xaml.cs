@@ -1,3 +1,4 @@
+using VeldaRel.Bridger;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -11,7 +12,6 @@ using VeldaRel.Common.Other;
 using VeldaRel.Component.Control;
 using VeldaRel.Component.IncrementalViewer;
 using VeldaRel.ViewModel.Course;
-using VeldaRel.ViewModel.RelateInfo;
 using SchoolCourseQuery = VeldaRel.Common.Other.SchoolCourseQuery;
 using VeldaRel.Component.Waiting;
 using VeldaRel.Views.Common.Play;

@@ -61,6 +61,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
         public int Id;
         public int Version;
         public string CreateDate;
+        public string Name;
     }
 
     /// <summary>

@@ -1,0 +1,4 @@
+namespace VeldaRel.Views.Teacher.MyClass.Class
+{
+    public delegate void ShowCourseDetailsEventHandle(ShowCourseDetailInfo info);
+}
