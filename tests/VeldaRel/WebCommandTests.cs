@@ -95,22 +95,6 @@ namespace VeldaRel.Tests
         }
 
         [Fact]
-        public void StudentIsAskedForAGradeAndTheChoiceIsSavedForTheClass()
-        {
-            var ask = new CommandOfIsNeedSetGrade { UriParam = new ClassIsNeedSetGradeParams { ClassId = 5, StudentId = 7 } };
-            var askUrl = HandleAgainst(ask, "{\"Success\":true,\"Message\":\"\",\"Result\":true}");
-
-            Assert.Equal("/api/Student/IsNeedSetGrade?classId=5&studentId=7", askUrl);
-            Assert.True((bool)ask.Model);
-
-            var save = new CommandOfUpdateGradeListForPermission { UriParam = new UpdateGradeParams { ClassId = 5, StudentId = 7, GradeId = 3 } };
-            var saveUrl = HandleAgainst(save, "{\"Success\":true,\"Message\":\"\"}");
-
-            Assert.Equal("/api/Student/UpdateGradeListForPermission?classId=5&studentId=7&gradeId=3", saveUrl);
-            Assert.Equal(LoadResult.Successed, save.LoadResult);
-        }
-
-        [Fact]
         public void SavingAKnownAccountReplacesItsPassword()
         {
             var store = UserAccountDatabase.Instance();

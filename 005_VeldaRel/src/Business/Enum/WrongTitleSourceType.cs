@@ -4,8 +4,9 @@ namespace VeldaRel.Business.Enum
     public enum WrongTitleSourceType
     {
         /// <summary>
-        /// Values start at 1; 0, the default, matches no member.
+        /// No is 0, the default.
         /// </summary>
+        No = 0,
         Activity = 1,
         Course = 2
     }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using VeldaRel.Business.Model;
+
 namespace VeldaRel.Business.Params
 {
     public class CourseCommentParams
@@ -7,6 +10,8 @@ namespace VeldaRel.Business.Params
         public string Content { get; set; }
 
         public int CourseId { get; set; }
+
+        public IList<CourseCommentScoreModel> ScoreDetail { get; set; }
 
         public int SourceCode { get; set; }
 

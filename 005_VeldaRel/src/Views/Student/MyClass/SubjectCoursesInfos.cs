@@ -1,4 +1,5 @@
 using VeldaRel.Bridger.Course;
+using VeldaRel.Business.Model;
 using VeldaRel.Common.Other;
 
 namespace VeldaRel.Views.Student.MyClass
@@ -24,6 +25,8 @@ namespace VeldaRel.Views.Student.MyClass
         public string SourceFileUrl { get; set; }
 
         public int QuestionCount { get; set; }
+
+        public ClassTypeCode ClassType { get; set; }
 
         public int AnswerCount
         {

@@ -359,8 +359,8 @@ namespace VeldaRel.Views.Student.WrongQuestion
             _detailsViewModel.ActivityId = item.ActivityId;
             _detailsViewModel.CourseName = item.CourseName;
             // A positive course id marks the question as coming from a course. For example,
-            // CourseId 0 gives Activity, and then no course image is loaded.
-            _detailsViewModel.WrongTitleSourceType = item.CourseId > 0 ? WrongTitleSourceType.Course : WrongTitleSourceType.Activity;
+            // CourseId 0 gives No, and then no course image is loaded.
+            _detailsViewModel.WrongTitleSourceType = item.CourseId > 0 ? WrongTitleSourceType.Course : WrongTitleSourceType.No;
             ClearQuestionContent();
 
             PostNewGetQuestionInfoCommand(_detailsViewModel.QuestionId);
