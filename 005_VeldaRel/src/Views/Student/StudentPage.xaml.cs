@@ -334,6 +334,7 @@ namespace VeldaRel.Views.Student {
 
 
     public void SetNewNeMsg(bool hasNew) {
+      HasNewImage.Visibility = hasNew ? Visibility.Visible : Visibility.Collapsed;
     }
   }
 }

@@ -226,7 +226,7 @@ namespace VeldaRel.Views.Teacher
 
         public void SetNewNeMsg(bool hasNew)
         {
-
+            HasNewImage.Visibility = hasNew ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }
