@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using VeldaRel.Common.Const;
+using VeldaRel.Common.Other;
 using VeldaRel.Common.Win32;
 using VeldaRel.Log;
 using Xunit;
@@ -55,6 +56,16 @@ namespace VeldaRel.Tests
             var file = Path.Combine(SitePathConst.LogPath, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
             var text = File.ReadAllText(file);
             Assert.Contains("failed: System.InvalidOperationException: " + marker, text);
+        }
+
+        [Fact]
+        public void ContentDecoder_OptionsSurviveTheRoundTripAndEmptyOnesAreDropped()
+        {
+            var text = ContentDecoder.OptionListToString(new[] { "A", "", "B" });
+
+            Assert.Equal("A{%}{%}B", text);
+            Assert.Equal(new[] { "A", "B" }, ContentDecoder.StringToOptionList(text));
+            Assert.Null(ContentDecoder.StringToOptionList(" "));
         }
     }
 }
