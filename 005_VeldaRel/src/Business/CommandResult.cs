@@ -1,4 +1,4 @@
-using VeldaRel.Common;
+using VeldaRel.Business.Enum;
 
 namespace VeldaRel.Business
 {

@@ -1,4 +1,5 @@
 using VeldaRel.Common;
+using VeldaRel.Business.Enum;
 
 namespace VeldaRel.Pages.Common
 {
