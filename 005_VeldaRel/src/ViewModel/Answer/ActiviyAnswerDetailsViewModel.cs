@@ -10,7 +10,6 @@ namespace VeldaRel.ViewModel.Answer
     /// </summary>
     public class ActiviyAnswerDetailsViewModel
     {
-        public const int SubjectiveAnswer = -1;
         public const int NoAnswer = -2;
 
         public int Answer { get; set; }
