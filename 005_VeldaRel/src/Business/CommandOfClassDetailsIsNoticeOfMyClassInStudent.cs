@@ -1,18 +1,18 @@
 using VeldaRel.Common;
 using VeldaRel.Business.Params;
-using VeldaRel.Util.Paged;
+using VeldaRel.ViewModel.Account;
 using VeldaRel.Business.Model;
 using System.Web;
 using Newtonsoft.Json;
 
-namespace VeldaRel.Business
+namespace VeldaRel.Business.Cmd
 {
 
     /// <summary>
     /// Loads the public notice list. The reply is read as ClassSubjectModel items, so each one gets
     /// a subject name.
     /// </summary>
-    public class CommandOfClassDetailsIsNoticeOfMyClassInStudent : Command
+    public class CommandOfClassDetailsIsNoticeOfMyClassInStudent : Command<ClientResult<System.Collections.Generic.IList<ClassSubjectModel>>>
     {
         public CommandOfClassDetailsIsNoticeOfMyClassInStudent()
         {
@@ -44,17 +44,17 @@ namespace VeldaRel.Business
                     }
                     this.Model = infoList;
                     // Not paged: any successful reply, even an empty list, reports Successed.
-                    this.LoadResult = Common.LoadResult.Successed;
+                    this.LoadResult = Enum.LoadResult.Successed;
                 }
                 else
                 {
-                    this.LoadResult = Common.LoadResult.Failed;
+                    this.LoadResult = Enum.LoadResult.Failed;
                     this.ErrorMessage = result.Message;
                 }
             }
             else
             {
-                this.LoadResult = Common.LoadResult.Failed;
+                this.LoadResult = Enum.LoadResult.Failed;
             }
         }
     }

@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using VeldaRel.Business;
 using VeldaRel.Business.Model;
 using VeldaRel.Common;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
+using VeldaRel.ViewModel.Account;
 
 namespace VeldaRel.Pages.Common
 {

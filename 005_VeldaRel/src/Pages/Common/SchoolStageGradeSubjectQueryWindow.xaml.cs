@@ -5,7 +5,9 @@ using System.Windows.Input;
 using VeldaRel.Business;
 using VeldaRel.Business.Model;
 using VeldaRel.Common;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
+using VeldaRel.ViewModel.Account;
 
 namespace VeldaRel.Pages.Common
 {

@@ -4,29 +4,35 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using VeldaRel.Bridger;
+using VeldaRel.Bridger.Activity;
 using VeldaRel.Business;
+using VeldaRel.Business.Enum;
 using VeldaRel.Business.Model;
 using VeldaRel.Common;
+using VeldaRel.Common.Config;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
+using VeldaRel.ViewModel.Account;
 
 namespace VeldaRel.Pages.Common
 {
     /// <summary>
     ///     StageGradeSubjectQuestionTypeQueryWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class StageGradeSubjectQuestionTypeQueryWindow : IInClassStudentSponsor
+    public partial class StageGradeSubjectQuestionTypeQueryWindow
     {
         /// <summary>
         ///     构造函数
         /// </summary>
         public StageGradeSubjectQuestionTypeQueryWindow()
         {
-            // The window registers as a sponsor at construction, so it receives class state
+            // A student's window subscribes at construction, so it receives class state
             // changes from before it is shown.
             InitializeComponent();
 
             //监听课堂暂态
-            App.InClassStudent().AddSponsor(this);
+            if (UserConfigInfos.Instance().UserType == UserType.Student)
+                DradarelInClassStudent.Instance().InClassStateChanged += InClassStateChanged;
         }
 
         #region 课堂状态更改
@@ -36,8 +42,9 @@ namespace VeldaRel.Pages.Common
         /// </summary>
         /// <param name="state"></param>
         /// <returns></returns>
-        public int InClassStateChanged(DradarelInClassState state)
+        public int InClassStateChanged(DradarelInClassStudent inclassStudent, string inclassGuid, DradarelInClassState state, int code, string errorDescription)
         {
+            DradarelInClassStudent.Instance().InClassStateChanged -= InClassStateChanged;
             // A class state change counts as a cancel: Show returns the query with Suc false and
             // no choices.
             _query.Suc = false;
@@ -80,11 +87,11 @@ namespace VeldaRel.Pages.Common
                 _query.SubjectId = subjectInfoModel.Id;
                 _query.SubjectName = subjectInfoModel.Name;
             }
-            var questionTypeModel = (QuestionTypeModel)QuestionTypeListBox.SelectedItem;
+            var questionTypeModel = (CourseOrQuestionTypeFilterModel)QuestionTypeListBox.SelectedItem;
             if (questionTypeModel != null)
             {
-                _query.Type = questionTypeModel.Type;
-                _query.QuestionTypeName = questionTypeModel.Name;
+                _query.Type = (QuestionType) questionTypeModel.TypeCode;
+                _query.QuestionTypeName = questionTypeModel.TypeName;
             }
 
             // Suc and the choices must be set before Close, because Close ends ShowDialog and Show
@@ -92,7 +99,8 @@ namespace VeldaRel.Pages.Common
             _query.Suc = true;
             Close();
             //释放课堂状态管理资源
-            App.InClassStudent().RemoveSponsor(this);
+            if (UserConfigInfos.Instance().UserType == UserType.Student)
+                DradarelInClassStudent.Instance().InClassStateChanged -= InClassStateChanged;
         }
 
         private void OnCancel(object sender, RoutedEventArgs e)
@@ -100,7 +108,8 @@ namespace VeldaRel.Pages.Common
             _query.Suc = false;
             Close();
             //释放课堂状态管理资源
-            App.InClassStudent().RemoveSponsor(this);
+            if (UserConfigInfos.Instance().UserType == UserType.Student)
+                DradarelInClassStudent.Instance().InClassStateChanged -= InClassStateChanged;
         }
 
         #endregion
@@ -184,20 +193,20 @@ namespace VeldaRel.Pages.Common
                         }
                         // The teacher gets seven question types, including the vote and
                         // investigation types. The student branch offers only the first four.
-                        var questionTypeModels = new List<QuestionTypeModel>
+                        var questionTypeModels = new List<CourseOrQuestionTypeFilterModel>
                         {
-                            new QuestionTypeModel {Type = QuestionType.None, Name = "全部"},
-                            new QuestionTypeModel {Type = QuestionType.SingleChoice, Name = "单项选择题"},
-                            new QuestionTypeModel {Type = QuestionType.MultipleChoice, Name = "多项选择题"},
-                            new QuestionTypeModel {Type = QuestionType.Subjective, Name = "主观题"},
-                            new QuestionTypeModel {Type = QuestionType.SingleVote, Name = "单选投票题"},
-                            new QuestionTypeModel {Type = QuestionType.MultipleVote, Name = "多选投票题"},
-                            new QuestionTypeModel {Type = QuestionType.Investigation,Name = "调查题"}, 
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.None, TypeName = "全部"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.SingleChoice, TypeName = "单项选择题"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.MultipleChoice, TypeName = "多项选择题"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.Subjective, TypeName = "主观题"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.SingleVote, TypeName = "单选投票题"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.MultipleVote, TypeName = "多选投票题"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.Survey, TypeName = "调查题"}, 
                         };
                         window.QuestionTypeListBox.ItemsSource = questionTypeModels;
                         foreach (var questionType in questionTypeModels)
                         {
-                            if (questionType.Type == type)
+                            if ((QuestionType) questionType.TypeCode == type)
                                 window.QuestionTypeListBox.SelectedItem = questionType;
                         }
                     }
@@ -255,17 +264,17 @@ namespace VeldaRel.Pages.Common
                                     window.SubjectListBox.SelectedItem = subjectInfoModel;
                             }
                         }
-                        var questionTypeModels = new List<QuestionTypeModel>
+                        var questionTypeModels = new List<CourseOrQuestionTypeFilterModel>
                         {
-                            new QuestionTypeModel {Type = QuestionType.None, Name = "全部"},
-                            new QuestionTypeModel {Type = QuestionType.SingleChoice, Name = "单项选择题"},
-                            new QuestionTypeModel {Type = QuestionType.MultipleChoice, Name = "多项选择题"},
-                            new QuestionTypeModel {Type = QuestionType.Subjective, Name = "主观题"}
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.None, TypeName = "全部"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.SingleChoice, TypeName = "单项选择题"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.MultipleChoice, TypeName = "多项选择题"},
+                            new CourseOrQuestionTypeFilterModel {TypeCode = (int) QuestionType.Subjective, TypeName = "主观题"}
                         };
                         window.QuestionTypeListBox.ItemsSource = questionTypeModels;
                         foreach (var questionType in questionTypeModels)
                         {
-                            if (questionType.Type == type)
+                            if ((QuestionType) questionType.TypeCode == type)
                                 window.QuestionTypeListBox.SelectedItem = questionType;
                         }
                     }

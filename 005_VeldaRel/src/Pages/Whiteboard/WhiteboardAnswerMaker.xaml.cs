@@ -1,8 +1,12 @@
 using VeldaRel.Business.ViewModel;
 using VeldaRel.Common;
 using VeldaRel.Bridger;
+using VeldaRel.Bridger.Whiteboard;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
-using VeldaRel.Waiting;
+using VeldaRel.Component.Waiting;
+using VeldaRel.Views.Common.Record;
+using VeldaRel.Views.Common.Whiteboard;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,7 +17,7 @@ namespace VeldaRel.Pages.Whiteboard
     /// <summary>
     /// WhiteboardAnswerMaker.xaml 的交互逻辑
     /// </summary>
-    public partial class WhiteboardAnswerMaker : UserControl, IInClassStudentSponsor
+    public partial class WhiteboardAnswerMaker : UserControl
     {
         /// <summary>
         /// Raised with true and the saved directory on success. Raised with false and null when
@@ -46,28 +50,15 @@ namespace VeldaRel.Pages.Whiteboard
             return 0;
         }
 
-        public event CropRequestEventHandle CropRequest
-        {
-            add { whiteboardControl.CropRequest += value; }
-            remove { whiteboardControl.CropRequest -= value; }
-        }
-
-
-        public event PhotoRequestEventHandle PhotoRequest
+        public event Action PhotoRequest
         {
             add { whiteboardControl.PhotoRequest += value; }
             remove { whiteboardControl.PhotoRequest -= value; }
         }
-        public event TextInsertRequestEventHandle TextInsertRequest
+        public event Action<DradarelTextShape, bool, ShapePosition, bool> TextInsertRequest
         {
             add { whiteboardControl.TextInsertRequest += value; }
             remove { whiteboardControl.TextInsertRequest -= value; }
-        }
-
-        public event NotifyShapeSelectVisibleEventHandle NotifyShapeSelectVisible
-        {
-            add { whiteboardControl.NotifyShapeSelectVisible += value; }
-            remove { whiteboardControl.NotifyShapeSelectVisible -= value; }
         }
 
         /// <summary>
@@ -132,7 +123,7 @@ namespace VeldaRel.Pages.Whiteboard
             // The package is created only when saving, so cancelling leaves nothing behind.
             if (_dir == null)
             {
-                _dir = App.WhiteboardDirectoryManager().CreateItem(_dirGuid);
+                _dir = DradarelWhiteboardDirManager.Instance().CreateItem(_dirGuid);
             }            
             int result = whiteboardControl.Whiteboard.Save(_dir);
             // Save reports success as 0, and any other code counts as failure.

@@ -1,6 +1,5 @@
 using System.Windows;
-using VeldaRel.Control;
-using VeldaRel.Properties;
+using VeldaRel.Component.Control;
 
 namespace VeldaRel.SubjectFilter.XAML
 {
