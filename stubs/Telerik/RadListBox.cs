@@ -50,7 +50,7 @@ namespace Telerik.Windows.Controls
             if (_dragDropBehavior == null || _pressedItem == null || e.LeftButton != MouseButtonState.Pressed)
                 return;
             var moved = e.GetPosition(this) - _pressPoint;
-            if (_dragDropBehavior.TouchDragTrigger == TouchDragTrigger.TapAndMove
+            if (_dragDropBehavior.TouchDragTrigger != TouchDragTrigger.TapDown
                 && Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance
                 && Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
                 return;

@@ -8,6 +8,8 @@ namespace Telerik.Windows.DragDrop
     {
         /// <summary>After the pointer has moved past the system drag distance.</summary>
         TapAndMove,
+        /// <summary>After the press is held and then moved past the system drag distance.</summary>
+        TapAndHold,
         /// <summary>At the first move after the press.</summary>
         TapDown
     }

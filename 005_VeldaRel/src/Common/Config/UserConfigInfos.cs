@@ -185,6 +185,7 @@ namespace VeldaRel.Common.Config
                 IsAgencyLogin = Convert.ToBoolean(_iniFile.IniReadValue("manual", "IsAgencyLogin", "false"));
                 IsAgreeProtocol = Convert.ToBoolean(_iniFile.IniReadValue("manual", "IsAgreeProtocol", "false"));
                 IsNotifyProtocol = Convert.ToBoolean(_iniFile.IniReadValue("manual", "IsNotifyProtocol", "true"));
+                AskActive = Convert.ToBoolean(_iniFile.IniReadValue("manual", "AskActive", "true"));
                 ReadAccountInfo();
             }
             catch (Exception ex)
@@ -318,6 +319,7 @@ namespace VeldaRel.Common.Config
                     Convert.ToString(Volume, CultureInfo.InvariantCulture));
                 _iniFile.IniWriteValue("manual", "Logged", Convert.ToString(Logged));
                 _iniFile.IniWriteValue("manual", "IsAgencyLogin", Convert.ToString(IsAgencyLogin));
+                _iniFile.IniWriteValue("manual", "AskActive", Convert.ToString(AskActive));
             }
             catch (Exception ex)
             {
@@ -358,6 +360,11 @@ namespace VeldaRel.Common.Config
         /// 账户是否激活
         /// </summary>
         public bool AccountActived { get; set; }
+
+        /// <summary>
+        /// 是否提示激活账号
+        /// </summary>
+        public bool AskActive { get; set; }
 
         public AuthenState Authen { get; set; }
 

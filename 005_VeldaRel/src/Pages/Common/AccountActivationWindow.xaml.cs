@@ -2,10 +2,11 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using VeldaRel.Business;
+using VeldaRel.Business.Cmd;
+using VeldaRel.Business.Enum;
 using VeldaRel.Business.Params;
-using VeldaRel.Common;
-using VeldaRel.Model.Common;
+using VeldaRel.Common.Config;
+using VeldaRel.Common.Other;
 
 namespace VeldaRel.Pages.Common
 {
@@ -84,8 +85,8 @@ namespace VeldaRel.Pages.Common
         private void OnDontAskAgain(object sender, RoutedEventArgs e)
         {
             // The setting is saved before closing, so the choice persists.
-            App.UserConfigInfos().AskActive = false;
-            App.UserConfigInfos().SaveConfigInfo();
+            UserConfigInfos.Instance().AskActive = false;
+            UserConfigInfos.Instance().SaveConfigInfo();
             Close();
         }
 
@@ -98,9 +99,9 @@ namespace VeldaRel.Pages.Common
         {
             var email = EmailTexbox.Text.Trim();
             // Validates the trimmed address before anything is sent.
-            if (email.IsValidEmail() == false)
+            if (FunConst.IsValidEmail(email) == false)
             {
-                App.ToastMessage("邮箱格式不正确", this);
+                Toaster.Toast(this, "邮箱格式不正确");
                 return;
             }
             PostNewActiveAccountCommand(email, _account);
@@ -132,7 +133,7 @@ namespace VeldaRel.Pages.Common
                               UriParam = account
                           };
             cmd.NotifyResult += CheckAccountActivation_NotifyResult;
-            App.CommandManager().Add(cmd);
+            BusinessCommandManager.Start(cmd);
         }
 
         /// <summary>
@@ -142,7 +143,7 @@ namespace VeldaRel.Pages.Common
         private void CheckAccountActivation_NotifyResult(Command cmd)
         {
             var email = EmailTexbox.Text.Trim();
-            if (cmd.LoadResult != Command.CmdResult.Successful)
+            if (cmd.LoadResult != LoadResult.Successed)
             {
                 if (cmd.Disconnected)
                 {
@@ -161,7 +162,7 @@ namespace VeldaRel.Pages.Common
                     UpdateLayout(false);
                     // Only the in-memory flag is set here, and the result step is shown without
                     // posting an activation request.
-                    App.UserConfigInfos().AccountActived = true;
+                    UserConfigInfos.Instance().AccountActived = true;
                     ShowLayout(3);
                 }
                 else
@@ -179,14 +180,14 @@ namespace VeldaRel.Pages.Common
                               UriParam = new ActivationEmailParam {Email = email, Account = account}
                           };
             cmd.NotifyResult += ActiveAccount_NotifyResult;
-            App.CommandManager().Add(cmd);
+            BusinessCommandManager.Start(cmd);
         }
 
         private void ActiveAccount_NotifyResult(Command cmd)
         {
             // Re-enables the window first, so it is usable whichever branch follows.
             UpdateLayout(false);
-            if (cmd.LoadResult != Command.CmdResult.Successful)
+            if (cmd.LoadResult != LoadResult.Successed)
             {
                 if (cmd.Disconnected)
                 {
@@ -195,9 +196,9 @@ namespace VeldaRel.Pages.Common
                 else
                 {
                     ActiveButton.Content = "重新验证";
-                    // Falls back to a fixed message when the server returns no error text.
-                    var message = !string.IsNullOrEmpty(cmd.ErrorMessage) ? cmd.ErrorMessage : "验证账号失败。";
-                    App.ToastMessage(message, this);
+                    // Falls back to the command's default message when the server returns no error text.
+                    var message = cmd.GetErrorMessage();
+                    Toaster.Toast(this, message);
                 }
             }
             else

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using VeldaRel.Business;
-using VeldaRel.Common;
+using VeldaRel.Business.Enum;
 using VeldaRel.Log;
 
 namespace VeldaRel.Pages.Common

@@ -1,16 +1,21 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using VeldaRel.Bridger;
+using VeldaRel.Bridger.Download;
 using VeldaRel.Business;
+using VeldaRel.Business.Cmd;
+using VeldaRel.Business.Enum;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.Params;
-using VeldaRel.Common;
+using VeldaRel.Common.Config;
+using VeldaRel.Common.Const;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
+using VeldaRel.ViewModel.Account;
 
 namespace VeldaRel.Pages.Common
 {
-    public partial class DowloadPlanDesignWindow : IDownloadTaskSponsor
+    public partial class DowloadPlanDesignWindow
     {
         /// <summary>
         /// Loaded can be raised more than once, so this flag keeps the info request to a single
@@ -80,11 +85,11 @@ namespace VeldaRel.Pages.Common
             {
                 if (string.IsNullOrWhiteSpace(errorDescription))
                 {
-                    _message = _fileName + "下载成功，请到" + SiteConst.ResourceDownloaderPath + "查看。"; 
+                    _message = _fileName + "下载成功，请到" + SitePathConst.ResourceDownloaderPath + "查看。"; 
                 }
                 else
                 {
-                    _message = errorDescription + "\r\n请到" + SiteConst.ResourceDownloaderPath + "查看。";
+                    _message = errorDescription + "\r\n请到" + SitePathConst.ResourceDownloaderPath + "查看。";
                 }
                 this.PostNewAddLearnPlanDownloadRecordCommand(this._id, this._type);
             }
@@ -124,7 +129,7 @@ namespace VeldaRel.Pages.Common
         {
             // After a successful record the button reads 完成, so closing through it keeps the count
             // instead of resetting it to -1.
-            if (CancelButton.Content == "取消")
+            if ((string)CancelButton.Content == "取消")
             {
                 this._downloadCount = -1;
             }
@@ -140,12 +145,12 @@ namespace VeldaRel.Pages.Common
                 UriParam = new PlanDesignDownloadInfoParams {LearnPlanId = id, Type = type}
             };
             cmd.NotifyResult += this.GetPlanDesignDownloadInfo_NotifyResult;
-            App.CommandManager().Add(cmd);
+            BusinessCommandManager.Start(cmd);
         }
 
-        private void GetPlanDesignDownloadInfo_NotifyResult(Business.Command cmd)
+        private void GetPlanDesignDownloadInfo_NotifyResult(Command cmd)
         {
-            if (cmd.LoadResult == Business.Command.Result.Failed)
+            if (cmd.LoadResult == LoadResult.Failed)
             {
                 // A disconnected command closes the dialog without a toast or a failed layout.
                 if (cmd.Disconnected)
@@ -153,7 +158,7 @@ namespace VeldaRel.Pages.Common
                     this.Close();
                     return;
                 }
-                this.UpdateLayout(0, LoadState.Failed);
+                this.UpdateLayout(0, LoadState.Repeat);
                 this.ToastMessage(cmd.GetErrorMessage());
             }
             else
@@ -168,11 +173,10 @@ namespace VeldaRel.Pages.Common
                     // to keep the file inside the download folder.
                     if (!IsInsideDownloadFolder(_fileName))
                     {
-                        this.UpdateLayout(0, LoadState.Failed);
+                        this.UpdateLayout(0, LoadState.Repeat);
                         this.ToastMessage("资源文件名无效。");
                         return;
                     }
-                    var task = App.DownloadTaskManager().CreateGeneralFileTask(SiteConst.ResourceDownloaderPath, _fileName);//创建下载任务 指定下载文件夹和文件名
                     PlanDesignDownloadInfoParams param = (PlanDesignDownloadInfoParams)cmd.UriParam;//获取参数 type  id
                     string fileUrl;
                     // Type 1 selects the learn plan file root. Any other value uses the teaching
@@ -186,21 +190,20 @@ namespace VeldaRel.Pages.Common
                         fileUrl = PublicBusiness.RootUrlListModel.TeachDesignFileUrl + model.FileName; //教案
                     }
 
-                    task.SetDownloadFile(model.Guid, model.Version, fileUrl);//设置下载文件 传参：guid version fileurl
-                    var req = new DownloadRequest
-                    {
-                        Sponsor = this,
-                        Task = task
-                    };
-                    App.DownloadTaskManager().StartTask(req);
-                    UpdateLayout(0, LoadState.Success);
+                    //创建下载任务 指定下载文件夹和文件名 设置下载文件 传参：guid version fileurl
+                    var task = new FcPlanDesignDownloadTask(model.Guid, model.Version, _fileName, fileUrl, DradarelDownloader.Instance());
+                    task.DownloadOverwrite += DownloadOverwrite;
+                    task.DownloadProgress += DownloadProgress;
+                    task.DownloadCompleted += DownloadCompleted;
+                    task.Start();
+                    UpdateLayout(0, LoadState.Complete);
                 }
                 catch (Exception ex)
                 {
                     // Any exception in this block is logged and reported with the same message.
                     LogHelper.WriteException(ex);
                     string message = "源文件取后缀名失败。";
-                    this.UpdateLayout(0, LoadState.Failed);
+                    this.UpdateLayout(0, LoadState.Repeat);
                     this.ToastMessage(message);
                 }
             }
@@ -212,15 +215,15 @@ namespace VeldaRel.Pages.Common
             this.UpdateLayout(1, LoadState.Loading);
             CommandOfAddLearnPlanDownloadRecord cmd = new CommandOfAddLearnPlanDownloadRecord
             {
-                DeliveryParam = new AddPlanDesignRecordParams { LearnPlanId = id, LearnOrTeachType = type, AccountId = App.UserConfigInfos().Id}
+                DeliveryParam = new AddPlanDesignRecordParams { LearnPlanId = id, LearnOrTeachType = type, AccountId = UserConfigInfos.Instance().Id}
             };
             cmd.NotifyResult += this.AddLearnPlanDownloadRecord_NotifyResult;
-            App.CommandManager().Add(cmd);
+            BusinessCommandManager.Start(cmd);
         }
 
-        private void AddLearnPlanDownloadRecord_NotifyResult(Business.Command cmd)
+        private void AddLearnPlanDownloadRecord_NotifyResult(Command cmd)
         {
-            if (cmd.LoadResult == Business.Command.Result.Failed)
+            if (cmd.LoadResult == LoadResult.Failed)
             {
                 if (cmd.Disconnected)
                 {
@@ -228,13 +231,13 @@ namespace VeldaRel.Pages.Common
                     return;
                 }
                this._downloadCount = -1;
-                this.UpdateLayout(1, LoadState.Failed);
+                this.UpdateLayout(1, LoadState.Repeat);
                 this.ToastMessage(cmd.GetErrorMessage());
                 this.Close();
             }
             else
             {
-                this.UpdateLayout(1, LoadState.Success);
+                this.UpdateLayout(1, LoadState.Complete);
                 // The record command's model is the download count that Show returns.
                 this._downloadCount = (int)cmd.Model;
                 this.CancelButton.Content = "完成";
@@ -258,7 +261,7 @@ namespace VeldaRel.Pages.Common
         private static bool IsInsideDownloadFolder(string fileName)
         {
             if (string.IsNullOrEmpty(fileName)) return true;
-            string baseDir = SiteConst.ResourceDownloaderPath;
+            string baseDir = SitePathConst.ResourceDownloaderPath;
             string basePath = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir);
             // The trailing separator stops a sibling folder that shares the prefix, like "Res2"
             // next to "Res", from matching.
@@ -293,10 +296,10 @@ namespace VeldaRel.Pages.Common
                             this.ProgressGird.Visibility = System.Windows.Visibility.Collapsed;
                             this.CancelButton.Visibility = System.Windows.Visibility.Visible;
                             break;
-                        case LoadState.Failed:
+                        case LoadState.Repeat:
                             SetCourseInfoWaitingVisible(true, false);
                             break;
-                        case LoadState.Success:
+                        case LoadState.Complete:
                             SetCourseInfoWaitingVisible(false);
                             this.ProgressTextBlock.Text = "正在下载资源到本地...";
                             this.CourseInfoLoadWaiting.Visibility = System.Windows.Visibility.Collapsed;
@@ -314,10 +317,10 @@ namespace VeldaRel.Pages.Common
                             this.ProgressGird.Visibility = System.Windows.Visibility.Collapsed;
                             this.CancelButton.Visibility = System.Windows.Visibility.Visible;
                             break;
-                        case LoadState.Failed:
+                        case LoadState.Repeat:
                             SetCourseInfoWaitingVisible(true, false);
                             break;
-                        case LoadState.Success:
+                        case LoadState.Complete:
                             SetCourseInfoWaitingVisible(false);
                             this.ProgressTextBlock.Text = "正在添加下载记录...";
                             this.CourseInfoLoadWaiting.Visibility = System.Windows.Visibility.Collapsed;
@@ -337,7 +340,7 @@ namespace VeldaRel.Pages.Common
         {
             if (loading.HasValue)
             {
-                CourseInfoLoadWaiting.SetLayoutState(loading.Value);
+                CourseInfoLoadWaiting.State = loading.Value ? LoadState.Loading : LoadState.Repeat;
             }
 
             CourseInfoLoadWaiting.Visibility = visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
@@ -357,7 +360,7 @@ namespace VeldaRel.Pages.Common
                     return;
                 }
                 // explorer's /select switch opens the folder with the downloaded file highlighted.
-                var fileDir = string.Format("/select,\"{0}\"", SiteConst.ResourceDownloaderPath + _fileName);
+                var fileDir = string.Format("/select,\"{0}\"", SitePathConst.ResourceDownloaderPath + _fileName);
                 Process.Start("explorer.exe ", fileDir);
             }
             catch (Exception ex)

@@ -4,16 +4,21 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using VeldaRel.Business;
+using VeldaRel.Bridger.Common;
+using VeldaRel.Business.Cmd;
+using VeldaRel.Business.Enum;
 using VeldaRel.Business.ViewModel;
 using System.Collections.Generic;
 using VeldaRel.Business.Model;
 using  VeldaRel.Business.Params;
-using VeldaRel.Common;
+using VeldaRel.Common.Config;
+using VeldaRel.Common.Const;
+using VeldaRel.Common.Other;
 using System;
-using VeldaRel.IncrementalViewer;
-using VeldaRel.Util.Paged;
+using VeldaRel.Component.IncrementalViewer;
 using Telerik.Windows.Controls;
+using VeldaRel.Views.Common.Evaluation;
+using VeldaRel.Views.Common.Notice;
 
 namespace VeldaRel.Pages.Common
 {
@@ -51,7 +56,7 @@ namespace VeldaRel.Pages.Common
             this.TabGrid.Visibility = info.IsStudent ? Visibility.Collapsed : Visibility.Visible;
             // Students have no tabs to switch, so their list stays fixed to student ratings.
             this._sortType = info.IsStudent ? CommentSourceType.Student : CommentSourceType.All;
-            this._clientType = info.IsStudent ? (int)ClientType.Student : (int)ClientType.Teacher;
+            this._clientType = info.IsStudent ? (int)DradarelClientType.Student : (int)DradarelClientType.Teacher;
             this.OkButton.Visibility = info.IsComment ? Visibility.Collapsed : Visibility.Visible;
             this.ScoreRating.IsEnabled = !info.IsComment;
             this.CommentBorder.Visibility = info.Mode == CommentMode.Forbid ? Visibility.Collapsed : Visibility.Visible;
@@ -131,11 +136,11 @@ namespace VeldaRel.Pages.Common
                 DeliveryParam = new AddRatingCommentParams()
                 {
                     Content = content,
-                    AccountId = App.UserConfigInfos().Id,
+                    AccountId = UserConfigInfos.Instance().Id,
                     CourseId = courseId,
                     Score = score,
                     SourceCode = classId,
-                    TypeCode = this._configInfo.IsStudent ? (int)ClientType.Student : (int)ClientType.Teacher
+                    TypeCode = this._configInfo.IsStudent ? (int)DradarelClientType.Student : (int)DradarelClientType.Teacher
                 }
             };
             cmd.NotifyResult += AddRating_NotifyResult;
@@ -265,7 +270,7 @@ namespace VeldaRel.Pages.Common
                                                        PageSize = pageSize,
                                                        TypeCode = (int)sortType,
                                                        ClintType = clientType,
-                                                       AccountId = App.UserConfigInfos().Id
+                                                       AccountId = UserConfigInfos.Instance().Id
                                                    }
                            };
             cmd.NotifyResult += LoadRatingCommentList_NotifyResult;
@@ -286,7 +291,7 @@ namespace VeldaRel.Pages.Common
                 // paging keeps the rows already shown and only shows a toast.
                 if (cmd.HandleType == HandleType.FirstLoad)
                 {
-                    this.ShowLoadStateLayout(LoadState.Failed);
+                    this.ShowLoadStateLayout(LoadState.Repeat);
                 }
                 ToastMessage(cmd.GetErrorMessage());
             }
@@ -299,7 +304,7 @@ namespace VeldaRel.Pages.Common
                 {
                     case HandleType.FirstLoad:
                         {
-                            this.ShowLoadStateLayout(LoadState.Success);
+                            this.ShowLoadStateLayout(LoadState.Complete);
                             this._listModel.Reset();
                             // An empty first page still ends in the Success layout, with an empty
                             // list and a toast.
@@ -338,10 +343,10 @@ namespace VeldaRel.Pages.Common
             {
                 DeliveryParam = new CourseCommentInfoParams()
                 {
-                    AccountId = App.UserConfigInfos().Id,
+                    AccountId = UserConfigInfos.Instance().Id,
                     CourseId = courseId,
                     ClassId = classId,
-                    TypeCode = _configInfo.IsStudent ? (int)ClientType.Student : (int)ClientType.Teacher
+                    TypeCode = _configInfo.IsStudent ? (int)DradarelClientType.Student : (int)DradarelClientType.Teacher
                 }
             };
             cmd.NotifyResult += GetCourseCommentInfo_NotifyResult;
@@ -353,7 +358,7 @@ namespace VeldaRel.Pages.Common
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 ToastMessage(cmd.GetErrorMessage());
-                this.ShowLoadStateLayout(LoadState.Failed);
+                this.ShowLoadStateLayout(LoadState.Repeat);
             }
             else
             {
@@ -384,7 +389,7 @@ namespace VeldaRel.Pages.Common
         {
             if (loading != null)
             {
-                this.RatingListLoadWaiting.SetLayoutState(loading.Value);
+                this.RatingListLoadWaiting.State = loading.Value ? LoadState.Loading : LoadState.Repeat;
             }
 
             if (visible)
@@ -409,12 +414,12 @@ namespace VeldaRel.Pages.Common
                     this.ShowNoticeListGrid(false);
                     this.ShowLoadWaiting(true, true);
                     break;
-                case LoadState.Failed:
+                case LoadState.Repeat:
                     this.ShowNoticeListGrid(false);
                     // Failure keeps the waiting layer visible, but in its non-loading state.
                     this.ShowLoadWaiting(true, false);
                     break;
-                case LoadState.Success:
+                case LoadState.Complete:
                     this.ShowNoticeListGrid(true);
                     this.ShowLoadWaiting(false);
                     break;
@@ -430,11 +435,11 @@ namespace VeldaRel.Pages.Common
 
         #region 评价改变
 
-        public event RatingChangedEventHandle RatingChanged;
+        public event EvaluateChangedEventHandle RatingChanged;
 
         protected virtual void OnRatingChanged(double rating)
         {
-            RatingChangedEventHandle handle = RatingChanged;
+            EvaluateChangedEventHandle handle = RatingChanged;
             if (handle != null) handle(rating);
         }
         #endregion

@@ -5,7 +5,7 @@ namespace VeldaRel.Pages.Common
     using System.Windows.Media.Imaging;
 
     using Business.ViewModel;
-    using PictureLooker;
+    using Component.PictureLooker;
     using VeldaRel.Pages.Student.WrongQuestion;
 	using Log;
 	using Business;

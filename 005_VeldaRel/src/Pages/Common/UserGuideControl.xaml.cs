@@ -5,12 +5,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using VeldaRel.Business;
+using VeldaRel.Business.Cmd;
+using VeldaRel.Business.Enum;
 using VeldaRel.Business.Model;
 using VeldaRel.Business.ViewModel;
-using VeldaRel.Common;
-using VeldaRel.ImageLoad;
+using VeldaRel.Common.Const;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
-using VeldaRel.Pages.Teacher;
+using VeldaRel.Utils.ImageLoad;
+using VeldaRel.ViewModel.Account;
+using VeldaRel.Views.Common.Notice;
 
 namespace VeldaRel.Pages.Common
 {
@@ -40,7 +44,7 @@ namespace VeldaRel.Pages.Common
             Visibility = Visibility.Visible;
             if (_guideViewModel.Loaded)
             {
-                SetGetGuideListState(LoadState.Success);
+                SetGetGuideListState(LoadState.Complete);
             }
             else
             {
@@ -77,7 +81,7 @@ namespace VeldaRel.Pages.Common
 
         private void ShowLoadingWaiting(bool visible, bool? loading = null)
         {
-            if (loading != null) LoadingWaiting.SetLayoutState(loading.Value);
+            if (loading != null) LoadingWaiting.State = loading.Value ? LoadState.Loading : LoadState.Repeat;
             LoadingWaiting.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
@@ -89,11 +93,11 @@ namespace VeldaRel.Pages.Common
                     ShowGuideList(false);
                     ShowLoadingWaiting(true, true);
                     break;
-                case LoadState.Failed:
+                case LoadState.Repeat:
                     ShowGuideList(false);
                     ShowLoadingWaiting(true, false);
                     break;
-                case LoadState.Success:
+                case LoadState.Complete:
                     ShowGuideList(true);
                     ShowLoadingWaiting(false);
                     break;
@@ -130,7 +134,7 @@ namespace VeldaRel.Pages.Common
         {
             if (cmd.LoadResult == LoadResult.Failed)
             {
-                SetGetGuideListState(LoadState.Failed);
+                SetGetGuideListState(LoadState.Repeat);
                 ToastMessage(cmd.GetErrorMessage());
                 return;
             }
@@ -145,14 +149,14 @@ namespace VeldaRel.Pages.Common
         {
             if (cmd.LoadResult == LoadResult.Failed)
             {
-                SetGetGuideListState(LoadState.Failed);
+                SetGetGuideListState(LoadState.Repeat);
                 ToastMessage(cmd.GetErrorMessage());
                 return;
             }
 
             // Switched to Success before the items are built, so an empty result shows an empty
             // list plus a toast.
-            SetGetGuideListState(LoadState.Success);
+            SetGetGuideListState(LoadState.Complete);
 
             List<UserGuideInfo> userGuideInfos = (List<UserGuideInfo>) cmd.Model;
             // Clears earlier items so that a retry does not duplicate them.

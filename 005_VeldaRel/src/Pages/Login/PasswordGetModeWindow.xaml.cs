@@ -2,10 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using VeldaRel.Business;
+using VeldaRel.Business.Cmd;
+using VeldaRel.Business.Enum;
 using VeldaRel.Business.Model;
-using VeldaRel.Common;
+using VeldaRel.Common.Other;
 using VeldaRel.Log;
+using VeldaRel.Views.Login;
 
 namespace VeldaRel.Pages.Login
 {

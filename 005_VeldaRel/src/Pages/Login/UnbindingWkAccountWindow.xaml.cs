@@ -2,6 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using VeldaRel.Business.Enum;
+using VeldaRel.Common.Config;
+using VeldaRel.Common.Other;
 
 namespace VeldaRel.Pages.Login
 {
@@ -85,7 +88,7 @@ namespace VeldaRel.Pages.Login
             }
             catch (Exception ex)
             {
-                Common.Toaster.Toast("出现异常：" + ex.Message);
+                Toaster.Toast("出现异常：" + ex.Message);
                 Log.LogHelper.WriteException(ex);
             }
 
@@ -115,13 +118,13 @@ namespace VeldaRel.Pages.Login
             IsEnabled = false;
 
             // 请求解绑定
-            var cmd = new Business.CommandOfThirdUnBinding
+            var cmd = new Business.Cmd.CommandOfThirdUnBinding
             {
                 UriParam = new Business.Params.ThirdUnBindingParams
                 {
                     Thirdcode = _info.AgencyCode,
                     ThirdAccount = _info.AgencyAccount,
-                    WkAccountId = App.UserConfigInfos().Id
+                    WkAccountId = UserConfigInfos.Instance().Id
                 }
             };
 
@@ -129,33 +132,33 @@ namespace VeldaRel.Pages.Login
             cmd.NotifyResult += ThirdUnBinding_NotifyResult;
 
             // 启动命令
-            Business.BusinessCommandManager.Start(cmd);
+            Business.Cmd.BusinessCommandManager.Start(cmd);
         }
 
         /// <summary>
         /// 解绑定请求返回处理
         /// </summary>
         /// <param name="cmd">请求命令</param>
-        private void ThirdUnBinding_NotifyResult(Business.Command cmd)
+        private void ThirdUnBinding_NotifyResult(Business.Cmd.Command cmd)
         {
             // 加载中UI处理
             LoadingWaiting.Visibility = Visibility.Hidden;
             IsEnabled = true;
 
             // 处理请求失败
-            if (cmd.LoadResult == Common.LoadResult.Failed)
+            if (cmd.LoadResult == LoadResult.Failed)
             {
                 // On failure the dialog stays open so the user can retry or cancel.
-                Common.Toaster.Toast(this, cmd.GetErrorMessage());
+                Toaster.Toast(this, cmd.GetErrorMessage());
                 return;
             }
 
             // 处理请求成功
-            if (!App.UserConfigInfos().IsAgencyLogin)
+            if (!UserConfigInfos.Instance().IsAgencyLogin)
             {
                 // The success toast is shown only when IsAgencyLogin is false. Otherwise the
                 // window just closes.
-                Common.Toaster.Toast("解除绑定成功。");
+                Toaster.Toast("解除绑定成功。");
             }
 
             // This must be set before Close, since Show reads _suc once ShowDialog returns.

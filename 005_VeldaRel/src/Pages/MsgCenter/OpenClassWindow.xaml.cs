@@ -4,11 +4,15 @@ namespace VeldaRel.Pages.MsgCenter
     using System.Windows;
     using System.Windows.Input;
 
-    using Business;
+    using Business.Cmd;
+    using Business.Enum;
     using Business.Model;
-    using VeldaRel.Common;
+    using VeldaRel.Common.Config;
+    using VeldaRel.Common.Helper;
+    using VeldaRel.Common.Other;
     using Log;
-    using Bridger;
+    using Bridger.Common;
+    using ViewModel.Account;
 
     public partial class OpenClassWindow
     {
@@ -53,14 +57,14 @@ namespace VeldaRel.Pages.MsgCenter
         //调起权限班级
         private void OnOpenClass(object sender, RoutedEventArgs e)
         {
-            if (App.UserConfigInfos().IsAgencyLogin && !App.UserConfigInfos().IsSetPasswordByAgency)
+            if (UserConfigInfos.Instance().IsAgencyLogin && !UserConfigInfos.Instance().IsSetPasswordByAgency)
             {
-                if (!Pages.Common.SetWkAccountPasswordWindow.Show())
+                if (!Views.Common.More.SetWkAccountPasswordWindow.Show())
                 {
                     return;
                 }
             }
-            PostNewGetIsAuthenCommand(App.UserConfigInfos().AuthenAccount);
+            PostNewGetIsAuthenCommand(UserConfigInfos.Instance().AuthenAccount);
             
         }
 
@@ -91,13 +95,13 @@ namespace VeldaRel.Pages.MsgCenter
                 return;
             }
             var localModel = (AccountAuthenModel) cmd.Model;
-            App.UserConfigInfos().Authen = (AuthenState) localModel.IsAuthen;
+            UserConfigInfos.Instance().Authen = (AuthenState) localModel.IsAuthen;
             if (localModel.IsAuthen == 2)
             {
                 GoToOpenClass();
                 return;
             }
-            var result = Pages.Common.AuthenWindow.Show(this, (AuthenState) localModel.IsAuthen, localModel.Reason);
+            var result = Views.Common.Account.AuthenWindow.Show(this, (AuthenState) localModel.IsAuthen, localModel.Reason);
             if (result)
             {
                 GoToAuthenAccount();
@@ -109,9 +113,9 @@ namespace VeldaRel.Pages.MsgCenter
         /// </summary>
         private void GoToAuthenAccount()
         {
-            var account = App.UserConfigInfos().AuthenAccount;
-            var pwd = App.UserConfigInfos().Password;
-            pwd = DesEncrypt.Encrypt(pwd);
+            var account = UserConfigInfos.Instance().AuthenAccount;
+            var pwd = UserConfigInfos.Instance().Password;
+            pwd = EncryptHelper.Encrypt(pwd);
             var url = $"{PublicBusiness.RootUrlListModel.AccountAuthenUrl}?SignIn_Type=3&Account={account}&ptype={DradarelStringConverter.GetUrlUtf8String(pwd)}";
             if (Browser.OpenLink(url)) return;
             MessageBox.Show(this, $"打开网址失败:{url}");
@@ -119,9 +123,9 @@ namespace VeldaRel.Pages.MsgCenter
 
         private void GoToOpenClass()
         {
-            var account = App.UserConfigInfos().AuthenAccount;
-            var pwd = App.UserConfigInfos().Password;
-            pwd = DesEncrypt.Encrypt(pwd);
+            var account = UserConfigInfos.Instance().AuthenAccount;
+            var pwd = UserConfigInfos.Instance().Password;
+            pwd = EncryptHelper.Encrypt(pwd);
             var url = $"{PublicBusiness.RootUrlListModel.OpenClassUrl}?account={account}&ptype={DradarelStringConverter.GetUrlUtf8String(pwd)}";
             if (Browser.OpenLink(url)) return;
             MessageBox.Show(this, $"打开网址失败:{url}");

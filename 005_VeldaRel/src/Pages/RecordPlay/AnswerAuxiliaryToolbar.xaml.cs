@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using VeldaRel.Bridger;
+using VeldaRel.Bridger.Whiteboard;
 
 namespace VeldaRel.Pages.RecordPlay
 {

@@ -1,6 +1,9 @@
 using System.Windows;
-using VeldaRel.Common;
-using VeldaRel.Control;
+using VeldaRel.Common.Const;
+using VeldaRel.Common.Other;
+using VeldaRel.Component.Control;
+using VeldaRel.Views.Common;
+using VeldaRel.Views.Common.Record;
 
 namespace VeldaRel.Pages.RecordPlay
 {

@@ -3,7 +3,10 @@ namespace VeldaRel.Pages.RecordPlay
     using System.Windows;
     using System.Windows.Controls;
 
-    using VeldaRel.Control;
+    using VeldaRel.Business.Enum;
+    using VeldaRel.Component.Control;
+    using VeldaRel.Component.NewEdit;
+    using VeldaRel.Views.Common.Record;
 
     public partial class TemplateChangePop : PopUserControl
     {
@@ -71,7 +74,7 @@ namespace VeldaRel.Pages.RecordPlay
             // While editing, a selection change only updates the number shown for deletion. For
             // example, three ticked templates give 3. Outside editing, it picks a template and
             // closes.
-            if (this.TemplatEditBar.State == NewEditBar.ToolbarState.Editing)
+            if (this.TemplatEditBar.State == ToolbarState.Editing)
             {
                 this.TemplatEditBar.WillDeleteCount = UserTemplateListBox.SelectedItems.Count;
             }

@@ -18,6 +18,7 @@ namespace VeldaRel.ViewModel.Other
     {
         private readonly ObservableCollection<RelevantInfoItem> _items = new ObservableCollection<RelevantInfoItem>();
         private bool _isLocal;
+        private bool _isItemsEditing;
         private DradarelClientType _courseUserType;
 
         public ObservableCollection<RelevantInfoItem> Items
@@ -33,6 +34,14 @@ namespace VeldaRel.ViewModel.Other
             get { return _isLocal; }
         }
 
+        /// <summary>
+        /// 列表处于编辑状态
+        /// </summary>
+        public bool IsItemsEditing
+        {
+            get { return _isItemsEditing; }
+        }
+
         public DradarelClientType CourseUserType
         {
             get { return _courseUserType; }
@@ -42,6 +51,12 @@ namespace VeldaRel.ViewModel.Other
         {
             _isLocal = isLocal;
             OnPropertyChanged(() => IsLocal);
+        }
+
+        public void SetItemsEditing(bool editing)
+        {
+            _isItemsEditing = editing;
+            OnPropertyChanged(() => IsItemsEditing);
         }
 
         public void SetCourseUserType(DradarelClientType userType)

@@ -4,26 +4,32 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using VeldaRel.Business.ViewModel;
+using VeldaRel.ViewModel.Course;
+using VeldaRel.ViewModel.Other;
 using VeldaRel.Bridger;
-using VeldaRel.Business.Type;
+using VeldaRel.Bridger.Course;
+using VeldaRel.Bridger.Download;
+using VeldaRel.Bridger.ExtInfo;
+using VeldaRel.Business.Enum;
 using VeldaRel.Common;
-using VeldaRel.Control;
-using VeldaRel.ImageLoad;
+using VeldaRel.Common.Other;
+using VeldaRel.Utils.ImageLoad;
 using VeldaRel.Log;
-using VeldaRel.Pages.RecordPlay;
+using VeldaRel.Views;
+using VeldaRel.Views.Common.Play;
+using VeldaRel.Views.Teacher.MyCourse.ExtInfo;
+using VeldaRel.Views.Teacher.MyCourse.Question;
 using Telerik.Windows.DragDrop;
-using CourseContentType = VeldaRel.Business.Type.CourseContentType;
-using LoadState = VeldaRel.Pages.Teacher.MyClass.LoadState;
+using CourseContentType = VeldaRel.Bridger.Course.DradarelCourseContentType;
 
 namespace VeldaRel.Pages.Teacher.MyCourse
 {
-    public partial class RelevantInfoControl : UserControl, IDownloadTaskSponsor
+    public partial class RelevantInfoControl : UserControl
     {
         /// <summary>
         /// Shared by the toolbar and the list, which both bind to it in the constructor.
         /// </summary>
-        private readonly RelevantInfoViewModel _relevantInfoViewModel = new RelevantInfoViewModel();
+        private readonly RelevantInfoListViewModel _relevantInfoViewModel = new RelevantInfoListViewModel();
 
         public RelevantInfoControl()
         {
@@ -56,11 +62,11 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 
             // The result is read back through the manager by the guid given to the read-only
             // Config, not taken from the task argument.
-            var extInfo = App.CourseExtInfoManager().Find(_guid);
+            var extInfo = DradarelCourseExtInfoManager.Instance().Find(_guid);
             if (extInfo == null)
                 return;
 
-            ShowLoadStateLayout(LoadState.Success);
+            ShowLoadStateLayout(LoadState.Complete);
             SetExtInfo(extInfo);
         }
 
@@ -81,10 +87,10 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 
             EnableDragDrop(_canEdit);
             InfoNewEditGird.Visibility = canEdit ? Visibility.Visible : Visibility.Collapsed;
-            ShowLoadStateLayout(LoadState.Success);
+            ShowLoadStateLayout(LoadState.Complete);
             // Reset first so entries from an earlier Config do not remain.
             _relevantInfoViewModel.Reset();
-            _relevantInfoViewModel.SetCanEdit(_canEdit);
+            _relevantInfoViewModel.SetIsLocal(_canEdit);
             _relevantInfoViewModel.Add(_extInfo);
         }
 
@@ -102,7 +108,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             EnableDragDrop(_canEdit);
             InfoNewEditGird.Visibility = Visibility.Collapsed;
             _relevantInfoViewModel.Reset();
-            _relevantInfoViewModel.SetCanEdit(false);
+            _relevantInfoViewModel.SetIsLocal(false);
             ShowExtInfo(guid, version, file);
         }
 
@@ -124,20 +130,15 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         private void SetExtInfo(DradarelCourseExtInfo info)
         {
             _relevantInfoViewModel.Reset();
-            _relevantInfoViewModel.SetCanEdit(_canEdit);
+            _relevantInfoViewModel.SetIsLocal(_canEdit);
             _relevantInfoViewModel.Add(info);
         }
 
         private void StartDownloadExtInfo(string guid, long version, string file)
         {
-            var downloadTask = App.DownloadTaskManager().CreateExtInfoTask();
-            downloadTask.SetDownloadFile(guid, (int) version, file);
-            var request = new DownloadRequest
-            {
-                Sponsor = this,
-                Task = downloadTask
-            };
-            App.DownloadTaskManager().StartTask(request);
+            var downloadTask = new FcExtInfoDownloadTask(guid, (int) version, file, DradarelDownloader.Instance());
+            downloadTask.DownloadCompleted += DownloadCompleted;
+            downloadTask.Start();
         }
 
         /// <summary>
@@ -263,10 +264,10 @@ namespace VeldaRel.Pages.Teacher.MyCourse
                         item.Guid = extInfo.CourseGuid();
                         // The stored id is unsigned. SaveExtInfo casts it back the same way.
                         item.Id = (int) extInfo.CourseId();
-                        item.CourseContentType = (Business.Type.CourseContentType) extInfo.CourseContentType();
+                        item.CourseContentType = (CourseContentType) extInfo.CourseContentType();
                         item.ImageTask.ImgUrl = extInfo.CourseThumbnailUrl();
                         item.ImageTask.IsLocalPicture = false;
-                        item.ImageTask.Type = PictureType.CourseThumbnail;
+                        item.ImageTask.Type = ThumbnailType.Course;
                         ImageLoader.LoadImage(item.ImageTask);
                         break;
                 }
@@ -380,7 +381,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
                     break;
                 case 2:
                     relevantCourseControl.Visibility = Visibility.Visible;
-                    relevantCourseControl.Config(_courseUserType);
+                    relevantCourseControl.Config();
                     // Tells RelevantCourseControl_OnRelateCourse to append a new entry rather than
                     // overwrite _infoItem.
                     _addCourse = true;
@@ -400,7 +401,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         private void AddWebSiteOrText(ref RelevantInfoItem info, bool add)
         {
             var label = info.Type == DradarelCourseExtItemType.DradarelCourseExtItemTypeUrl ? "网页" : "文本";
-            var result = add ? RelevantTextInfoWindow.Show(label, string.Empty, string.Empty) : RelevantTextInfoWindow.Show(label, info.Name, info.Content);
+            var result = add ? RelatedTextInfoWindow.Show(label, string.Empty, string.Empty) : RelatedTextInfoWindow.Show(label, info.Name, info.Content);
             if (result.Cancel)
                 return;
 
@@ -425,15 +426,15 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             if (item.LocationType == DradarelCourseLocationType.DradarelCourseLocationTypeCloud)
                 DoPlayCourse(PlayType.Cloud, item.CourseContentType, item.Name, null, 0, item.Id, item.Guid, false);
             else if (item.LocationType == DradarelCourseLocationType.DradarelCourseLocationTypeSchoolLibrary)
-                DoPlayCourse(PlayType.Online, item.CourseContentType, item.Name, null, 0, item.Id, string.Empty, false);
+                DoPlayCourse(PlayType.Resource, item.CourseContentType, item.Name, null, 0, item.Id, string.Empty, false);
             else
                 ToastMessage("未知的关联课件类型");
         }
 
-        private void DoPlayCourse(PlayType type, Business.Type.CourseContentType contentType, string name, DradarelCourse course, int classId, int courseId, string guid, bool isNewCourse)
+        private void DoPlayCourse(PlayType type, CourseContentType contentType, string name, DradarelCourse course, int classId, int courseId, string guid, bool isNewCourse)
         {
             // Visitors may play other content types, but not video.
-            if (_courseUserType == CourseUserType.Visitor && contentType == Business.Type.CourseContentType.Video)
+            if (_courseUserType == CourseUserType.Guest && contentType == CourseContentType.Video)
             {
                 ToastMessage("请登录后再播放视频课件");
                 return;
@@ -444,13 +445,13 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 
         public event PlayCourseEventHandle PlayCourse;
 
-        protected virtual void OnPlayCourse(PlayType type, Business.Type.CourseContentType contentType, string name, DradarelCourse course, int classId, int courseId, string guid, bool isNewCourse, bool isRelevantCourse)
+        protected virtual void OnPlayCourse(PlayType type, CourseContentType contentType, string name, DradarelCourse course, int classId, int courseId, string guid, bool isNewCourse, bool isRelevantCourse)
         {
             // Copied to a local so that a last handler removed between the check and the call
             // cannot cause a call on null.
             var handle = PlayCourse;
             if (handle != null)
-                handle(type, contentType, name, course, classId, courseId, guid, isNewCourse, isRelevantCourse);
+                handle(new CoursePlayInfo { PlayType = type, ContentType = contentType, Name = name, Course = course, ClassId = classId, CourseId = courseId, Guid = guid, IsNewCourse = isNewCourse, IsRelatedCourse = isRelevantCourse });
         }
 
         /// <summary>
@@ -476,14 +477,14 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             }
         }
 
-        private void RelevantCourseControl_OnPlayCourse(PlayType type, Business.Type.CourseContentType contentType, string name, DradarelCourse course, int classId, int courseId, string guid, bool isNewCourse, bool isRelevantCourse)
+        private void RelevantCourseControl_OnPlayCourse(CoursePlayInfo info)
         {
-            OnPlayCourse(type, contentType, name, course, classId, courseId, guid, isNewCourse, isRelevantCourse);
+            OnPlayCourse(info.PlayType, info.ContentType, info.Name, info.Course, info.ClassId, info.CourseId, info.Guid, info.IsNewCourse, info.IsRelatedCourse);
         }
 
         private void ToastMessage(string msg)
         {
-            App.ToastMessage(msg, this, false, 0, 0, System.Windows.Controls.Primitives.PlacementMode.Center, 2000);
+            Toaster.Toast(msg, this, false, 0, 0, System.Windows.Controls.Primitives.PlacementMode.Center, 2000);
         }
 
         private void OnModifyRefCourse(object sender, RoutedEventArgs e)
@@ -496,7 +497,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 
             var button = sender as Button;
             relevantCourseControl.Visibility = Visibility.Visible;
-            relevantCourseControl.Config(_courseUserType);
+            relevantCourseControl.Config();
             _infoItem = button.Tag as RelevantInfoItem;
             if (_infoItem == null)
                 return;
@@ -549,7 +550,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         private void InfolistBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The delete count is only kept up to date while the toolbar is in its editing state.
-            if (InfoNewEditBar.State == NewEditBar.ToolbarState.Editing)
+            if (InfoNewEditBar.State == ToolbarState.Editing)
                 InfoNewEditBar.WillDeleteCount = InfolistBox.SelectedItems.Count;
         }
 
@@ -571,7 +572,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         {
             // A null loading leaves the waiting panel's layout state as it was.
             if (loading != null)
-                LoadWaiting.SetLayoutState((bool)loading);
+                LoadWaiting.State = (bool)loading ? LoadState.Loading : LoadState.Repeat;
             LoadWaiting.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
@@ -587,11 +588,11 @@ namespace VeldaRel.Pages.Teacher.MyCourse
                     ShowDetailLayout(false);
                     ShowDetailWaiting(true, true);
                     break;
-                case LoadState.Failed:
+                case LoadState.Repeat:
                     ShowDetailLayout(false);
                     ShowDetailWaiting(true, false);
                     break;
-                case LoadState.Success:
+                case LoadState.Complete:
                     ShowDetailLayout(true);
                     ShowDetailWaiting(false);
                     break;
