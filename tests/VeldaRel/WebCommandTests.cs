@@ -106,6 +106,16 @@ namespace VeldaRel.Tests
         }
 
         [Fact]
+        public void ClientsCloseAtExitBeforeLogin()
+        {
+            // App.OnExit disposes the web clients before it starts the update installer; before
+            // login no upload address is known.
+            UserConfigInfos.Instance().UploadAddress = null;
+
+            new WebServer().Dispose();
+        }
+
+        [Fact]
         public void AgencyCodeIsFoundByCode()
         {
             AgencyCodeDatabase.Instance().Insert(new AgencyCodeInfo { Code = "org-7", Name = "School 7", LastTime = DateTime.Now });

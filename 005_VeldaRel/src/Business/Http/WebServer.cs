@@ -603,9 +603,11 @@ namespace VeldaRel.Business.Http
 
         public void CloseTokenHttpClient()
         {
-            HttpClientWithToken().CancelPendingRequests();
-            UploadHttpClient().CancelPendingRequests();
-            UploadPictureHttpClient().CancelPendingRequests();
+            // Only the clients already made are cancelled: the upload clients need the upload
+            // address, which is not known before login.
+            _httpClientWithToken?.CancelPendingRequests();
+            _uploadHttpClient?.CancelPendingRequests();
+            _uploadPictureHttpClient?.CancelPendingRequests();
 
             // With the fields nulled, the next access builds fresh clients through the lazy path,
             // which adds no Token header. Token calls therefore go out without one until
@@ -618,16 +620,16 @@ namespace VeldaRel.Business.Http
         public void Dispose()
         {
             // Pending calls are cancelled before disposal, so awaiting callers end as cancelled
-            // rather than on a disposed client.
-            HttpClientWithoutToken().CancelPendingRequests();
-            HttpClientWithToken().CancelPendingRequests();
-            UploadHttpClient().CancelPendingRequests();
-            UploadPictureHttpClient().CancelPendingRequests();
+            // rather than on a disposed client. Clients never made (before login) are skipped.
+            _httpClientWithoutToken?.CancelPendingRequests();
+            _httpClientWithToken?.CancelPendingRequests();
+            _uploadHttpClient?.CancelPendingRequests();
+            _uploadPictureHttpClient?.CancelPendingRequests();
 
-            HttpClientWithoutToken().Dispose();
-            HttpClientWithToken().Dispose();
-            UploadHttpClient().Dispose();
-            UploadPictureHttpClient().Dispose();
+            _httpClientWithoutToken?.Dispose();
+            _httpClientWithToken?.Dispose();
+            _uploadHttpClient?.Dispose();
+            _uploadPictureHttpClient?.Dispose();
         }
     }
 }

@@ -39,7 +39,7 @@ namespace VeldaRel.Component.IncrementalViewer
             IncreaseListBox = new ClickListBox();
             IncreaseListBox.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Items"));
             IncreaseListBox.ClickItem += item => ClickItemChanged?.Invoke(item);
-            IncreaseListBox.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, e);
+            IncreaseListBox.SelectionChanged += (s, e) => SelectionChanged?.Invoke(s, e);
             Content = IncreaseListBox;
             AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
         }

@@ -1,5 +1,7 @@
+using System;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
+using VeldaRel.Common.BitmapConvert;
 
 namespace VeldaRel.Views.Common.Record
 {
@@ -10,15 +12,15 @@ namespace VeldaRel.Views.Common.Record
     {
         private int _time;
         private readonly BitmapImage[] _timeImages = {
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_0.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_1.png", System.UriKind.RelativeOrAbsolute)),                                  new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_2.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_3.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_4.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_5.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_6.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_7.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_8.png", System.UriKind.RelativeOrAbsolute)),
-            new BitmapImage(new System.Uri(@"\Images\ui\Teacher_Record_LedNumber_9.png", System.UriKind.RelativeOrAbsolute))
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_0.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_1.png"),                                  BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_2.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_3.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_4.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_5.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_6.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_7.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_8.png"),
+            BitmapImageLoader.CreateNoPosition(AppDomain.CurrentDomain.BaseDirectory + @"\Images\ui\Teacher_Record_LedNumber_9.png")
         };
         private bool _recording;
 
