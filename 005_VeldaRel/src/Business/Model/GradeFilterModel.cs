@@ -9,5 +9,7 @@ namespace VeldaRel.Business.Model
         public string GradeName { get; set; }
 
         public IList<SubjectFilterModel> SubjectList { get; set; }
+
+        public IList<SubjectFilterModel> Subjects => SubjectList;
     }
 }

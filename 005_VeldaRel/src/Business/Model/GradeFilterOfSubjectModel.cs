@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace VeldaRel.Business.Model
 {
     public class GradeFilterOfSubjectModel
@@ -5,5 +7,7 @@ namespace VeldaRel.Business.Model
         public int GradeId { get; set; }
 
         public string GradeName { get; set; }
+
+        public IList<CourseOrQuestionTypeFilterModel> TypeList { get; set; }
     }
 }

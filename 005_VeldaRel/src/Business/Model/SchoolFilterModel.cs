@@ -9,5 +9,7 @@ namespace VeldaRel.Business.Model
         public string SchoolName { get; set; }
 
         public IList<StageFilterModel> SchoolStageList { get; set; }
+
+        public IList<StageFilterModel> StageList => SchoolStageList;
     }
 }

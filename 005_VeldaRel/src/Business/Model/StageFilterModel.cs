@@ -6,6 +6,8 @@ namespace VeldaRel.Business.Model
     {
         public IList<GradeFilterModel> GradeList { get; set; }
 
+        public IList<GradeFilterModel> Grades => GradeList;
+
         public int SchoolStageId { get; set; }
 
         public string SchoolStageName { get; set; }

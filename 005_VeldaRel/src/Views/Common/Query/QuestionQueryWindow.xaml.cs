@@ -235,7 +235,14 @@ namespace VeldaRel.Views.Common.Query
 
         private void Waiting_OnTryLoad()
         {
-
+            if (_isTeacher)
+            {
+                PostNewGetFilterByTeacherMyCourseCommand();
+            }
+            else
+            {
+                PostNewGetFilterByStudentQuestionCommand();
+            }
         }
     }
 }

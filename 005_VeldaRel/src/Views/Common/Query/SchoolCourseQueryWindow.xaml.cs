@@ -188,6 +188,7 @@ namespace VeldaRel.Views.Common.Query
 
         private void Waiting_OnTryLoad()
         {
+            PostNewGetFilterByTeacherMySchoolCourseCommand();
         }
     }
 }

@@ -358,9 +358,9 @@ namespace VeldaRel.Views.Student.WrongQuestion
             _detailsViewModel.CourseId = item.CourseId;
             _detailsViewModel.ActivityId = item.ActivityId;
             _detailsViewModel.CourseName = item.CourseName;
-            // A positive course id marks the question as coming from a course. For example,
-            // CourseId 0 gives No, and then no course image is loaded.
-            _detailsViewModel.WrongTitleSourceType = item.CourseId > 0 ? WrongTitleSourceType.Course : WrongTitleSourceType.No;
+            // A positive course id marks the question as coming from a course, a positive activity
+            // id as coming from an activity. Only a course source loads the course image.
+            _detailsViewModel.WrongTitleSourceType = item.CourseId > 0 ? WrongTitleSourceType.Course : item.ActivityId > 0 ? WrongTitleSourceType.Activity : WrongTitleSourceType.No;
             ClearQuestionContent();
 
             PostNewGetQuestionInfoCommand(_detailsViewModel.QuestionId);
