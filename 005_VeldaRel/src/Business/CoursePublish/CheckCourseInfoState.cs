@@ -11,7 +11,7 @@ using VeldaRel.Bridger.Course;
 namespace VeldaRel.Business.CoursePublish
 {
     /// <summary>
-    /// First step for resource publishing: asks the cloud what already exists for this lesson and
+    /// First step for a local course's upload: asks the cloud what already exists for this lesson and
     /// its questions.
     /// </summary>
     public class CheckCourseInfoState : ICoursePublisherState

@@ -42,7 +42,7 @@ namespace VeldaRel.Business.CoursePublish
             SourceType = type;
             // Clears any earlier cancel so this publisher can be reused for a new upload.
             _cancel = false;
-            ICoursePublisherState state = (type != CourseSourceType.Resource ? (ICoursePublisherState)new PublishClassState() : new CheckCourseInfoState());
+            ICoursePublisherState state = (type == CourseSourceType.Local ? (ICoursePublisherState)new CheckCourseInfoState() : new PublishClassState());
             this.Change(state);
         }
         public void Change(ICoursePublisherState state)
