@@ -94,7 +94,7 @@ namespace VeldaRel.Business.CoursePublish
                     }
                 }
             }
-            _publisher.Change(new UploadCourseContentState());
+            _publisher.Change(_publisher.IsHasDelQuestions() ? (ICoursePublisherState)new DelQuestionState(_publisher.CourseId, _publisher.DelQuestions()) : new UploadCourseContentState());
         }
 
         #endregion

@@ -1067,7 +1067,8 @@ namespace VeldaRel.Views.Common.Play
                     {
                         if (_playInfo.PlayType == PlayType.Doc ||
                             _playInfo.PlayType == PlayType.Local ||
-                            _playInfo.PlayType == PlayType.Preview)
+                            _playInfo.PlayType == PlayType.Preview ||
+                            _playInfo.PlayType == PlayType.Cache)
                         {
                             OpenLocalCourse(_playInfo.Course);
                         }
