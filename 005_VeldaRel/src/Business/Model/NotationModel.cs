@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace VeldaRel.Business.Model
 {
     public class NotationModel
@@ -6,10 +8,15 @@ namespace VeldaRel.Business.Model
 
         public int QuestionId { get; set; }
 
+        public IList<NotationScoreModel> NotationScoreList { get; set; }
+
         /// <summary>
-        /// 得分（分数列表中的位置，-1 为未打分）
+        /// 得分：NotationScoreList 第一项的分数，-1 为未打分
         /// </summary>
-        public int Score { get; set; }
+        public int Score
+        {
+            get { return NotationScoreList != null && NotationScoreList.Count > 0 ? NotationScoreList[0].Score : -1; }
+        }
 
         public int StudentId { get; set; }
 

@@ -59,6 +59,11 @@ namespace VeldaRel.Business.Upload
             // value until the server confirms.
             _score = score;
             _currentAnnotaion = current;
+            if (current == null)//分数未加载,无可上传
+            {
+                OnUploadResult(UploadResultType.NoDone, string.Empty);
+                return;
+            }
             if (current.MarkingPackageChanged)//批注包修改过,先上传批注包
             {
                 if (current?.AnswerPackage == null)

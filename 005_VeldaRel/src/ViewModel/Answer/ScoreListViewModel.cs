@@ -5,10 +5,10 @@ using VeldaRel.Common.Const;
 namespace VeldaRel.ViewModel.Answer
 {
     /// <summary>
-    /// 批阅可选的分数：1 到 SiteConst.MaxStudentScore，得分记为其在列表中的位置
+    /// 批阅可选的分数：0 到 SiteConst.MaxStudentScore，在列表中的位置即得分
     /// </summary>
     public class ScoreListViewModel
     {
-        public IList<ScoreInfo> ScoreList { get; } = Enumerable.Range(1, SiteConst.MaxStudentScore).Select(t => new ScoreInfo { Score = t }).ToList();
+        public IList<ScoreInfo> ScoreList { get; } = Enumerable.Range(0, SiteConst.MaxStudentScore + 1).Select(t => new ScoreInfo { Score = t }).ToList();
     }
 }

@@ -1,0 +1,7 @@
+namespace VeldaRel.Business.Model
+{
+    public class NotationScoreModel
+    {
+        public int Score { get; set; }
+    }
+}
