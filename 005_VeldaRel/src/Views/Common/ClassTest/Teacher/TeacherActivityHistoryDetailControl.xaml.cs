@@ -32,6 +32,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         /// </summary>
         private readonly ActivityDetailViewModel _activityDetailViewModel = new ActivityDetailViewModel();
         private TeacherActivityQuestionAnswerTotalControl _activityQuestionTotalControl;
+        private int _id;
 
         public TeacherActivityHistoryDetailControl()
         {
@@ -85,6 +86,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         {
             if (id <= 0)
                 return;
+            _id = id;
             _activityDetailViewModel.Reset();
             _activityDetailViewModel.IsCloud = true;
             
@@ -247,10 +249,13 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
 
         private void OnTryLoadActivityInfo()
         {
+            ShowTotalLayout(LoadState.Loading);
+            PostNewGetActivityDownloadCommand(_id);
         }
 
         private void OnTryLoadTestTotal()
         {
+            OnTryLoadActivityInfo();
         }
 
         /// <summary>

@@ -530,11 +530,11 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         {
             if (_sourceType == TestActivitySourceType.Cloud)
             {
-                FirstLoadLocalActivityList();
+                FirstLoadCloudActivityList();
             }
             else
             {
-                FirstLoadCloudActivityList();
+                FirstLoadLocalActivityList();
             }
         }
 
