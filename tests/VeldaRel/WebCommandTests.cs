@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using VeldaRel.Business;
 using VeldaRel.Business.Account;
 using VeldaRel.Business.Cmd;
 using VeldaRel.Business.Enum;
@@ -103,6 +104,33 @@ namespace VeldaRel.Tests
 
             Assert.Single(store.SelectAll().Where(t => t.Account == "acc-a"));
             Assert.Equal("new", store.GetLastOne().Password);
+        }
+
+        [Fact]
+        public void AgencyCodeLookupReturnsTheInstitutionName()
+        {
+            var cmd = new CommandOfGetThirdName { UriParam = "org-7" };
+
+            var rawUrl = HandleAgainst(cmd, "{\"Success\":true,\"Message\":\"\",\"Result\":\"School 7\"}");
+
+            Assert.Equal("/api/Account/GetThirdName?thirdcode=org-7", rawUrl);
+            Assert.Equal(LoadResult.Successed, cmd.LoadResult);
+            Assert.Equal("School 7", (string)cmd.Model);
+        }
+
+        [Fact]
+        public void PasswordRecoverySendsTheAccountAndTheChosenCode()
+        {
+            var cmd = new CommandOfGetBackPassword
+            {
+                UriParam = new RetrievePasswordParam { Account = "a@b.cn", AuthCode = "x7k2", AuthCodeToken = "tk" }
+            };
+
+            var rawUrl = HandleAgainst(cmd, "{\"Success\":true,\"Message\":\"\",\"Result\":\"sent\"}");
+
+            Assert.StartsWith("/api/Account/RetrievePassword?account=a", rawUrl);
+            Assert.EndsWith("&authCode=x7k2&authCodeToken=tk", rawUrl);
+            Assert.Equal(LoadResult.Successed, cmd.LoadResult);
         }
 
         [Fact]
