@@ -6,9 +6,16 @@ using Xunit;
 
 namespace VeldaRel.Tests.TalkingManager
 {
+    [CollectionDefinition("appdata", DisableParallelization = true)]
+    public class AppDataCollection
+    {
+    }
+
     /// <summary>
-    /// The chat control's log files.
+    /// The chat control's log files. The test points the process-wide appdata variable at its own
+    /// folder, so it runs alone, after the tests that run side by side.
     /// </summary>
+    [Collection("appdata")]
     public class TalkingManagerLoggerTests
     {
         [Fact]
