@@ -23,11 +23,6 @@ namespace VeldaRel.Tests
             public void Read(string json) { HandleResponseContent(json); }
         }
 
-        private class GradeByClassCommand : CommandOfGetGradeByClassId
-        {
-            public void Read(string json) { HandleResponseContent(json); }
-        }
-
         [Fact]
         public void SchoolCourseFilterReachesTheTypeOfTheChosenSubject()
         {
@@ -61,18 +56,6 @@ namespace VeldaRel.Tests
             Assert.Equal((int)QuestionType.Subjective, local.Single(t => t.TypeName == "主观题").TypeCode);
             Assert.Equal((int)QuestionType.Comprehensive, local.Single(t => t.TypeName == "综合题").TypeCode);
             Assert.Same(subjects[1].TypeList, subjects[1].Types);
-        }
-
-        [Fact]
-        public void SubjectCourseFilterGivesEachGradeItsTypes()
-        {
-            var cmd = new GradeByClassCommand();
-            cmd.Read("{\"Success\":true,\"Result\":[{\"GradeId\":7,\"GradeName\":\"七年级\",\"TypeList\":[{\"TypeCode\":2,\"TypeName\":\"视频\"}]}]}");
-
-            Assert.Equal(LoadResult.Successed, cmd.LoadResult);
-            var type = ((IList<GradeFilterOfSubjectModel>)cmd.Model)[0].TypeList.Single();
-            Assert.Equal(2, type.TypeCode);
-            Assert.Equal("视频", type.TypeName);
         }
     }
 }

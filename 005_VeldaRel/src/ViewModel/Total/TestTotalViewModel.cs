@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using VeldaRel.Business.Model;
+using VeldaRel.Common.Other;
 using VeldaRel.Views.Teacher.MyClass;
 using VeldaRel.Views.Teacher.MyClass.Total;
 
@@ -10,11 +11,22 @@ namespace VeldaRel.ViewModel.Total
     /// <summary>
     /// 班级课件的测验统计：总参与率、总正确率与每道题的统计
     /// </summary>
-    public class TestTotalViewModel
+    public class TestTotalViewModel : BindableBase
     {
-        public float TotalAnswerRatio { get; set; }
+        private float _totalAnswerRatio;
+        private float _totalCorrentRatio;
 
-        public float TotalCorrentRatio { get; set; }
+        public float TotalAnswerRatio
+        {
+            get { return _totalAnswerRatio; }
+            set { SetProperty(ref _totalAnswerRatio, value); }
+        }
+
+        public float TotalCorrentRatio
+        {
+            get { return _totalCorrentRatio; }
+            set { SetProperty(ref _totalCorrentRatio, value); }
+        }
 
         public ObservableCollection<TestTotalInfos> Items { get; } = new ObservableCollection<TestTotalInfos>();
 

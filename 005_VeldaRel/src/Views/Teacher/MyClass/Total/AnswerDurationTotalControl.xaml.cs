@@ -90,9 +90,6 @@ namespace VeldaRel.Views.Teacher.MyClass.Total
 
                 // The average is set even when the statistics list is empty.
                 _detailsViewModel.AveDuration = model.AveDuration;
-                // The view model does not notify, so the average is bound again to show the new value.
-                AveDurationTextBlock.DataContext = null;
-                AveDurationTextBlock.DataContext = _detailsViewModel;
 
                 var ilist = model.AnswerStatiList;
 

@@ -118,9 +118,6 @@ namespace VeldaRel.Views.Teacher.MyClass.Total
                 // Rates are divided by 100, so 85 becomes 0.85 and 100 becomes 1.
                 _detailsViewModel.TotalAnswerRatio = model.TotalResponseRate / 100f;
                 _detailsViewModel.TotalCorrentRatio = model.TotalAccurateRate / 100f;
-                // The view model does not notify, so the totals are bound again to show the new rates.
-                TotalRatioPanel.DataContext = null;
-                TotalRatioPanel.DataContext = _detailsViewModel;
 
                 //接下来去获取具体的list信息
                 var param = (ClassCourseDetailsParams)cmd.UriParam;
