@@ -11,7 +11,7 @@ namespace VeldaRel.Common.Other
         {
             try
             {
-                var psi = new ProcessStartInfo {FileName = setupPath};
+                var psi = new ProcessStartInfo {FileName = setupPath, UseShellExecute = true};
                 if (FunConst.Islocked())
                 {
                     psi.Arguments = "/S";

@@ -87,8 +87,9 @@ namespace VeldaRel.ViewModel.Other
         /// </summary>
         public void ResetEvaluationRecord()
         {
-            // Clears only the records. The averages and the page index stay as they are.
+            // Clears the records and restarts the page index. The averages stay as they are.
             Items.Clear();
+            _pageIndex = 0;
         }
     }
 }

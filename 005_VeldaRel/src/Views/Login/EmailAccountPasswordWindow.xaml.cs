@@ -114,6 +114,7 @@ namespace VeldaRel.Views.Login
                 }
                 ShowLoadStateLayout(LoadState.Complete);
                 _verifyInfos.Convert();
+                VerificationCodeImage.Source = new ValidCode(4, ValidCode.CodeType.Words, string.Concat(model.RightAuthCode)).CreateCheckCodeImage();
                 _verifyInfos.AuthCodeToken = model.AuthCodeToken;
                 ListBox.SelectedIndex = -1;
                 VerifyInputBox.Reset();
@@ -210,6 +211,7 @@ namespace VeldaRel.Views.Login
 
         private void LoadingWaiting_OnTryLoad()
         {
+            ShowLoadStateLayout(LoadState.Loading);
             GetVerifyInfos();
         }
 

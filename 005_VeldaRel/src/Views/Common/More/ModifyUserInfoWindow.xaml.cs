@@ -186,6 +186,12 @@ namespace VeldaRel.Views.Common.More
             ContentGrid.IsEnabled = (state == LoadState.Complete);
             LoadingWaiting.State = state;
         }
+
+        private void LoadingWaiting_OnTryLoad()
+        {
+            ShowLoadStateLayout(LoadState.Loading);
+            PostIsActivePhoneOrEmailCommand();
+        }
         #endregion
 
         #region 昵称修改

@@ -304,7 +304,7 @@ namespace VeldaRel.Views.Student.MyClass
             AddQuestionToWrongQuestionButton.Visibility = Visibility.Collapsed;
             SubmitButton.Visibility = param.CanAnswer ? Visibility.Visible : Visibility.Collapsed;
 
-            InitLayout(param.List[_index].BigQuestionNo);
+            InitLayout(param.List.Count > _index ? param.List[_index].BigQuestionNo : 0);
             InitQuestionList(param.List);
         }
 
