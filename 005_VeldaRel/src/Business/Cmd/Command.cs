@@ -108,6 +108,7 @@ namespace VeldaRel.Business.Cmd
                 FunConst.CloseOtherWindow();
                 BusinessCommandManager.Instance().Clear();
                 BackgroudCommandManager.Instance().Clear();
+                Views.Common.MsgCenter.WDTalkingManagerBridger.Instance().Logout();
                 DradarelInClassStudent.FinalRelease();
                 UserConfigInfos.Instance().Disconnect();
                 WebServer.Instance().CloseTokenHttpClient();

@@ -12,6 +12,7 @@ using VeldaRel.Log;
 using VeldaRel.Utils;
 using VeldaRel.Views.Common.ClassTest.Student;
 using VeldaRel.Views.Common.More;
+using VeldaRel.Views.Common.MsgCenter;
 using VeldaRel.Views.Container;
 using VeldaRel.Views.Student.LearnStat;
 using VeldaRel.Views.Student.MyClass;
@@ -42,6 +43,7 @@ namespace VeldaRel.Views.Student {
     private LearnStatControl _statControl;
 
     private LocalCacheControl _localCacheControl;
+    private MessageCenterControl _msgCenterControl;
 
     private StudentTestActivityControl _studentTestActivityControl;
 
@@ -53,6 +55,7 @@ namespace VeldaRel.Views.Student {
       if (!_added)
         return;
       _added = false;
+      HideMsgCenterControl();
 
       // In web-play mode the tab controls are kept alive across Dispose.
       if (!App.IsWebPlay) {
@@ -212,6 +215,30 @@ namespace VeldaRel.Views.Student {
         _localCacheControl.Dispose();
         _localCacheControl = null;
         ShowLearnStatControl(true);
+      }
+    }
+
+    private void OnMsgCenterControl(object sender, RoutedEventArgs e) {
+      ShowMsgCenterControl();
+    }
+
+    private void ShowMsgCenterControl() {
+      if (_msgCenterControl == null) {
+        _msgCenterControl = ViewManager.Instance().Add<MessageCenterControl>();
+        _msgCenterControl.Finish += _msgCenterControl_Finish;
+      }
+    }
+
+    private void _msgCenterControl_Finish(bool hasNoSeeMsg) {
+      SetNewNeMsg(hasNoSeeMsg);
+      HideMsgCenterControl();
+    }
+
+    private void HideMsgCenterControl() {
+      if (_msgCenterControl != null) {
+        _msgCenterControl.Finish -= _msgCenterControl_Finish;
+        ViewManager.Instance().Remove(_msgCenterControl);
+        _msgCenterControl = null;
       }
     }
 

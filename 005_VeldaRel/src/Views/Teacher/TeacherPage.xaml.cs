@@ -5,6 +5,7 @@ using VeldaRel.Common.Config;
 using VeldaRel.Common.Other;
 using VeldaRel.Utils.ImageLoad;
 using VeldaRel.Views.Common.More;
+using VeldaRel.Views.Common.MsgCenter;
 using VeldaRel.Views.Container;
 using VeldaRel.Views.Teacher.MyClass.Class;
 using VeldaRel.Views.Teacher.MyCourse.Course;
@@ -28,6 +29,7 @@ namespace VeldaRel.Views.Teacher
         private ClassControl _classControl;
         private CourseControl _myCourseControl;
         private SchoolCourseControl _schoolCourseControl;
+        private MessageCenterControl _msgCenterControl;
 
         #endregion
 
@@ -44,6 +46,7 @@ namespace VeldaRel.Views.Teacher
         {
             if (!_added) return;
             _added = false;
+            HideMsgCenterControl();
 
             if (!App.IsWebPlay)
             {
@@ -210,6 +213,41 @@ namespace VeldaRel.Views.Teacher
             {
                 _schoolCourseControl = null;
                 ResourcePoolTabItem.Content = null;
+            }
+        }
+
+        #endregion
+
+        #region MsgCenter
+
+        private void OnMsgCenterControl(object sender, RoutedEventArgs e)
+        {
+            SetNewNeMsg(false);
+            ShowMsgCenterControl();
+        }
+
+        private void ShowMsgCenterControl()
+        {
+            if (_msgCenterControl == null)
+            {
+                _msgCenterControl = ViewManager.Instance().Add<MessageCenterControl>();
+                _msgCenterControl.Finish += _msgCenterControl_Finish;
+            }
+        }
+
+        private void _msgCenterControl_Finish(bool hasNoSeeMsg)
+        {
+            SetNewNeMsg(hasNoSeeMsg);
+            HideMsgCenterControl();
+        }
+
+        private void HideMsgCenterControl()
+        {
+            if (_msgCenterControl != null)
+            {
+                _msgCenterControl.Finish -= _msgCenterControl_Finish;
+                ViewManager.Instance().Remove(_msgCenterControl);
+                _msgCenterControl = null;
             }
         }
 

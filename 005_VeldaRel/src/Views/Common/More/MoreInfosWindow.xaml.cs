@@ -209,6 +209,7 @@ namespace VeldaRel.Views.Common.More
             // is not removed by the clearing.
             BusinessCommandManager.Instance().Clear();
             BackgroudCommandManager.Instance().Clear();
+            MsgCenter.WDTalkingManagerBridger.Instance().Logout();
             // The window closes right after this, so nothing waits for the logout result.
             PostNewLogoutCommand(token);
             Clear();

@@ -168,8 +168,8 @@ namespace VeldaRel.Views.Common.MsgCenter
         }
 
         void OnTryLoadLastMsg()
-        { 
-        
+        {
+            FirstLoadLastMsg();
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace VeldaRel.Views.Common.MsgCenter
         /// </summary>
         void FirstLoadLastMsg()
         {
-            ShowLastMsgLoadWaiting(true);
+            ShowLoadStateLayout(LoadState.Loading);
             PostNewGetNeNews(HandleType.FirstLoad);
         }
 
