@@ -17,7 +17,8 @@ namespace VeldaRel.ViewModel.Question
         }
 
         /// <summary>
-        /// 载入课件试题。本地试题（Id 为 0）已被删除时跳过并返回 false。
+        /// 载入课件试题。本地试题（Id 为 0）已被删除时跳过并返回 false；跳过的试题仍在课件试题中，
+        /// 所以 Index 是课件试题的序号，不是列表中的位置。
         /// </summary>
         public bool SetDradarelQuestions(DradarelQuestions questions)
         {
@@ -38,10 +39,24 @@ namespace VeldaRel.ViewModel.Question
                     Guid = info.Guid,
                     CreateDate = info.CreateTime,
                     Name = question?.Name(),
-                    Index = _items.Count
+                    Index = i
                 });
             }
             return noLoss;
+        }
+
+        /// <summary>
+        /// 按列表顺序重新编号：第 n 项取第 n 个未跳过的课件试题的序号。
+        /// </summary>
+        public void ResetIndex(DradarelQuestions questions)
+        {
+            int count = questions.Count();
+            for (int i = 0, n = 0; i < count && n < _items.Count; i++)
+            {
+                if (questions.GetQuestion(i) == null && questions.QuestionBaseInfo(i).Id == 0)
+                    continue;
+                _items[n++].Index = i;
+            }
         }
 
         /// <summary>

@@ -1416,6 +1416,7 @@ namespace VeldaRel.Views.Common.Whiteboard
                     ret = AnimationManageControl.AppendById(shapeId);
                 }
             }
+            if (ret == 0) ShowAnimationControl(true);
             return ret;
         }
 

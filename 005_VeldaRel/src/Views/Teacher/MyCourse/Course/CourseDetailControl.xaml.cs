@@ -117,6 +117,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
             LookQuestionButton.Visibility = Visibility.Collapsed;
             AddQuestionButton.Visibility = Visibility.Visible;
             SendNoticeButton.Visibility = Visibility.Visible;
+            EditCourseButton.Visibility = Visibility.Visible;
 
             AddTagButton.Visibility = Visibility.Visible;
             DeleteTagButton.Visibility = Visibility.Visible;
@@ -132,6 +133,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
             LookQuestionButton.Visibility = Visibility.Visible;
             AddQuestionButton.Visibility = Visibility.Collapsed;
             SendNoticeButton.Visibility = Visibility.Visible;
+            EditCourseButton.Visibility = Visibility.Collapsed;
 
             AddTagButton.Visibility = Visibility.Collapsed;
             DeleteTagButton.Visibility = Visibility.Collapsed;

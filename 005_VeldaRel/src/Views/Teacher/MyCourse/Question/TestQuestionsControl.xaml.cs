@@ -203,7 +203,10 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
 
             // Hides the details while the order changes.
             ShowRightAreaGrid(false);
-            _dradarelQuestions.MoveByIndex(from, to);
+            // from and to are list positions. Numbering the moved list against the not yet moved
+            // course questions gives the course index of each position, skipped questions counted.
+            ResetListIndex();
+            _dradarelQuestions.MoveByIndex(_questionListViewModel.Items[from].Index, _questionListViewModel.Items[to].Index);
 
             // The model has just been moved by index, so the list indexes are renumbered to stay
             // in step with it for later moves and deletes.
@@ -564,7 +567,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
 
                 // Saves once after all removals rather than after each one.
                 _dradarelQuestions.SaveQuestions();
-                // Renumbers Index to match position after the removals. Five items with 1 and 3
+                // Renumbers Index to the course index after the removals. Five items with 1 and 3
                 // deleted leave the old 0, 2 and 4, which become 0, 1 and 2.
                 ResetListIndex();
             }
@@ -576,10 +579,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
 
         private void ResetListIndex()
         {
-            for (int i = 0; i < _questionListViewModel.Items.Count; i++)
-            {
-                _questionListViewModel.Items[i].Index = i;
-            }
+            _questionListViewModel.ResetIndex(_dradarelQuestions);
         }
         #endregion
 
