@@ -163,5 +163,18 @@ namespace VeldaRel.Tests
 
             Assert.Equal(new[] { "geometry", "math" }, tags);
         }
+
+        [Fact]
+        public void StatisticsRowsKeepTheServersFields()
+        {
+            // Without the token path, whose 504 box names WPF types; the reply is read the same way.
+            var cmd = new CommandOfGetClassCourseWatchListOfMyClassInTeacher { UriParam = new ClassCourseDetailsParams { ClassId = 3, CourseId = 9 }, WithoutToken = true };
+
+            HandleAgainst(cmd, "{\"Success\":true,\"Message\":\"\",\"Result\":[{\"Date\":\"2016-05-01\",\"Count\":4}]}");
+
+            var row = ((System.Collections.Generic.IList<ClassCourseWatchModel>)cmd.Model).Single();
+            Assert.Equal("2016-05-01", row.Fields["Date"].ToString());
+            Assert.Equal("4", row.Fields["Count"].ToString());
+        }
     }
 }

@@ -24,7 +24,7 @@ namespace VeldaRel.Views.Teacher.MyClass.Total
         private readonly AnswerTotalViewModel _detailsViewModel = new AnswerTotalViewModel();
 
         /// <summary>
-        /// Picks which request OnTryLoadAnswerTotal sends. Config always sets it to objective.
+        /// Picks which request OnTryLoadAnswerTotal sends. Config sets it to objective, each click to its own kind.
         /// </summary>
         private bool _isObjective;
 
@@ -83,12 +83,14 @@ namespace VeldaRel.Views.Teacher.MyClass.Total
         /// </summary>
         private void OnSelectObjectiveAnswerTotal(object sender, RoutedEventArgs e)
         {
+            _isObjective = true;
             ShowLoadStateLayout(LoadState.Loading);
             PostNewObjectiveAnswertTotalCommand(_classId ,_courseId);
         }
 
         private void OnSelectSubjectiveAnswerTotal(object sender, RoutedEventArgs e)
         {
+            _isObjective = false;
             ShowLoadStateLayout(LoadState.Loading);
             PostNewSubjectiveAnswertTotalCommand(_classId, _courseId);
 
