@@ -268,6 +268,8 @@ namespace fc_talking_manager_user_control
             }
             else
             {
+                _player.Stop();
+
                 // Marking read comes before play and is guarded by bSetRead, so repeated plays
                 // call the SDK at most once after it succeeds.
                 SetAudioRead();
