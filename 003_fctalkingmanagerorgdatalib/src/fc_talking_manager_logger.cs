@@ -61,7 +61,7 @@ namespace fc_talking_manager_org_datalib
                     {
                         if (files[i].IndexOf(_fileBaseName) != -1)
                         {
-                            _targetFile = Path.GetFileName(files[i]);
+                            _targetFile = files[i].Substring(_logDir.Length + 1);
                         }
                     }
                 }
