@@ -958,7 +958,7 @@ namespace fc_talking_managerlib
                     }
                     RemoveExceptionalMsgFromHead(targetListView);
 
-                    if (_scrollerView == null) {
+                    if (_scrollerView == null || !targetListView.IsAncestorOf(_scrollerView)) {
                         _scrollerView = GlobalMethod.GetScorollViewer(targetListView);
                     }
 
