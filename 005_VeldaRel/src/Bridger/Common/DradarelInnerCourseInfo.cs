@@ -5,8 +5,8 @@ using VeldaRel.Bridger.Course;
 namespace VeldaRel.Bridger.Common
 {
     /// <summary>
-    /// Native course info record. guid and the two times are UTF-8 pointers, thumbnail_file_name
-    /// an ANSI pointer, the other texts 260-byte UTF-8 buffers.
+    /// Native course info record. guid, the two times and thumbnail_file_name are UTF-8 pointers,
+    /// the other texts 260-byte UTF-8 buffers.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct DradarelInnerCourseInfo

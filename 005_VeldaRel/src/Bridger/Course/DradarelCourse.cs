@@ -186,9 +186,8 @@ namespace VeldaRel.Bridger.Course
 		}
 
 		/// <summary>
-		/// Text comes back in three forms. guid, create_time and last_modify_time are UTF-8
-		/// pointers, thumbnail_file_name is an ANSI pointer, and the rest are fixed UTF-8 byte
-		/// buffers.
+		/// Text comes back in two forms. guid, create_time, last_modify_time and
+		/// thumbnail_file_name are UTF-8 pointers, and the rest are fixed UTF-8 byte buffers.
 		/// </summary>
 		public DradarelCourseInfo CourseInfo()
 		{
@@ -206,7 +205,7 @@ namespace VeldaRel.Bridger.Course
 				subject_type = info.subject_type,
 				last_modify_time = DradarelStringConverter.Utf8IntPtrToUnicodeString(info.last_modify_time),
 				name = DradarelStringConverter.Utf8BytesToUnicodeString(info.name),
-				thumbnail_file_name = Marshal.PtrToStringAnsi(info.thumbnail_file_name),
+				thumbnail_file_name = DradarelStringConverter.Utf8IntPtrToUnicodeString(info.thumbnail_file_name),
 				content_type = info.content_type,
 				study_stage = info.study_stage,
 				study_stage_name = DradarelStringConverter.Utf8BytesToUnicodeString(info.study_stage_name),
