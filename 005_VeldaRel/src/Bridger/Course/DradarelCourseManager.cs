@@ -364,7 +364,7 @@ namespace VeldaRel.Bridger.Course
 	    {
 	        var ptrConvert = new String2Utf8PtrConverter(guid);
 	        var ptr = MoveCourseFromAssociateCourseManager(this.BasePtr,ptrConvert.Ptr());
-	        var dradarelCourse = new DradarelCourse(ptr);
+	        var dradarelCourse = ptr == IntPtr.Zero ? null : new DradarelCourse(ptr);
 	        return dradarelCourse;
 	    }
 
