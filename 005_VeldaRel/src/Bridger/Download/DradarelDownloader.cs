@@ -339,6 +339,8 @@ namespace VeldaRel.Bridger.Download
         public DradarelCourseDownloadTask CreateCourseTask()
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeCourse);
+            if (task == null)
+                return null;
             var courseTask = new DradarelCourseDownloadTask(task.Ptr(), true);
             courseTask.Init(App.LocalDradarelCourseManager(), ExtInfo.DradarelCourseExtInfoManager.Instance());
             return courseTask;
@@ -346,6 +348,8 @@ namespace VeldaRel.Bridger.Download
         public DradarelQuestionDownloadTask CreateQuestionTask(DradarelQuestionManager manager)
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeQuestion);
+            if (task == null)
+                return null;
             var questionTask = new DradarelQuestionDownloadTask(task.Ptr(), true);
             questionTask.Init(manager);
             return questionTask;
@@ -354,6 +358,8 @@ namespace VeldaRel.Bridger.Download
         public DradarelCourseExtInfoDownloadTask CreateExtInfoTask()
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeCourseExtInfo);
+            if (task == null)
+                return null;
             var extInfoTask = new DradarelCourseExtInfoDownloadTask(task.Ptr(), true);
             extInfoTask.Init(ExtInfo.DradarelCourseExtInfoManager.Instance());
             return extInfoTask;
@@ -362,6 +368,8 @@ namespace VeldaRel.Bridger.Download
         public DradarelAnswerPackageDownloadTask CreateAnswerPackageTask(DradarelAnswerPackageManager manager)
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeAnswerPackage);
+            if (task == null)
+                return null;
             var answerPackageTask = new DradarelAnswerPackageDownloadTask(task.Ptr(), true);
             answerPackageTask.Init(manager);
             return answerPackageTask;
@@ -370,6 +378,8 @@ namespace VeldaRel.Bridger.Download
         public DradarelMarkingPackageDownloadTask CreateMarkingPackageTask()
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeMarkingPackage);
+            if (task == null)
+                return null;
             var markingPackageTask = new DradarelMarkingPackageDownloadTask(task.Ptr(), true);
             markingPackageTask.Init(DradarelMarkingPackageManager.Instance());
             return markingPackageTask;
@@ -378,6 +388,8 @@ namespace VeldaRel.Bridger.Download
         private DradarelGeneralFileDownloadTask CreateGeneralFileTask(string outputPath, string fileName)
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeGeneralFile);
+            if (task == null)
+                return null;
             var generalFileTask = new DradarelGeneralFileDownloadTask(task.Ptr(), true);
             generalFileTask.Init(ExtInfo.DradarelGeneralFileManager.Instance(), outputPath, fileName);
             return generalFileTask;
@@ -408,6 +420,8 @@ namespace VeldaRel.Bridger.Download
         public DradarelActivityDownloadTask CreateActivityTask(Activity.DradarelActivityManager manager)
         {
             var task = CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeActivity);
+            if (task == null)
+                return null;
             var extInfoTask = new DradarelActivityDownloadTask(task.Ptr(), true);
             extInfoTask.Init(manager);
             return extInfoTask;
