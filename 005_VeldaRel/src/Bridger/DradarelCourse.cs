@@ -251,7 +251,7 @@ namespace VeldaRel.Bridger
             info2.subject_type = info.subject_type;
             info2.last_modify_time = DradarelStringConverter.Utf8IntPtrToUnicodeString(info.last_modify_time);
             info2.name = DradarelStringConverter.Utf8BytesToUnicodeString(info.name);
-            info2.thumbnail_file_name = Marshal.PtrToStringAnsi(info.thumbnail_file_name);
+            info2.thumbnail_file_name = DradarelStringConverter.Utf8IntPtrToUnicodeString(info.thumbnail_file_name);
             info2.content_type = info.content_type;
             info2.study_stage = info.study_stage;
             info2.study_stage_name = DradarelStringConverter.Utf8BytesToUnicodeString(info.study_stage_name);
