@@ -335,7 +335,7 @@ namespace VeldaRel.Bridger
         {
             var tmpStr = new String2Utf8PtrConverter(guid);
             var ptr = MoveCourseFromAssociateCourseManager(BasePtr, tmpStr.Ptr());
-            DradarelCourse dradarelCourse = new DradarelCourse(ptr, true);
+            DradarelCourse dradarelCourse = ptr == IntPtr.Zero ? null : new DradarelCourse(ptr, true);
             return dradarelCourse;
         }
 
