@@ -120,9 +120,10 @@ namespace VeldaRel.Bridger.Whiteboard
 
         public void SetBackgroundMusic(string fileName, string nickName)
         {
-            if (_music == IntPtr.Zero)
+            if (_music != IntPtr.Zero)
             {
                 ReleaseBackgroundMusic(ref _music);
+                _music = IntPtr.Zero;
             }
 
             // Each call replaces _event, so only the latest callbacks stay referenced.
