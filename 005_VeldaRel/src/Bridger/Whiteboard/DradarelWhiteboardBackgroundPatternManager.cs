@@ -160,6 +160,7 @@ namespace VeldaRel.Bridger.Whiteboard
             foreach (var converter in _converterList.Where(t => t.Ptr == ptr))
             {
                 _converterList.Remove(converter);
+                converter?.Dispose();
                 break;
             }
         }
