@@ -48,12 +48,15 @@ namespace VeldaRel.Bridger.Whiteboard
                 foreach (var name in TemplateNames)
                 {
                     var path = SitePathConst.SystemTemplateResourceZipDirecoty + name;
-                    // Missing archives are skipped; the rest are created and appended in array
-                    // order.
+                    // Missing archives and archives that yield no item are skipped; the rest are
+                    // created and appended in array order.
                     if (File.Exists(path))
                     {
                         var obj = manager.CreateItemFromZip(path, false);
-                        manager.Append(obj);
+                        if (obj != null)
+                        {
+                            manager.Append(obj);
+                        }
                     }
                 }
                 // Removing the archives makes the first check return early on later runs.
