@@ -165,7 +165,7 @@ namespace VeldaRel.Business.Account
                 AccountWkCategoryInfo row = null;
                 using (var conn = new SQLiteConnection(_file, false))
                 {
-                    var sql = "Select * from AccountWkCategoryInfo where Account=?";
+                    var sql = "Select * from AccountWkCategoryInfo where AccountId=?";
                     var list = conn.Query(new TableMapping(typeof(AccountWkCategoryInfo)), sql, account);
                     if (list != null && list.Count > 0)
                     {
@@ -235,7 +235,7 @@ namespace VeldaRel.Business.Account
         /// </summary>
         public List<AccountWkCategoryInfo> SelectAll()
         {
-            var sql = $"select * from AccountWkCategoryInfo Order By LastTime DESC";
+            var sql = $"select * from AccountWkCategoryInfo Order By Id DESC";
             var list = SelectAll(sql);
             return list;
         }
@@ -245,7 +245,7 @@ namespace VeldaRel.Business.Account
         /// </summary>
         public List<AccountWkCategoryInfo> SelectAll(int count)
         {
-            var sql = $"select * from AccountWkCategoryInfo Order By LastTime DESC LIMIT {count}";
+            var sql = $"select * from AccountWkCategoryInfo Order By Id DESC LIMIT {count}";
             var list = SelectAll(sql);
             return list;
         }
