@@ -436,6 +436,7 @@ namespace VeldaRel.Business.Upload
             catch (Exception e)
             {
                 LogHelper.WriteException(e);
+                OnUploadCompleted(UploadActivityResultType.Failed, "上传过程中出现异常");
             }
         }
 
