@@ -16,12 +16,14 @@ namespace VeldaRel.Common.BitmapConvert
         /// <param name="dispMaxHeight">输出的最大高度</param>   
         public static void Save(string sourcefullname, int dispMaxWidth, int dispMaxHeight, string output)
         {
-            Bitmap img = new Bitmap(sourcefullname);
-            var size = new Size(dispMaxWidth, dispMaxHeight);
-            //压缩后的图片宽高
-            var bitmap = ResizeImage(img, size);
+            using (Bitmap img = new Bitmap(sourcefullname))
+            {
+                var size = new Size(dispMaxWidth, dispMaxHeight);
+                //压缩后的图片宽高
+                var bitmap = ResizeImage(img, size);
 
-            if (bitmap != null) bitmap.Save(Path.Combine(output, Path.GetFileName(sourcefullname)), ImageFormat.Jpeg);
+                if (bitmap != null) bitmap.Save(Path.Combine(output, Path.GetFileName(sourcefullname)), ImageFormat.Jpeg);
+            }
         }
 
         /// <summary>
