@@ -54,10 +54,10 @@ namespace VeldaRel.Common
             //兼容excel的列组合方式 。
             for (int i = 0; i < valIntList.Count - 1; i++)
             {
-                if (valIntList[i] == 0)
+                if (valIntList[i] <= 0)
                 {
                     valIntList[i + 1] -= 1;
-                    valIntList[i] = 26;
+                    valIntList[i] += 26;
                 }
             }
 
