@@ -476,7 +476,7 @@ namespace VeldaRel.Common.Config
         public void ResetLoginInfo()
         {
             NickName = string.Empty;
-            UserType = UserType.Administrator;
+            UserType = UserType.None;
             Logined = false;
             Token = string.Empty;
         }
