@@ -142,14 +142,14 @@ namespace VeldaRel.Common.Other
         }
 
         /// <summary>
-        /// For the Answer section the inking colour comes from the PenColor key, and both colours
-        /// default to 0 instead of 2.
+        /// For the Answer section the inking colour comes from the InkingColor key, falling back to
+        /// the PenColor key, and both colours default to 0 instead of 2.
         /// </summary>
         protected override void Init(string name)
         {
             base.Init(name);
 
-            InkingColor = (DradarelPenColor)System.Convert.ToInt32(IniFile.IniReadValue(name, "PenColor", "0"));
+            InkingColor = (DradarelPenColor)System.Convert.ToInt32(IniFile.IniReadValue(name, "InkingColor", IniFile.IniReadValue(name, "PenColor", "0")));
             MarkingColor = (DradarelPenColor)System.Convert.ToInt32(IniFile.IniReadValue(name, "MarkingColor", "0"));
 
         }
