@@ -52,6 +52,8 @@ namespace VeldaRel.Common.Other
             {
                 OnDragDropMoved(_from, _to);
             }
+            _from = 0;
+            _to = 0;
         }
 
         public event DragDropMovedEventHandle DragDropMoved;
