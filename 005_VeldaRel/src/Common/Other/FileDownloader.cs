@@ -27,6 +27,7 @@ namespace VeldaRel.Common.Other
 
         public void DownFile(string url)
         {
+            _cancel = false;
             _filePath = SitePathConst.PackDirectoryPath2 + SitePathConst.PackName;
             OnDownloadProgress(0);
             if (string.IsNullOrWhiteSpace(url))
