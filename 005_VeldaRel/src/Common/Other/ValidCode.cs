@@ -286,6 +286,7 @@ namespace VeldaRel.Common.Other
                 // The caller owns the returned stream.
                 MemoryStream ms = new MemoryStream();
                 backImg.Save(ms, ImageFormat.Gif);
+                ms.Position = 0;
 
                 return ms;
             }
