@@ -33,12 +33,12 @@ namespace VeldaRel.Common.Other
         #region Public Static
 
         /// <summary>
-        /// Dispatcher.CurrentDispatcher is the calling thread's dispatcher and is created if that
-        /// thread has none.
+        /// Uses the application's UI dispatcher, or the calling thread's dispatcher (created if that
+        /// thread has none) when no application exists.
         /// </summary>
         public static void InvokeOnUIThread(Action action)
         {
-            Dispatcher dispatchObject = Dispatcher.CurrentDispatcher;
+            Dispatcher dispatchObject = Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher;
             if (dispatchObject.CheckAccess())
                 action();
             else
