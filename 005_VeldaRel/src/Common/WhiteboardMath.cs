@@ -80,7 +80,7 @@ namespace VeldaRel.Common.Other
                 // When both points share origin's X, only Y can tell the directions apart.
                 if (Math.Abs(point1.X - origin.X) < Tolerance && Math.Abs(point2.X - origin.X) < Tolerance)
                 {
-                    if ((point1.Y > origin.Y && (point1.Y < point2.Y || Math.Abs(point1.Y - point2.Y) < Tolerance)) || (point1.Y < origin.Y && (point1.Y > point2.Y || Math.Abs(point1.Y - point2.Y) < Tolerance)))
+                    if ((point1.Y > origin.Y && point2.Y > origin.Y) || (point1.Y < origin.Y && point2.Y < origin.Y))
                     {
                         return 0d;
                     }
@@ -89,7 +89,7 @@ namespace VeldaRel.Common.Other
                 }
                 else
                 {
-                    if ((point1.X > origin.X && (point1.X < point2.X || Math.Abs(point1.X - point2.X) < Tolerance)) || (point1.X < origin.X && (point1.X > point2.X || Math.Abs(point1.X - point2.X) < Tolerance)))
+                    if ((point1.X > origin.X && point2.X > origin.X) || (point1.X < origin.X && point2.X < origin.X))
                     {
                         return 0d; //方向相同
                     }
