@@ -20,6 +20,11 @@ namespace VeldaRel.Component.DateFilter
         private int _step = 0;
 
         /// <summary>
+        /// 第一步选择的开始日期，结束日期确认后才生效
+        /// </summary>
+        private DateTime _pendingStartDateTime;
+
+        /// <summary>
         /// 是否为所有日期
         /// </summary>
         private bool IsAllDate { get; set; }
@@ -137,13 +142,12 @@ namespace VeldaRel.Component.DateFilter
             {
                 if (_step == 0)
                 {
-                    IsAllDate = false;
-                    StartDateTime = dateTime.Value;
+                    _pendingStartDateTime = dateTime.Value;
                     _step = 1;
                     // Blacks out every day before the start so the end cannot precede it. Picking
                     // the 10th as start blocks everything through the 9th, so the end may equal
                     // the start.
-                    var cdr = new CalendarDateRange(DateTime.MinValue, StartDateTime.AddDays(-1));
+                    var cdr = new CalendarDateRange(DateTime.MinValue, _pendingStartDateTime.AddDays(-1));
                     Calendar.BlackoutDates.Add(cdr);
                     TitleBlock.Text = "结束日期";
                     HinTextBlock.Text = "请选择结束日期";
@@ -154,6 +158,8 @@ namespace VeldaRel.Component.DateFilter
                     // and raises DateSelectionChanged.
                     return;
                 }
+                IsAllDate = false;
+                StartDateTime = _pendingStartDateTime;
                 EndDateTime = dateTime.Value;
                 SwitchDateButtonStyle();
                 OnDateSelectionChanged();
