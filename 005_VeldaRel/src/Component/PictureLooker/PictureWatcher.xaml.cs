@@ -242,6 +242,8 @@ namespace VeldaRel.Component.PictureLooker
                 if (LookImage.IsMouseCaptured)
                     LookImage.ReleaseMouseCapture();
             }
+            if (!_mouseDone)
+                return;
             _mouseDone = false;
             EndMove(PointType.Mouse, e);
         }
