@@ -13,11 +13,11 @@ namespace VeldaRel.Component.Waiting
         }
 
         /// <summary>
-        /// Registered under the name "Background". The default is one black brush at alpha 160 of
+        /// Registered under the name "WaitingBackground". The default is one black brush at alpha 160 of
         /// 255, shared by every instance that doesn't set its own.
         /// </summary>
         public static readonly DependencyProperty WaitingBackgroundProperty =
-            DependencyProperty.Register("Background",
+            DependencyProperty.Register("WaitingBackground",
                 typeof(Brush),
                 typeof(LoadingWaiting),
                 new PropertyMetadata((new SolidColorBrush
@@ -55,11 +55,11 @@ namespace VeldaRel.Component.Waiting
         }
 
         /// <summary>
-        /// Only the layout goes back to Loading; State keeps its current value.
+        /// State goes back to Loading as a current value, so a binding or local value on it stays in place.
         /// </summary>
         private void OnTryLoad(object sender, RoutedEventArgs e)
         {
-            SetLayoutState(LoadState.Loading);
+            SetCurrentValue(StateProperty, LoadState.Loading);
             OnTryLoad();
         }
 
