@@ -429,7 +429,8 @@ namespace VeldaRel.Pages.ClassTest
 					}
 
 					// QuestionId 0 means the cloud does not hold this question, so it is queued
-					// with AllInfo set. Questions the cloud already has are left out.
+					// with AllInfo set. Questions the cloud already has are queued for an info
+					// update only when their metadata version differs.
 					if (model.QuestionId == 0)
 					{
 						UploadQuestionInfo uploadQuestionInfo = new UploadQuestionInfo
@@ -439,6 +440,15 @@ namespace VeldaRel.Pages.ClassTest
 						};
 						list.Add(uploadQuestionInfo);
 						continue;
+					}
+
+					if (model.InfoVersion != dradarelQuestion.MetadataVersion())
+					{
+						list.Add(new UploadQuestionInfo
+						{
+							AllInfo = false,
+							DradarelQuestion = dradarelQuestion
+						});
 					}
 				}
 			}
@@ -758,6 +768,8 @@ namespace VeldaRel.Pages.ClassTest
 								catch (Exception ex)
 								{
 									LogHelper.WriteException(ex);
+
+									OnUploadCompleted(UploadResultType.Failed, "上传过程中出现异常");
 								}
 							}
 							else
