@@ -145,6 +145,8 @@ namespace VeldaRel.Pages.ClassTest
             // true makes the completion append it.
             if (qItem.Type == QuestionSourceType.Cloud)
             {
+                _detailsViewModel.Id = qItem.Id;
+                _detailsViewModel.Guid = qItem.Guid;
                 ShowLoadStateLayout(1, LoadState.Loading);
                 PostNewGetCloudQuestionInfoCommand(qItem.Id, true);
             }
