@@ -45,6 +45,7 @@ namespace VeldaRel.Pages.ClassTest
         {
             if (!suc)
             {
+                ShowLayout(task.TaskType() == DradarelDownloadTaskType.DradarelDownloadTaskTypeQuestion ? 0 : 1, LoadState.Failed);
                 Toaster.Toast(this, String.Format("测验题下载失败。\r\n{0}", errorDescription));
                 return;
             }
