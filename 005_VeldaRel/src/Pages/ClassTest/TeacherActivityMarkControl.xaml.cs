@@ -45,6 +45,9 @@ namespace VeldaRel.Pages.ClassTest
         // 临时答案包
         private DradarelAnswerPackage _tempPackage;
 
+        // 临时答案包对应的学生ID
+        private int _tempPackageId;
+
         // 记录当前选中的未批阅学生下标
         private int _index = 0;
 
@@ -96,6 +99,7 @@ namespace VeldaRel.Pages.ClassTest
             // Config, so it is not read there.
             int uid = (_isExplain == true) ? 0 : _student.Id;
             _tempPackage = GetAnswerPackageByStudentId(uid);
+            _tempPackageId = uid;
             string newfile = _tempPackage.AddResource(photofile);
             HtmlChromiumBrowserFunc.InsertFile(Chromium, newfile, "Image", _layername);
             return true;
@@ -111,6 +115,7 @@ namespace VeldaRel.Pages.ClassTest
                 return false;
             }
             _isExplain = false;
+            _tempPackage = null;
             StudentListBorder.Visibility = Visibility.Visible;
             var stateManager = TeacherActivityMarkBarStateManager.Instance();
             BrowserBarControl.SetStateManaager(stateManager, Chromium);
@@ -149,6 +154,7 @@ namespace VeldaRel.Pages.ClassTest
             ShowAnswerCheckBox.IsChecked = stateManager.ShowAnswer;
 
             _answerPackage = null;
+            _tempPackage = null;
 
             _questionSubActivity = questionSubActivity;
 
@@ -283,6 +289,7 @@ namespace VeldaRel.Pages.ClassTest
             {
                 int uid = (_isExplain == true) ? 0 : _student.Id;
                 _tempPackage = GetAnswerPackageByStudentId(uid);
+                _tempPackageId = uid;
 
                 // 将图片当相机图片资源
                 BitmapImageToDradarelImageConverter converter = new BitmapImageToDradarelImageConverter(image);
@@ -296,10 +303,10 @@ namespace VeldaRel.Pages.ClassTest
 
         private DradarelAnswerPackage GetAnswerPackageByStudentId(int id)
         {
-            // Only id 0 (explanation) reuses _tempPackage, so repeated inserts while explaining
-            // share one package. For a student with no stored package, a new one is created and
+            // _tempPackage is reused for the id it was taken for, so repeated inserts and the
+            // later save share one package. For a student with no stored package, a new one is created and
             // appended. It is linked to the student only when SaveMarking sees a change.
-            if (id == 0 && _tempPackage != null)
+            if (_tempPackage != null && id == _tempPackageId)
                 return _tempPackage;
 
             DradarelAnswerPackage answerPackage = _questionSubActivity.QuestionAnswer(id);
