@@ -263,11 +263,15 @@ namespace VeldaRel.Pages.ClassTest
 									});
 								}
 								uiIdx = i;
-								// The break leaves only the inner loop. Every row that contains
-								// the student appends all of its students, and uiIdx ends as the
-								// position in the last such row.
+								// The break leaves only the inner loop. The check after it stops
+								// at the first row that contains the student, so uiIdx is the
+								// position in that row.
 								break;
 							}
+						}
+						if (uiIdx != -1)
+						{
+							break;
 						}
 					}
 					if (uiIdx == -1)
