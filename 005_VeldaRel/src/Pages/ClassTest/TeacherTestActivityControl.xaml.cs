@@ -203,7 +203,7 @@ namespace VeldaRel.Pages.ClassTest
                 List<StudentListModel> list = (List<StudentListModel>)cmd.Model;
                 _cLassMembers.Clear();
                 foreach (var member in
-                    from t in list
+                    from t in list ?? new List<StudentListModel>()
                     select new ActivityCLassMember { Id = t.StudentId, Name = t.NickName, Color = "#939191" })
                 {
                     _cLassMembers.Add(member);
@@ -257,6 +257,8 @@ namespace VeldaRel.Pages.ClassTest
                     if (_inClassTeacher.Init(className, teacher, _activityManager) != 0)
                     {
                         Toaster.Toast(this, "课中活动教师初始化失败。", false, 0, 0, System.Windows.Controls.Primitives.PlacementMode.Center, 2000);
+                        _inClassTeacher.Dispose();
+                        _inClassTeacher = null;
                         return false;
                     }
                     _inClassTeacher.NetworkStateChanged += _inClassTeacher_NetworkStateChanged;
@@ -874,9 +876,9 @@ namespace VeldaRel.Pages.ClassTest
 
             int questionCount = activity.SubactivityCount();
 
-            // The rates are converted to decimal for upload. The subject sent is the one picked at
-            // start.
-            PostAddActivityCommand(name, _classId, _subjectId, questionCount, guid, (decimal)stat.answered_rate,
+            // The rates are converted to decimal for upload. The subject sent is the one stored on
+            // the activity.
+            PostAddActivityCommand(name, _classId, subject.Subject, questionCount, guid, (decimal)stat.answered_rate,
                 (decimal)stat.correct_rate);
 		}
 
