@@ -41,6 +41,7 @@ namespace VeldaRel.Pages.ClassTest
         private DradarelInClassStudent _inClassStudent;
         private string _activityGuid;
         private bool _fileInserting;
+        private bool _chromiumConfigured;
 
         public StudentAnswerQuestionInActivityControl()
         {
@@ -136,12 +137,13 @@ namespace VeldaRel.Pages.ClassTest
 
         private void ConfigChromium()
         {
-            // Once the page has loaded, the address is not assigned again and callbackObj is not
-            // registered again.
-            if (_loadedBrowser)
+            // Once the browser has been configured, the address is not assigned again and
+            // callbackObj is not registered again.
+            if (_loadedBrowser || _chromiumConfigured)
             {
                 return;
             }
+            _chromiumConfigured = true;
 
             Chromium.Address = SiteConst.QuestionHtml;
             QuestionHtmlCallbackObjectForJs obj = new QuestionHtmlCallbackObjectForJs();
@@ -261,6 +263,7 @@ namespace VeldaRel.Pages.ClassTest
             // SetInClassStudent to have been called with a non-null student before SetQuestion.
             _answerPackageGuid = _inClassStudent.CalcMD5(_activityGuid, questionSubactivityGuid, question.QuestionGuid(), App.UserConfigInfos().Id);
             _answerItemViewModel.AnswerPackage = App.AnswerPackageManager().Find(_answerPackageGuid);
+            LoadAnswerPackageByBrowser(_answerItemViewModel.AnswerPackage, _loadedBrowser);
 
             SubmitButton.Visibility = Visibility.Visible;
             CloseButton.Visibility = Visibility.Collapsed;
