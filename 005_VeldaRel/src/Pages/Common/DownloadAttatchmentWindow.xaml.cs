@@ -26,6 +26,10 @@ namespace VeldaRel.Pages.Common
         /// Otherwise it is the value from the add-record command.
         /// </summary>
         private int _downloadCount = -1;
+        /// <summary>
+        /// Set when the user cancels before completion; later results are then ignored.
+        /// </summary>
+        private bool _cancelled;
         private string _message;
         private string _file;
         private string _path;
@@ -89,6 +93,10 @@ namespace VeldaRel.Pages.Common
         /// <param name="errorDescription">如果任务失败，提示的错误消息</param>
         public void DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
         {
+            if (_cancelled)
+            {
+                return;
+            }
             if (suc)
             {
                 if (string.IsNullOrWhiteSpace(errorDescription))
@@ -169,6 +177,7 @@ namespace VeldaRel.Pages.Common
             // completion, closing keeps the count.
             if ((string)CancelButton.Content == "取消")
             {
+                _cancelled = true;
                 _downloadCount = -1;
             }
             Close();
@@ -185,6 +194,10 @@ namespace VeldaRel.Pages.Common
         {
             // When disconnected, the window closes without a message. Other failures keep it open
             // with the waiting view in its failure look.
+            if (_cancelled)
+            {
+                return;
+            }
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 if (cmd.Disconnected)
