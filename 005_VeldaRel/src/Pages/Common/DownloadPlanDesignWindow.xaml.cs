@@ -28,6 +28,7 @@ namespace VeldaRel.Pages.Common
 
         private int _id;
         private int _type;
+        private bool _cancelled;
 
         /// <summary>
         /// 构造函数
@@ -66,6 +67,8 @@ namespace VeldaRel.Pages.Common
 
         public void DownloadProgress(DradarelDownloadTask task, float progress)
         {
+            if (_cancelled)
+                return;
             ShowProgress(progress, true);
         }
 
@@ -89,6 +92,8 @@ namespace VeldaRel.Pages.Common
         {
             // On success the window stays open and moves on to recording the download. Only the
             // result of that request closes the window or shows the open-folder panel.
+            if (_cancelled)
+                return;
             if (suc)
             {
                 if (string.IsNullOrWhiteSpace(errorDescription))
@@ -147,6 +152,7 @@ namespace VeldaRel.Pages.Common
             {
                 _downloadCount = -1;
             }
+            _cancelled = true;
             Close();
         }
 
@@ -166,6 +172,8 @@ namespace VeldaRel.Pages.Common
 
         private void GetPlanDesignDownloadInfo_NotifyResult(Command cmd)
         {
+            if (_cancelled)
+                return;
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 // A dropped connection closes the window without a message, and _downloadCount is
