@@ -22,6 +22,8 @@ namespace VeldaRel.Pages.Common
         /// </summary>
         private bool _downloadSuc;
 
+        private bool _cancelled;
+
         private int _questionId;
         private string _name;
 
@@ -79,6 +81,8 @@ namespace VeldaRel.Pages.Common
 
         public void DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
         {
+            if (_cancelled)
+                return;
             // Stored before Close so that Show, which reads the field after ShowDialog returns,
             // sees the task's result.
             _downloadSuc = suc;
@@ -130,6 +134,7 @@ namespace VeldaRel.Pages.Common
 
         private void OnCancel(object sender, RoutedEventArgs e)
         {
+            _cancelled = true;
             _downloadSuc = false;
             Close();
         }
@@ -146,6 +151,8 @@ namespace VeldaRel.Pages.Common
 
         private void GetCloudQuestionInfo_NotifyResult(Command cmd)
         {
+            if (_cancelled)
+                return;
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 // A dropped connection closes the window without a message, and Show then returns
