@@ -224,6 +224,7 @@ namespace VeldaRel.Pages.Common
             {
                 Toaster.Toast(this, cmd.GetErrorMessage(), false, 0, 0, PlacementMode.Center, 2000);
                 this.ShowLoadStateLayout(LoadState.Failed);
+                return;
             }
             this.ShowLoadStateLayout(LoadState.Success);
             var model = (Business.Model.AuthenPhoneEmailModel)cmd.Model;
