@@ -733,11 +733,17 @@ namespace VeldaRel.Pages.Common
                 this._bindingInfoViewModel.Items.Remove(param);
                 if (App.UserConfigInfos().IsAgencyLogin && App.UserConfigInfos().AgencyAccount == param.AgencyAccount)
                 {
+                    string token = App.UserConfigInfos().Token;
                     App.UserConfigInfos().Logout(true);
                     App.ClearUserCourseManager();
+                    BusinessCommandManager.Instcane().Clear();
+                    BackgroudCommandManger.Instance().Clear();
+                    this.PostNewLogoutCommand(token);
+                    this.Clear();
+                    this.Close();
                     App.ViewContainer().Replace(new LoginPage());
+                    return;
                 }
-                return;
             }
 
             this.Show();
