@@ -39,7 +39,7 @@ namespace VeldaRel.Pages.Common
 		{
 			try
 			{
-				var window = new NoticeClassListWindow { Owner = Application.Current.MainWindow, _classListResult = new NoticeClassListResult(), ClassListBox = { ItemsSource = list } };
+				var window = new NoticeClassListWindow { Owner = Application.Current.MainWindow, _classListResult = new NoticeClassListResult() { Cancel = true }, ClassListBox = { ItemsSource = list } };
 
 				// Preselection runs before ShowDialog so the list opens with these entries
 				// highlighted.
