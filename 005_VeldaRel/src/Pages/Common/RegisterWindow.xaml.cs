@@ -292,7 +292,7 @@ namespace VeldaRel.Pages.Common
             }
 
             //login register
-            PostNewAddRegisterCommand(account, newPassword,string.Empty, varificationCode,_model.AuthCodeToken);
+            PostNewAddRegisterCommand(account, newPassword,EmailTextBox.Text, varificationCode,_model.AuthCodeToken);
         }
 
         //-------------------------------------------------------------------
