@@ -587,7 +587,10 @@ namespace VeldaRel.Pages.Common
             var selections = NoticeIncrementalViewer.IncreaseListBox.SelectedItems;
             // No request is sent when nothing is selected.
             if (selections == null || selections.Count == 0)
+            {
+                ShowLoadStateLayout(1, LoadState.Success);
                 return;
+            }
 
             // Selected items are NoticeInfos; their ids form the delete request.
             var idList = selections.Cast<object>()
