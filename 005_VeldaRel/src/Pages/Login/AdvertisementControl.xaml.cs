@@ -54,6 +54,7 @@ namespace VeldaRel.Pages.Login
             // the first item.
             _advert = advert;
             _canClose = true;
+            Close();
 
             if (_advert == null)
             {
