@@ -186,6 +186,10 @@ namespace VeldaRel.Pages.Login
             // allowed.
             if (_advert == null)
             {
+                if (_delayTimer != null)
+                {
+                    _delayTimer.Stop();
+                }
                 return;
             }
 
@@ -262,8 +266,11 @@ namespace VeldaRel.Pages.Login
         public void Close()
         {
             _advertIndex = 0;
-            // This needs a SetAdvert call with items to have created _delayTimer first.
-            _delayTimer.Stop();
+            // _delayTimer exists only after a SetAdvert call with items.
+            if (_delayTimer != null)
+            {
+                _delayTimer.Stop();
+            }
             Visibility = Visibility.Collapsed;
         }
         #endregion
