@@ -418,13 +418,13 @@ namespace VeldaRel.Pages.MsgCenter
             }
             else
             {
-                _itemViewModel.GroupId = (string)cmd.Model;
-
                 var param = (NEClassPermissParams)cmd.UriParam;
                 // The follow-up runs only if the selected class is still the one the team was
                 // created for.
-                if (param.ClassId == _itemViewModel.ClassId)
+                if (_itemViewModel != null && param.ClassId == _itemViewModel.ClassId)
                 {
+                    _itemViewModel.GroupId = (string)cmd.Model;
+
                     //邀请成员必须要等GroupId存在的时候写入
                     PostNewNEClassIsHavePermiss(param.ClassId, _itemViewModel.GroupId);
 
