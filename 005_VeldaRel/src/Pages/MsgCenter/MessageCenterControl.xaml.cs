@@ -425,7 +425,7 @@ namespace VeldaRel.Pages.MsgCenter
         /// </summary>
         private bool _lastMsgControl_RemoveLastMsg(string accId, string error)
         {
-            if (_chatUserType != ChatUserType.LastMsg)
+            if (_chatUserType != ChatUserType.LastMsg || _lastMsgItemViewModel == null)
             {
                 return false;
             }
@@ -677,7 +677,8 @@ namespace VeldaRel.Pages.MsgCenter
 
         private void LoadSystemNoticeList_NotifyResult(Command cmd)
         {
-            if (SystemInfoGrid.Visibility == Visibility.Collapsed)
+            if (SystemInfoGrid.Visibility == Visibility.Collapsed
+                || ((Business.Params.NENoticeParams)cmd.DeliveryParam).TypeCode != _typeCode)
             {
                 return;
             }
