@@ -114,7 +114,7 @@ namespace VeldaRel.Pages.Query
             };
 
             TypeListBox.ItemsSource = courseContentTypes;
-            TypeListBox.SelectedIndex = 0;
+            TypeListBox.SelectedIndex = System.Math.Max(0, courseContentTypes.FindIndex(t => t.Type == _type));
         }
 
         private void PostNewGetFilterByTeacherMyClassCommand()
@@ -157,7 +157,15 @@ namespace VeldaRel.Pages.Query
             // The subject list is bound in XAML to the selected grade's Subjects. Changing the
             // grade also resets the subject to the first entry.
             GradeListBox.SelectedIndex = 0;
+            foreach (GradeLevelModel grade in GradeListBox.Items)
+            {
+                if (grade != null && grade.Id == _gradeId) { GradeListBox.SelectedItem = grade; break; }
+            }
             SubjectListBox.SelectedIndex = 0;
+            foreach (SubjectLevelModel subject in SubjectListBox.Items)
+            {
+                if (subject != null && subject.Id == _subjectId) { SubjectListBox.SelectedItem = subject; break; }
+            }
         }
 
         /// <summary>
