@@ -34,6 +34,12 @@ namespace VeldaRel.Pages.Query
 
         private QuestionType _type;
 
+        private int _stageId;
+
+        private int _gradeId;
+
+        private int _subjectId;
+
         public QuestionQueryWindow()
         {
             InitializeComponent();
@@ -145,10 +151,13 @@ namespace VeldaRel.Pages.Query
                 {
                     Owner = owner,
                     _isTeacher = isTeacher,
-                    _type = type
+                    _type = type,
+                    _stageId = stageId,
+                    _gradeId = gradeId,
+                    _subjectId = subjectId
                 };
-                // Filled before showing so the type list already has index 0, "全部" with
-                // QuestionType.None, selected.
+                // Filled before showing so the type list already has the caller's type selected,
+                // or index 0, "全部" with QuestionType.None, when that type is not listed.
                 win.ConfigQuestionType();
 
                 // Created before ShowDialog because OnOk and OnCancel write into it. Closing any
@@ -191,6 +200,14 @@ namespace VeldaRel.Pages.Query
 
             this.QuestionTypeListBox.ItemsSource = list;
             this.QuestionTypeListBox.SelectedIndex = 0;
+            foreach (QuestionTypeModel model in list)
+            {
+                if (model.Type == _type)
+                {
+                    this.QuestionTypeListBox.SelectedItem = model;
+                    break;
+                }
+            }
         }
 
         /// <summary>
@@ -279,6 +296,32 @@ namespace VeldaRel.Pages.Query
                 this.StageListBox.ItemsSource = list;
                 // Selecting index 0 starts the stage, grade and subject cascade.
                 this.StageListBox.SelectedIndex = 0;
+                foreach (StageLevelModel stage in list)
+                {
+                    if (stage.Id == _stageId)
+                    {
+                        this.StageListBox.SelectedItem = stage;
+                        break;
+                    }
+                }
+                foreach (object item in this.GradeListBox.Items)
+                {
+                    GradeLevelModel grade = item as GradeLevelModel;
+                    if (grade != null && grade.Id == _gradeId)
+                    {
+                        this.GradeListBox.SelectedItem = grade;
+                        break;
+                    }
+                }
+                foreach (object item in this.SubjectListBox.Items)
+                {
+                    SubjectLevelModel subject = item as SubjectLevelModel;
+                    if (subject != null && subject.Id == _subjectId)
+                    {
+                        this.SubjectListBox.SelectedItem = subject;
+                        break;
+                    }
+                }
             }
         }
 
