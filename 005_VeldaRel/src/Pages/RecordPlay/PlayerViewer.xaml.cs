@@ -225,7 +225,7 @@ namespace VeldaRel.Pages.RecordPlay
                             GCHandle gch = GCHandle.Alloc(srcBytes, GCHandleType.Pinned);
                             IntPtr srcIntPtr = gch.AddrOfPinnedObject();
                             if (_whiteboardBitmap != null)
-                                _whiteboardBitmap.WritePixels(rc, srcIntPtr, srcSize, srcPitch);
+                                _whiteboardBitmap.WritePixels(rc, srcIntPtr, srcSize, srcPitch, rc.X, rc.Y);
 
                             if (gch.IsAllocated)
                                 gch.Free();
@@ -711,6 +711,7 @@ namespace VeldaRel.Pages.RecordPlay
                         return;
                     }
                     bool pause = _dradarelPlayer.State() == DradarelPlayerState.DradarelPlayerPaused;
+                    _lastPaused = pause;
                     _dradarelPlayer.Pause();
                     OnAnswer(_answerListViewModel, pause);
                 }
