@@ -65,9 +65,9 @@ namespace VeldaRel.Pages.RecordPlay
             {
                 return;
             }
-            // Values of 6000 (100 minutes) and above have 6000 subtracted once, so 6005 shows as
+            // Values of 6000 (100 minutes) and above wrap around modulo 6000, so 6005 shows as
             // 00:05.
-            int time = _time >= 60 * 100 ? _time - 60*100 : _time;
+            int time = _time % (60 * 100);
 
             // Example: 125 gives m = 2 and s = 5, shown as digits 0, 2, 0, 5.
             int m = time / 60;
