@@ -129,6 +129,7 @@ namespace VeldaRel.Pages.RecordPlay
             var shape = ((ListBox) sender).SelectedItem;
             if (shape == null)
                 return ;
+            ((ListBox) sender).SelectedItem = null;
             Hide();
             OnInsertShape((WhiteboardShape)shape);
         }
@@ -143,6 +144,7 @@ namespace VeldaRel.Pages.RecordPlay
             var shape = ((ListBox)sender).SelectedItem;
             if (shape == null)
                 return;
+            ((ListBox)sender).SelectedItem = null;
             Hide();
             OnInsertShape((WhiteboardShape)shape);
         }
