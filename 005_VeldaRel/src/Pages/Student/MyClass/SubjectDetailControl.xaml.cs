@@ -43,6 +43,11 @@ namespace VeldaRel.Pages.Student.MyClass
         private readonly SubjectCourseDetailViewModel _detailsViewModel = new SubjectCourseDetailViewModel();
         private readonly DelayTimer _delayTimer = new DelayTimer(SiteConst.SelectInterval);
 
+        /// <summary>
+        /// The most recent list request. Replies to any other request are ignored.
+        /// </summary>
+        private CommandOfCourseListOfMyClassInStudent _latestCourseListCmd;
+
         public event GoBackEventHandle GoBack;
         public event WatchNoticeEventHandle WatchNotice;
 
@@ -219,17 +224,22 @@ namespace VeldaRel.Pages.Student.MyClass
                     CourseTypes = courseTypese
                 }
             };
+            _latestCourseListCmd = command;
             command.NotifyResult += CourseList_NotifyResult;
             BusinessCommandManager.Start(command);
         }
 
         /// <summary>
-        /// The viewer is told of every result, including failures, before anything else. On failure
-        /// only FirstLoad switches the list to its failed layout. Refresh and IncreaseLoad failures
-        /// just toast.
+        /// Only the reply to the latest request is handled. The viewer is told of it, including
+        /// failures, before anything else. On failure only FirstLoad switches the list to its
+        /// failed layout. Refresh and IncreaseLoad failures just toast.
         /// </summary>
         private void CourseList_NotifyResult(Command cmd)
         {
+            if (!ReferenceEquals(cmd, _latestCourseListCmd))
+            {
+                return;
+            }
             IncrementalViewer.Notify(cmd.LoadResult);
             if (cmd.LoadResult == LoadResult.Failed)
             {
@@ -293,6 +303,11 @@ namespace VeldaRel.Pages.Student.MyClass
 
         private void CourseDetails_NotifyResult(Command cmd)
         {
+            var requested = (CourseDetailsOfStudentParam)cmd.UriParam;
+            if (requested == null || requested.CourseId != _detailsViewModel.CourseId)
+            {
+                return;
+            }
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 ShowLoadStateLayout(2, LoadState.Failed);
@@ -576,6 +591,7 @@ namespace VeldaRel.Pages.Student.MyClass
             {
                 return;
             }
+            App.InClassStudent().RemoveSponsor(_baiduVideoPlayerViewer);
             _baiduVideoPlayerViewer.Goback -= BaiduVideoPlayer_OnGoback;
             App.ViewContainer().Remove(_baiduVideoPlayerViewer);
             _baiduVideoPlayerViewer = null;
