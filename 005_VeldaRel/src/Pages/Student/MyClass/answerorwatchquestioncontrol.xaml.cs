@@ -1013,6 +1013,8 @@ namespace VeldaRel.Pages.Student.MyClass
             if (item == null)
                 return;
             AddQuestionToWrongQuestionButton.Visibility = Visibility.Hidden;
+            SaveAnswer(_index);
+            _index = item.Index;
             LoadAnswerItem(item);
         }
 
