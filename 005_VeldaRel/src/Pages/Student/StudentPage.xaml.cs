@@ -100,6 +100,32 @@ namespace VeldaRel.Pages.Student
                 App.InClassStudent().Init(SiteConst.BaseUserPath + App.UserConfigInfos().Id + SiteConst.BaseUserStudentActivityPath,
                     App.UserConfigInfos().Id);
             }
+            else
+            {
+                WDTalkingManagerBridger peerWDTalkingManager = WDTalkingManagerBridger.Instance();
+                peerWDTalkingManager.NotifyRecvNewMsg -= Bridger_NotifyNewMsg;
+                peerWDTalkingManager.NotifyRecvNewMsg += Bridger_NotifyNewMsg;
+
+                // Unloaded dropped the tab controls, and the unchanged selection raises no
+                // SelectionChanged, so the selected tab is rebuilt here.
+                if (!App.IsWebPlay)
+                {
+                    if (MyClassTabItem.IsSelected)
+                    {
+                        ShowMyClassControl();
+                        _myClassControl.Config();
+                    }
+                    else if (WrongTitleTabItem.IsSelected)
+                    {
+                        ShowWrongQuestionsControl();
+                        _wrongQuestionsControl.Config();
+                    }
+                    else if (CacheTabItem.IsSelected)
+                    {
+                        ShowLocalCacheControl();
+                    }
+                }
+            }
 
             // This is re-bound on every load because Unloaded unbinds it. The _added guard keeps
             // the handlers from being attached twice.
@@ -436,6 +462,7 @@ namespace VeldaRel.Pages.Student
             {
                 peerWDTalkingManager.ConfigNeAccountInfo();
             }
+            peerWDTalkingManager.NotifyRecvNewMsg -= this.Bridger_NotifyNewMsg;
             peerWDTalkingManager.NotifyRecvNewMsg += this.Bridger_NotifyNewMsg;
         }
 
