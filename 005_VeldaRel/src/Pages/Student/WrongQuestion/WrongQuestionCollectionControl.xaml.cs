@@ -54,6 +54,11 @@ namespace VeldaRel.Pages.Student.WrongQuestion
         /// </summary>
         private bool _loadedBrowser;
 
+        /// <summary>
+        /// The most recent list request. Replies to any other request are ignored.
+        /// </summary>
+        private CommandOfLoadWrongAnswerListInStudent _latestListCmd;
+
         #region Init
 
         public WrongQuestionCollectionControl()
@@ -205,16 +210,22 @@ namespace VeldaRel.Pages.Student.WrongQuestion
                 }
             };
             cmd.NotifyResult += cmd_NotifyResult;
+            _latestListCmd = cmd;
             BusinessCommandManager.Start(cmd);
         }
 
         /// <summary>
-        /// The incremental viewer is notified first on every result, including failures, so it
-        /// leaves its refresh or load-more state. Only a failed first load switches to the retry
-        /// layout; failed refreshes and page loads only toast.
+        /// Only the reply to the latest request is handled. The incremental viewer is notified of
+        /// it first, including failures, so it leaves its refresh or load-more state. Only a
+        /// failed first load switches to the retry layout; failed refreshes and page loads only
+        /// toast.
         /// </summary>
         private void cmd_NotifyResult(Business.Command cmd)
         {
+            if (!ReferenceEquals(cmd, _latestListCmd))
+            {
+                return;
+            }
             this.IncrementalViewer.Notify(cmd.LoadResult);
             if (cmd.LoadResult == LoadResult.Failed)
             {
@@ -534,7 +545,6 @@ namespace VeldaRel.Pages.Student.WrongQuestion
         {
             ShowBaiduVideoPlayer();
 
-            App.InClassStudent().AddSponsor(this._baiduVideoPlayerViewer);
             _baiduVideoPlayerViewer.OpenVideoCourse(userType, info);
         }
 
@@ -553,6 +563,7 @@ namespace VeldaRel.Pages.Student.WrongQuestion
         {
             if (this._baiduVideoPlayerViewer != null)
             {
+                App.InClassStudent().RemoveSponsor(this._baiduVideoPlayerViewer);
                 this._baiduVideoPlayerViewer.Goback -= this.BaiduVideoPlayer_OnGoback;
                 App.ViewContainer().Remove(this._baiduVideoPlayerViewer);
                 this._baiduVideoPlayerViewer = null;
