@@ -274,6 +274,12 @@ namespace VeldaRel.Pages.Teacher.MyClass
             }
             else
             {
+                // Details for a class other than the one last selected are ignored.
+                if (((VeldaRel.Business.Params.ClassDetailOfTeacherParam)cmd.UriParam).ClassId != _classId)
+                {
+                    return;
+                }
+
                 ShowLoadStateLayout(1, LoadState.Success);
 
                 ClassDetailOfTeacherModel model = (ClassDetailOfTeacherModel)cmd.Model;
