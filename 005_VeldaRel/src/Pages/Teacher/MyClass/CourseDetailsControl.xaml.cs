@@ -328,8 +328,8 @@ namespace VeldaRel.Pages.Teacher.MyClass
         }
 
         /// <summary>
-        /// Opens the per-question view at the clicked item. Every element of TestItems must be a
-        /// QuestionTestTotalInfos at run time, or the Cast throws. A ListBoxItem without content
+        /// Opens the per-question view at the clicked item. Each element of TestItems is copied
+        /// into a new QuestionTestTotalInfos. A ListBoxItem without content
         /// does nothing.
         /// </summary>
         private void IncreaseListBox_OnClickItem(ListBoxItem sender)
@@ -352,7 +352,7 @@ namespace VeldaRel.Pages.Teacher.MyClass
                                                                        CorrentRatio = t.CorrentRatio
                                                                    }
                                                            })
-                                              .Select(a => a.t)
+                                              .Select(a => a.n)
                                               .Cast<QuestionTestTotalInfos>()
                                               .ToList();
             // The clicked question's own Index value is passed as the starting position.
