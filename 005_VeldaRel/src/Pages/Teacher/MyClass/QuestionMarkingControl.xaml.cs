@@ -362,7 +362,11 @@ namespace VeldaRel.Pages.Teacher.MyClass
             int score = ScoreListBox.SelectedIndex;
             var listBox = (ListBox)sender;
             int nextIndex = listBox.SelectedIndex;
-            GoNotationScore(score, _currentAnnotaion, nextIndex, false);
+            int ret = GoNotationScore(score, _currentAnnotaion, nextIndex, false);
+            if (ret == -1)
+            {
+                GoToStudent(nextIndex);
+            }
         }
 
         private void SelectStudent(int index)
