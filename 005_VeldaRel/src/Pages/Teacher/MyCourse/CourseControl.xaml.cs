@@ -326,9 +326,13 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 
             ChangeDataContext(_clientType, _sourceType);
 
+            if (_localCourseListViewModel == null)
+                CreateViewModel(_clientType, CourseSourceType.Local);
+            if (_localQuery == null)
+                _localQuery = new LocalCourseQuery();
+
             // Always loads the local list, whatever sourceType was passed in. It depends on
-            // CreateViewModel above having built _localCourseListViewModel and on ResetQuery
-            // having built _localQuery.
+            // _localCourseListViewModel and _localQuery, which are built above.
             FirstLoadLocalCourseList();
             _inited = true;
         }
@@ -507,7 +511,11 @@ namespace VeldaRel.Pages.Teacher.MyCourse
                     CourseId = courseId
                 }
             };
-            getCloudCourseDetail.NotifyResult += GetCloudCourseDetail_NotifyResult;
+            getCloudCourseDetail.NotifyResult += c =>
+            {
+                if (courseId != _detailsViewModel.Id) return;
+                GetCloudCourseDetail_NotifyResult(c);
+            };
             BusinessCommandManager.Start(getCloudCourseDetail);
         }
 
