@@ -164,6 +164,15 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             }
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            // Detaches from the shared exporter so it no longer calls back into this window.
+            DradarelCourseExportor exportor = DradarelCourseExportor.Instance();
+            exportor.CourseExportorProgessChanged -= new CourseExportorProgessChangedEventHandle(Exportor_CourseExportorProgessChanged);
+            exportor.CourseExportorExportCompleted -= new DradarelCourseExportor.CourseExportorExportCompletedEventHandle(Exportor_CourseExportorExportCompleted);
+            base.OnClosed(e);
+        }
+
 
 
         /// <summary>
