@@ -59,6 +59,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         {
             if (!suc)
             {
+                ShowLoadStateLayout(LoadState.Failed);
                 ToastMessage("关联内容下载失败。\r\n" + errorDescription);
                 return;
             }
