@@ -14,9 +14,9 @@ namespace VeldaRel.Pages.Teacher.MyCourse
     public partial class RelatedTextInfoWindow
     {
         /// <summary>
-        /// Cancel stays false until the cancel button or the catch in Show sets it.
+        /// Cancel stays true until HandleInput accepts the input and clears it.
         /// </summary>
-        private readonly RelatedTextInfoResult _result = new RelatedTextInfoResult();
+        private readonly RelatedTextInfoResult _result = new RelatedTextInfoResult {Cancel = true};
 
         public RelatedTextInfoWindow()
         {
