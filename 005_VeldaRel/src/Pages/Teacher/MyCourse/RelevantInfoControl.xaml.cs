@@ -57,6 +57,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             if (!suc)
             {
                 ToastMessage("关联内容下载失败。\r\n" + errorDescription);
+                ShowLoadStateLayout(LoadState.Repeat);
                 return;
             }
 
