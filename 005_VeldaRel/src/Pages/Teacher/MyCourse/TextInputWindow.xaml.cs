@@ -22,9 +22,9 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         }
 
         /// <summary>
-        /// Cancel stays false until the cancel button or the catch in Show sets it.
+        /// Cancel stays true until a confirmed input in HandleInput clears it.
         /// </summary>
-        private readonly TextInputResult _result = new TextInputResult();
+        private readonly TextInputResult _result = new TextInputResult {Cancel = true};
 
         /// <summary>
         /// 字数.
@@ -35,6 +35,11 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         /// 字数是否允许超出.
         /// </summary>
         private bool _usedAllowLength = true;
+
+        /// <summary>
+        /// 是否允许空字串.
+        /// </summary>
+        private bool _allowEmptyString = true;
 
         /// <summary>
         /// 剩余字数.
@@ -50,6 +55,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
                     Owner = owner,
                     _allowLength = allowLength,
                     _usedAllowLength = usedAllowLength,
+                    _allowEmptyString = allowEmptyString,
                     CaptionTextBlock = {Text = caption},
                     InputTextBox = {Text = description},
                     CancelButton = {Visibility = canCancel ? Visibility.Visible : Visibility.Collapsed},
@@ -97,7 +103,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(InputTextBox.Text.Trim()))
+            if (!_allowEmptyString && string.IsNullOrWhiteSpace(InputTextBox.Text.Trim()))
             {
                 Toaster.Toast(this, "输入字串不能为空,请修改。");
                 return;
