@@ -64,6 +64,23 @@ namespace VeldaRel.Pages.Teacher {
                 SetNewNeMsg(App.UserConfigInfos().HasNewNotice);
                 SetLogoImage();
                 _delayTimer.Start();
+            } else {
+                var bridger = WDTalkingManagerBridger.Instance();
+                bridger.NotifyRecvNewMsg -= Bridger_NotifyNewMsg;
+                bridger.NotifyRecvNewMsg += Bridger_NotifyNewMsg;
+
+                if (!App.IsWebPlay) {
+                    if (MyClassTabItem.IsSelected) {
+                        ShowClassControl();
+                        _classControl.Config();
+                    } else if (MyCourseTabItem.IsSelected) {
+                        ShowMyCourseControl();
+                        _myCourseControl.Config(DradarelClientType.Teacher, CourseSourceType.Local);
+                    } else if (ResourcePoolTabItem.IsSelected) {
+                        ShowResourcePoolControl();
+                        _schoolCourseControl.Config();
+                    }
+                }
             }
             App.ContentViewer = this;
         }
@@ -229,6 +246,7 @@ namespace VeldaRel.Pages.Teacher {
                 bridger.ConfigNeAccountInfo();
             }
 
+            bridger.NotifyRecvNewMsg -= Bridger_NotifyNewMsg;
             bridger.NotifyRecvNewMsg += Bridger_NotifyNewMsg;
         }
 
