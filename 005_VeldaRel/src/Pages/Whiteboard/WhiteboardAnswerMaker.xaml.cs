@@ -111,10 +111,21 @@ namespace VeldaRel.Pages.Whiteboard
         {                       
             LoadingWaiting.Visibility = System.Windows.Visibility.Visible;
             Application.Current.MainWindow.IsEnabled = false;
-            this.SaveWhiteboardDirectory();            
-            whiteboardControl.Uninitialize();            
-            Application.Current.MainWindow.IsEnabled = true;
-            LoadingWaiting.Visibility = System.Windows.Visibility.Collapsed;
+            try
+            {
+                this.SaveWhiteboardDirectory();
+                whiteboardControl.Uninitialize();
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteException(ex);
+                OnWhiteboardAnswer(false, null);
+            }
+            finally
+            {
+                Application.Current.MainWindow.IsEnabled = true;
+                LoadingWaiting.Visibility = System.Windows.Visibility.Collapsed;
+            }
             Visibility = System.Windows.Visibility.Collapsed;
         }
 
