@@ -41,6 +41,10 @@ namespace VeldaRel.Pages.Whiteboard
         /// </summary>
         private void OnComplete(object sender, RoutedEventArgs e)
         {
+            if (whiteboardControl.Whiteboard == null)
+            {
+                return;
+            }
             if (_dir == null)
             {
                 // Null is passed to CreateItem, so no GUID is requested for a new question
