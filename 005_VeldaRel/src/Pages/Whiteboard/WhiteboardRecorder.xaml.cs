@@ -458,6 +458,7 @@ namespace VeldaRel.Pages.Whiteboard
         private void OnStartPause(bool pause)
         {
            whiteboardControl.EndEditImage(DradarelFixedPos.DradarelFixedPosNone, true);
+            if (null == _recorder) return;
 
             // A true value starts recording and false pauses, matching how the branches below use
             // it.
@@ -521,7 +522,7 @@ namespace VeldaRel.Pages.Whiteboard
                 _previewDradarelCourse =  App.TempSaveDradarelCourseManager().CreateCourse(null,DradarelCourseContentType.Dradarel);
             }
             // Any non-zero result from SaveAs is treated as failure, and no preview is raised.
-            if (0 != _recorder.SaveAs(_previewDradarelCourse ))
+            if (null == _recorder || 0 != _recorder.SaveAs(_previewDradarelCourse ))
             {
                 MessageBox.Show(Application.Current.MainWindow, "创建预览课件失败");
             }
