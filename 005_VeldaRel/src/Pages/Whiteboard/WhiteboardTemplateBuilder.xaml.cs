@@ -65,6 +65,8 @@ namespace VeldaRel.Pages.Whiteboard
 			catch( Exception e )
 			{
 				LogHelper.WriteException( e );
+				LoadingWaiting.Visibility = Visibility.Collapsed;
+				IsEnabled = true;
 				ToastMessage( "打开模板出现异常。" );
 			}
 		}
@@ -105,7 +107,12 @@ namespace VeldaRel.Pages.Whiteboard
 			}
 			whiteboardControl.EndEditImage( DradarelFixedPos.DradarelFixedPosNone, true );
 		    
-			_template.Save();
+			int ret = _template.Save();
+			if( ret != 0 )
+			{
+				ToastMessage( string.Format( "模板保存失败：{0}" , ret ) );
+				return;
+			}
 			App.UserTemplateManager().Append( _template );
 
 			OnCompleteTemplate( _template );
