@@ -8,7 +8,10 @@ namespace VeldaRel.QuestionHtml
     {
         public void showMessage(string msg)
         {
-            MessageBox.Show(Application.Current.MainWindow, msg);
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                MessageBox.Show(Application.Current.MainWindow, msg);
+            }));
         }
 
     }
