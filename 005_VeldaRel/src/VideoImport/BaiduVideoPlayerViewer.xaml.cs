@@ -136,6 +136,10 @@ namespace VeldaRel.VideoImport
             {
                 PostNewGetPlaySetListCommand();
             }
+            else if (_playOffline)
+            {
+                PreparePlayOffline();
+            }
             else
             {
                 PreparePlay();
@@ -213,9 +217,16 @@ namespace VeldaRel.VideoImport
         void PlayOfflineVideo()
         {
             // Set before the possible play-set fetch so its callback continues with
-            // PreparePlayOffline. The offline path needs neither the root url list nor server play
-            // info.
+            // PreparePlayOffline. The offline path needs the root url list only for the external
+            // browser, and no server play info.
             _playOffline = true;
+
+            // 获取根文件路径
+            if (PublicBusiness.RootUrlListModel == null && !Browser.UseWebBrowser())
+            {
+                PostNewGetRootUrlListCommand();
+                return;
+            }
 
             // 获取基础服务
             if (PublicBusiness.PlaySet == null)
@@ -405,7 +416,7 @@ namespace VeldaRel.VideoImport
         /// <summary>
         /// With the embedded browser, the player page reloads on every call and Init runs once it
         /// has loaded. Otherwise the video opens in the external browser, Goback is raised at once
-        /// and this control hides. Exceptions are only logged, so the layout stays as it was.
+        /// and this control hides. Exceptions are logged and the failed layout is shown.
         /// </summary>
         void OpenVideoCourse(string fileUrl, string picUrl, int width, int height, string accessKey, string secretKey)
         {
@@ -443,6 +454,7 @@ namespace VeldaRel.VideoImport
             catch(Exception ex)
             {
                 LogHelper.WriteException(ex);
+                ShowLoadStateLayout(LoadState.Failed);
             }
         }
 
