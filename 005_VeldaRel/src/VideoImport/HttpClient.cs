@@ -289,9 +289,11 @@ namespace VeldaRel.VideoImport
 
         public void Insert(string key, string value)
         {
-            var key2 = new String2AnsiPtrConverter(key);
-            var value2 = new String2AnsiPtrConverter(value);
-            Insert(BasePtr, key2.Ptr(), value2.Ptr());
+            using (var key2 = new String2AnsiPtrConverter(key))
+            using (var value2 = new String2AnsiPtrConverter(value))
+            {
+                Insert(BasePtr, key2.Ptr(), value2.Ptr());
+            }
         }
     }
 
