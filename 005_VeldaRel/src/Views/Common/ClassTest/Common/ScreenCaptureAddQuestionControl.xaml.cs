@@ -384,9 +384,12 @@ namespace VeldaRel.Views.Common.ClassTest.Common
         private void OnStartTest(object sender, RoutedEventArgs e)
         {
             if (!CanSaveQuestion()) return;
-            // This always replaces any name given through SetQuestionName, and it must be set
-            // before SaveQuestion copies the view model into the question.
-            _questionViewModel.Name = "未命名";
+            // This fills in a default only when no name was given through SetQuestionName, and it
+            // must be set before SaveQuestion copies the view model into the question.
+            if (string.IsNullOrWhiteSpace(_questionViewModel.Name))
+            {
+                _questionViewModel.Name = "未命名";
+            }
             SaveQuestion();
 
             // The guid is read after Append, so it identifies the saved question passed to
