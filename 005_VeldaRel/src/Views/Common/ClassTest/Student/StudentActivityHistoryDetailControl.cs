@@ -47,6 +47,7 @@ namespace VeldaRel.Views.Common.ClassTest.Student
         {
             if (!suc)
             {
+                ShowActivityInfoLayout(LoadState.Repeat);
                 Toaster.Toast(this, "下载失败。\r\n" + errorDescription, false, 0, 0,
                 PlacementMode.Center, 2000);
             }
