@@ -433,7 +433,7 @@ namespace VeldaRel.Views.Common.ClassTest.Student
             // Stepping left from index 0 gives -1, which keeps _index at 0. For example, 0 stays 0
             // and 3 becomes 2.
             var newIndex = isLeft ? _index - 1 : _index + 1;
-            _index = newIndex != -1 ? newIndex : _index;
+            _index = newIndex >= 0 && newIndex < _activityQuestionTotalItems.Count ? newIndex : _index;
             ShowHtmlTurnLeftRightButton(_index, _loadedBrowser);
             SelectQuestionByIndex(_index);
         }
