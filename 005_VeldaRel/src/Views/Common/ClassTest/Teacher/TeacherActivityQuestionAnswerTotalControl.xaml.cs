@@ -301,6 +301,10 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
                             studentGuid = i;
                             break;
                         }
+                        if (studentGuid != -1)
+                        {
+                            break;
+                        }
                     }
 
                     // -1 means the clicked student was not found in any group, so nothing opens.
