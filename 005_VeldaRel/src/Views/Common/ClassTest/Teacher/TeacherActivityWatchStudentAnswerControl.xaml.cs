@@ -65,6 +65,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
                     LoadAnswerPackageOnline(_student);
                     break;
                 case DradarelDownloadTaskType.DradarelDownloadTaskTypeAnswerPackage:
+                    LoadingWaiting.Visibility = Visibility.Collapsed;
                     if (!suc)
                     {
                         Toaster.Toast("答题包下载失败。" + "\r\n" + errorDescription);
