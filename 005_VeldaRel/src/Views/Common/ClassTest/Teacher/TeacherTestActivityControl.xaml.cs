@@ -224,7 +224,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
 
             var list = (List<StudentListModel>)cmd.Model;
             _cLassMembers.Clear();
-            foreach (var t in list.Select(t => new ActivityCLassMember
+            foreach (var t in (list ?? new List<StudentListModel>()).Select(t => new ActivityCLassMember
             {
                 Id = t.StudentId,
                 Name = t.NickName,
@@ -274,6 +274,8 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
                     _inClassTeacher = new DradarelInClassTeacher();
                     if (_inClassTeacher.Init(dradarelClassForInClassActivity, dradarelTeacher, _activityManager) != 0)
                     {
+                        _inClassTeacher.Dispose();
+                        _inClassTeacher = null;
                         Toaster.Toast(this, "课中活动教师初始化失败。", false, 0, 0, PlacementMode.Center, 2000);
                         return false;
                     }
@@ -937,8 +939,8 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
             activity.CourseCategory(ref dradarelCourseCategory, ref dradarelCourseCategoryName);
             int count = activity.SubactivityCount();
             // The answer and correct rates come from the activity's statistics and are converted
-            // to decimal for the request.
-            PostAddActivityCommand(name, _classId, _subjectId, count, guid, (decimal)stat.answered_rate, (decimal)stat.correct_rate);
+            // to decimal for the request. The subject sent is the one stored on the activity.
+            PostAddActivityCommand(name, _classId, dradarelCourseCategory.Subject, count, guid, (decimal)stat.answered_rate, (decimal)stat.correct_rate);
         }
 
         /// <summary>
