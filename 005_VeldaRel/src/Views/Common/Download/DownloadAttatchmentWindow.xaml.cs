@@ -39,6 +39,11 @@ namespace VeldaRel.Views.Common.Download
         private string _path;
         private string _fileName;
         private string _md5;
+        private FcAttatchmentDownloadTask _downloadTask;
+        /// <summary>
+        /// Set when the user cancels, so a late info result no longer starts the download.
+        /// </summary>
+        private bool _cancelled = false;
 
         public DownloadAttatchmentWindow()
         {
@@ -179,7 +184,16 @@ namespace VeldaRel.Views.Common.Download
             // that point keeps the count. The literal must match the XAML Content.
             if ((string)CancelButton.Content == "取消")
             {
+                _cancelled = true;
                 _downloadCount = -1;
+            }
+
+            if (_downloadTask != null)
+            {
+                _downloadTask.DownloadProgress -= _dradarelDownloader_DownloadProgress;
+                _downloadTask.DownloadCompleted -= _dradarelDownloader_DownloadCompleted;
+                _downloadTask.Cancel();
+                _downloadTask = null;
             }
 
             Close();
@@ -208,6 +222,8 @@ namespace VeldaRel.Views.Common.Download
         /// <param name="cmd"></param>
         private void GetAttachmentsDownloadInfo_NotifyResult(Command cmd)
         {
+            if (_cancelled)
+                return;
             // A disconnected failure closes silently. Other failures switch to the retry state and
             // show the server error.
             if (cmd.LoadResult == LoadResult.Failed)//结果失败
@@ -244,6 +260,7 @@ namespace VeldaRel.Views.Common.Download
 
                     dradarel.DownloadProgress += _dradarelDownloader_DownloadProgress;
                     dradarel.DownloadCompleted += _dradarelDownloader_DownloadCompleted;
+                    _downloadTask = dradarel;
                     dradarel.Start();
 
                     // Switches to the progress view only after Start returned without throwing.
