@@ -36,6 +36,14 @@ namespace VeldaRel.Views.Common.Download
         private int _downloadCount = -1;
 
         /// <summary>
+        /// Set when the user cancels, so a late info result or download event no longer touches
+        /// this window.
+        /// </summary>
+        private bool _cancelled = false;
+
+        private FcPlanDesignDownloadTask _downloadTask;
+
+        /// <summary>
         /// Set in Show before ShowDialog. _type is 1 for a student learning plan and 2 for a
         /// teacher design, as documented on Show.
         /// </summary>
@@ -50,6 +58,8 @@ namespace VeldaRel.Views.Common.Download
 
         private void _dradarelDownloader_DownloadProgress(VeldaRel.Bridger.Download.DradarelDownloadTask task, float progress)
         {
+            if (_cancelled)
+                return;
             ShowProgress(progress, true);
         }
 
@@ -59,6 +69,8 @@ namespace VeldaRel.Views.Common.Download
         /// </summary>
         private void _dradarelDownloader_DownloadCompleted(VeldaRel.Bridger.Download.DradarelDownloadTask task, bool suc, string errorDescription)
         {
+            if (_cancelled)
+                return;
             if (suc)
             {
                 PostNewAddLearnPlanDownloadRecordCommand(_id, _type);
@@ -162,7 +174,12 @@ namespace VeldaRel.Views.Common.Download
             // the count is kept. The literal must stay equal to the XAML Content.
             if ((string)CancelButton.Content == "取消")
             {
+                _cancelled = true;
                 _downloadCount = -1;
+                if (_downloadTask != null)
+                {
+                    _downloadTask.Cancel();
+                }
             }
 
             Close();
@@ -195,6 +212,8 @@ namespace VeldaRel.Views.Common.Download
         /// <param name="cmd"></param>
         private void GetPlanDesignDownloadInfo_NotifyResult(Command cmd)
         {
+            if (_cancelled)
+                return;
             if (cmd.LoadResult == LoadResult.Failed)//结果失败
             {
                 // Disconnected failures close without a message. Others show the retry state and
@@ -242,6 +261,7 @@ namespace VeldaRel.Views.Common.Download
 
                     dradarel.DownloadProgress += _dradarelDownloader_DownloadProgress;
                     dradarel.DownloadCompleted += _dradarelDownloader_DownloadCompleted;
+                    _downloadTask = dradarel;
                     dradarel.Start();
 
                     UpdateLayout(0, LoadState.Complete);
