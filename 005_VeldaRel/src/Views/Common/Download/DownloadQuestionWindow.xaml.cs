@@ -34,6 +34,12 @@ namespace VeldaRel.Views.Common.Download
         /// true.
         /// </summary>
         private bool _downloadSuc = false;
+        /// <summary>
+        /// Set when the user cancels, so later results no longer act on this window.
+        /// </summary>
+        private bool _canceled = false;
+
+        private FcQuestionDownloadTask _downloadTask;
 
         private int _questionId = 0;
         #endregion
@@ -52,11 +58,13 @@ namespace VeldaRel.Views.Common.Download
 
         private void _dradarelDownloader_DownloadProgress(DradarelDownloadTask task, float progress)
         {
+            if (_canceled) return;
             ShowProgress(progress, true);
         }
 
         private void _dradarelDownloader_DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
         {
+            if (_canceled) return;
             // This is set before Close because Close ends ShowDialog in Show, which then reads
             // this field.
             _downloadSuc = suc;
@@ -155,7 +163,12 @@ namespace VeldaRel.Views.Common.Download
 
         private void OnCancel(object sender, RoutedEventArgs e)
         {
+            _canceled = true;
             _downloadSuc = false;
+            if (_downloadTask != null)
+            {
+                _downloadTask.Cancel();
+            }
             Close();
         }
 
@@ -177,6 +190,7 @@ namespace VeldaRel.Views.Common.Download
 
         private void GetCloudQuestionInfo_NotifyResult(Command cmd)
         {
+            if (_canceled) return;
 
             if (cmd.LoadResult == LoadResult.Failed)
             {
@@ -214,6 +228,7 @@ namespace VeldaRel.Views.Common.Download
             FcQuestionDownloadTask task = new FcQuestionDownloadTask(taskInfo, manager, DradarelDownloader.Instance());
             task.DownloadProgress += _dradarelDownloader_DownloadProgress;
             task.DownloadCompleted += _dradarelDownloader_DownloadCompleted;
+            _downloadTask = task;
             task.Start();
         }
 
