@@ -29,6 +29,7 @@ namespace VeldaRel.Views.Common.More
         private UserType _userType;
         private MoreAction _action = MoreAction.None;
         private AccountAuthenModel _model;
+        private bool _closed;
 
         public MoreInfosWindow()
         {
@@ -53,6 +54,7 @@ namespace VeldaRel.Views.Common.More
 
         void MoreInfosWindow_Closed(object sender, EventArgs e)
         {
+            _closed = true;
             // Runs on every close path, including the logout, role-switch and open-class exits.
             OpenClassApplyGrid.Release();
         }
@@ -110,6 +112,7 @@ namespace VeldaRel.Views.Common.More
                 // OnSwitchRole reads this to pick the opposite role.
                 w._userType = infos.Type;
                 w.ShowDialog();
+                w.WaitUntilClosed();
                 return w._action;
             }
             catch (Exception ex)
@@ -161,6 +164,7 @@ namespace VeldaRel.Views.Common.More
                 // returning to the menu.
                 w._model = model;
                 w.ShowDialog();
+                w.WaitUntilClosed();
                 return w._action;
             }
             catch (Exception ex)
@@ -563,6 +567,18 @@ namespace VeldaRel.Views.Common.More
             {
                 Show();
             }
+        }
+
+        /// <summary>
+        /// Hiding the window for a photo ends ShowDialog early, so the static Show methods wait
+        /// here until the window is really closed before they read _action.
+        /// </summary>
+        private void WaitUntilClosed()
+        {
+            if (_closed) return;
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            Closed += (sender, e) => frame.Continue = false;
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
         }
     }
 }
