@@ -68,6 +68,7 @@ namespace VeldaRel.Views.Common.More
             _fileName = string.Empty;
             OtherCardComboBox.SelectedIndex = -1;
             OtherCardCodeTextBox.Text = string.Empty;
+            CertificatesTexBlock.Text = string.Empty;
 
             PostNewGetCommonTypeListIsOtherCertificatesCommand();
         }
@@ -120,7 +121,7 @@ namespace VeldaRel.Views.Common.More
         }
 
         /// <summary>
-        /// Same reset as GotoAuth, but this one also clears the shown photo file name.
+        /// Same reset as GotoAuth, including clearing the shown photo file name.
         /// </summary>
         private void GoToAuthenAccount()
         {
