@@ -481,13 +481,12 @@ namespace VeldaRel.Views.Common.MsgCenter
                 ToastMessage(cmd.GetErrorMessage());
                 return;
             }
-            // The new team id is stored on whichever entry is selected now.
-            _itemViewModel.GroupId = (string)cmd.Model;
             var param = (NeClassPermissParams)cmd.UriParam;
-            // The chat opens only if the selection still matches the class the team was created
-            // for.
-            if (param.ClassId == _itemViewModel.ClassId)
+            // The new team id is stored and the chat opens only if the selection still matches
+            // the class the team was created for.
+            if (_itemViewModel != null && param.ClassId == _itemViewModel.ClassId)
             {
+                _itemViewModel.GroupId = (string)cmd.Model;
                 PostNewNeClassIsHavePermiss(param.ClassId, _itemViewModel.GroupId);
                 OnSelectClassMsg(_itemViewModel);
             }
