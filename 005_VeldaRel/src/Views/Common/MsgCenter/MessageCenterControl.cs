@@ -444,7 +444,7 @@ namespace VeldaRel.Views.Common.MsgCenter
         /// </summary>
         private bool _lastMsgControl_RemoveLastMsg(string accId, string error)
         {
-            if (_chatUserType != ChatUserType.LastMsg)
+            if (_chatUserType != ChatUserType.LastMsg || _lastMsgItemViewModel == null)
             {
                 return false;
             }
@@ -693,6 +693,7 @@ namespace VeldaRel.Views.Common.MsgCenter
             var command = new CommandOfLoadNeNoticeList
             {
                 HandleType = type,
+                Tag = typeCode,
                 DeliveryParam = new NeNoticeParams
                 {
                     AccountId = accountId,
@@ -706,11 +707,13 @@ namespace VeldaRel.Views.Common.MsgCenter
         }
 
         /// <summary>
-        /// Results are ignored only when SystemInfoGrid itself is collapsed.
+        /// Results are ignored when SystemInfoGrid itself is collapsed or when they belong to a
+        /// notice type other than the one selected now.
         /// </summary>
         private void LoadSystemNoticeList_NotifyResult(Command cmd)
         {
-            if (SystemInfoGrid.Visibility == Visibility.Collapsed)
+            if (SystemInfoGrid.Visibility == Visibility.Collapsed
+                || _lastMsgItemViewModel == null || (int) cmd.Tag != (int) _lastMsgItemViewModel.Type)
             {
                 return;
             }
