@@ -25,7 +25,7 @@ namespace VeldaRel.Views.Common.Notice
                 var window = new NoticeClassListWindow
                 {
                     Owner = Application.Current.MainWindow,
-                    _classListResult = new NoticeClassListResult(),
+                    _classListResult = new NoticeClassListResult {Cancel = true},
                     ClassListBox =
                     {
                         ItemsSource = list
