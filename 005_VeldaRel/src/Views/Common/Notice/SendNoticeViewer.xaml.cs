@@ -677,7 +677,10 @@ namespace VeldaRel.Views.Common.Notice
 
             // Nothing selected: no command is sent.
             if (selectedItems == null || selectedItems.Count == 0)
+            {
+                ShowNoticeListLayout(LoadState.Complete);
                 return;
+            }
 
             var idList = selectedItems.Cast<object>().Select(t => t as NoticeInfos)
                 .Select(item => item.Id).ToList();
