@@ -113,7 +113,9 @@ namespace VeldaRel.Views.Common.Play {
             IsRelatedCourse = false;
             NeedComment = false;
             ShowQuestions = false;
+            QuestionCount = 0;
             Answered = false;
+            IsPreview = false;
         }
     }
 }
