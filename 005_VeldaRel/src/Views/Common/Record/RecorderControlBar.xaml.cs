@@ -57,11 +57,11 @@ namespace VeldaRel.Views.Common.Record
             }
 
             var t = _time;
-            // 6000 s is 100 minutes, so one wrap keeps minutes within two digits. Example: 6125
+            // 6000 s is 100 minutes, so wrapping modulo 6000 keeps minutes within two digits. Example: 6125
             // becomes 125, giving m = 2 and s = 5, shown as 02:05.
             if (t >= 6000)
             {
-                t -= 6000;
+                t %= 6000;
             }
 
             // For t below 6000, m is at most 99 and s is 0 to 59, so each digit indexes the ten
