@@ -118,6 +118,11 @@ namespace VeldaRel.Views.Common.Record
             if (_hollowShapeListViewModel == null)
             {
                 var vm = DradarelGraphicsDirectoryManager.Instance().GetShapeListViewModel(color, false);
+                if (vm == null)
+                {
+                    Toaster.Toast("获取底层形状出错。");
+                    return;
+                }
 
                 _hollowShapeListViewModel = vm;
             }
