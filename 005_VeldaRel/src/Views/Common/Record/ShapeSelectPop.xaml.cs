@@ -74,6 +74,11 @@ namespace VeldaRel.Views.Common.Record
             if (_hollowShapeListViewModel == null)
             {
                 var vm = DradarelGraphicsDirectoryManager.Instance().GetShapeListViewModel(color, false);
+                if (vm == null)
+                {
+                    Toaster.Toast("获取底层形状出错。");
+                    return;
+                }
 
                 _hollowShapeListViewModel = vm;
             }
@@ -91,13 +96,14 @@ namespace VeldaRel.Views.Common.Record
         private void SolidShapeListBox_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             var obj = ((System.Windows.Controls.ListBox)sender).SelectedItem;
-            // Selection is not cleared here, so picking the shape that is already selected raises
-            // no event.
+            // Selection is cleared after the insert, so picking the same shape again raises the
+            // event.
             if (obj == null) return;
             // The popup is hidden before the event is raised, so the handler runs with the popup
             // already closed.
             Hide();
             OnInsertShape((WhiteboardShape)obj);
+            ((System.Windows.Controls.ListBox)sender).SelectedItem = null;
         }
 
         private void HollowShapeListBox_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
@@ -106,6 +112,7 @@ namespace VeldaRel.Views.Common.Record
             if (obj == null ) return;
             Hide();
             OnInsertShape((WhiteboardShape)obj);
+            ((System.Windows.Controls.ListBox)sender).SelectedItem = null;
         }
 
         #region 添加形状事件
