@@ -30,6 +30,7 @@ namespace VeldaRel.Views.Common.Record
         private bool _sourceItalic;
         private DradarelRgb24 _sourceColor;
         private string _sourceFontName;
+        private int _sourceFontSizeNum;
         private DradarelWhiteboard _board;
         private bool _hadPos;
         public event TextInsertEventHandle TextInsert;
@@ -51,6 +52,7 @@ namespace VeldaRel.Views.Common.Record
                 _shape.SetBold(_sourceBold);
                 _shape.SetItalic(_sourceItalic);
                 _shape.SetFontName(_sourceFontName);
+                _shape.SetFontSizeNum(_sourceFontSizeNum);
                 _shape.SetColor(_sourceColor);
                 ShapePosition pos;
                 _shape.SetEditModeFalse(_board, out pos);
@@ -120,6 +122,7 @@ namespace VeldaRel.Views.Common.Record
             // GetFontSizeIndexByNum refers to positions in this list.
             FontSizeComboBox.ItemsSource = GetFontSizeInfoList();
             var fontSizeNum = _shape.FontSizeNum();
+            _sourceFontSizeNum = fontSizeNum;
             FontSizeComboBox.SelectedIndex = _shape.GetFontSizeIndexByNum(fontSizeNum);
             PenColorSelector.IsAnswerMode = (mode == WhiteboardMode.Answer);
             // Subscribed before the controls below are filled. Any preview the shape raises while
