@@ -207,6 +207,10 @@ namespace VeldaRel.Views.Common.VideoImport
                     //获取播放配置
                     PostNewGetPlaySetListCommand();
                 }
+                else if (_playOffline)
+                {
+                    OpenOfflineVideo();
+                }
                 else
                 {
                     PreparePlay();
@@ -263,7 +267,12 @@ namespace VeldaRel.Views.Common.VideoImport
         private void PlayOfflineVideo()
         {
             _playOffline = true;
-            if (BaiduVideoPlayConfig.PlaySet == null)
+            // The external browser's link is built from the root URL list.
+            if (PublicBusiness.RootUrlListModel == null && !Browser.UseWebBrowser())
+            {
+                PostNewGetRootUrlListCommand();
+            }
+            else if (BaiduVideoPlayConfig.PlaySet == null)
             {
                 PostNewGetPlaySetListCommand();
             }
@@ -456,7 +465,7 @@ namespace VeldaRel.Views.Common.VideoImport
         private void OpenVideoCourse(string fileUrl, string picUrl, int width, int height,
             string accessKey, string secretKey)
         {
-            // Failures are only logged, and the loading overlay stays as it was.
+            // Failures are logged and the retry state is shown.
             try
             {
                 if (Browser.UseWebBrowser())
@@ -493,6 +502,7 @@ namespace VeldaRel.Views.Common.VideoImport
             catch (Exception ex)
             {
                 LogHelper.WriteException(ex);
+                ShowLoadStateLayout(LoadState.Repeat);
             }
         }
 
@@ -579,6 +589,7 @@ namespace VeldaRel.Views.Common.VideoImport
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 ToastMessage(cmd.GetErrorMessage());
+                ShowLoadStateLayout(LoadState.Repeat);
             }
             else
             {
