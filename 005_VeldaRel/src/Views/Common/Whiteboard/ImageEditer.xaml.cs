@@ -403,10 +403,7 @@ namespace VeldaRel.Views.Common.Whiteboard
                 GifShape = DradarelWhiteboard.GetGifShape(_selectedShapeId);
             }
 
-            if (bmp.pixel_format == DradarelPixelFormat.Bgra32)
-            {
-                DradarelWhiteboard.ReleaseShape(dradarelShape);
-            }
+            DradarelWhiteboard.ReleaseShape(dradarelShape);
             result = true;
             return result;
 
