@@ -247,9 +247,9 @@ namespace VeldaRel.Views.Common.Whiteboard
             int iRes = InitWhiteboard(size);
             if (iRes != 0)
             {
-                OnWhiteboardInited(false, "白板调用初始化方法失败:" + iRes);
                 LogHelper.Write("白板调用初始化方法失败:" + iRes);
-                return;
+                ReleaseWhiteboard();
+                throw new InvalidOperationException("白板调用初始化方法失败:" + iRes);
             }
             if (WhiteboardMode == WhiteboardMode.Course)
             {
