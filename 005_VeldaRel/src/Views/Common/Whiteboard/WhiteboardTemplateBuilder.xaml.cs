@@ -103,6 +103,8 @@ namespace VeldaRel.Views.Common.Whiteboard
             catch (Exception e)
             {
                 LogHelper.WriteException(e);
+                LoadingWaiting.Visibility = Visibility.Collapsed;
+                IsEnabled = true;
                 ToastMessage("打开模板出现异常。");
             }
         }
@@ -156,7 +158,12 @@ namespace VeldaRel.Views.Common.Whiteboard
             // Image editing is ended before every page operation in this class, including save,
             // add, delete and switch.
             whiteboardControl.EndEditImage(DradarelFixedPos.DradarelFixedPosNone, true);
-            _template.Save();
+            var ret = _template.Save();
+            if (ret != 0)
+            {
+                ToastMessage(string.Format("模板保存失败：{0}", ret));
+                return;
+            }
             // The order here is save, append to the user manager, notify, then release the
             // managers. After _template is cleared, further save clicks and selection changes
             // return early.
