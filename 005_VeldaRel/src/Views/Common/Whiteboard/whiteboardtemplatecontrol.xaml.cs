@@ -239,7 +239,7 @@ namespace VeldaRel.Views.Common.Whiteboard
         private void StartTextInsert(DradarelTextShape shape, ShapePosition pos, bool first = true, bool hadPos = false)
         {
             this.ShowTextInserterControl();
-            _textInserterControl.Config(shape, first, WhiteboardMode.Course, _whiteboard, pos, hadPos);
+            _textInserterControl.Config(shape, first, Mode, _whiteboard, pos, hadPos);
         }
         
         private TextInserterControl _textInserterControl;
