@@ -228,7 +228,7 @@ namespace VeldaRel.Views.Login
                 ToastMessage("验证码错误。");
                 return;
             }
-            PostNewAddRegisterCommand(account, password, string.Empty, verificationCode, _model.AuthCodeToken);
+            PostNewAddRegisterCommand(account, password, EmailTextBox.Text, verificationCode, _model.AuthCodeToken);
         }
 
         private void OnWatchUserAgreement(object sender, RoutedEventArgs e)
