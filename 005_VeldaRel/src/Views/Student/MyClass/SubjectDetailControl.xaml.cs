@@ -51,6 +51,11 @@ namespace VeldaRel.Views.Student.MyClass
         private readonly SubjectCourseListViewModel _courseListViewModel = new SubjectCourseListViewModel();
 
         /// <summary>
+        /// The most recent list request. Replies to any other request are ignored.
+        /// </summary>
+        private CommandOfCourseListOfMyClassInStudent _latestCourseListCmd;
+
+        /// <summary>
         /// Each tab keeps its own query options, so switching tabs filters each list by the options
         /// chosen in that tab.
         /// </summary>
@@ -237,8 +242,9 @@ namespace VeldaRel.Views.Student.MyClass
                                                                 StudyStatus = (int)status
                                                             }
                                     };
-            // Each command gets its own subscription. A reply to any earlier request still reaches
-            // CourseList_NotifyResult and is handled by its own HandleType.
+            // Each command gets its own subscription. Only the reply to the latest request is
+            // handled in CourseList_NotifyResult, by its own HandleType.
+            _latestCourseListCmd = courseListCmd;
             courseListCmd.NotifyResult += CourseList_NotifyResult;
             BusinessCommandManager.Start(courseListCmd);
         }
@@ -248,6 +254,8 @@ namespace VeldaRel.Views.Student.MyClass
         /// </summary>
         private void CourseList_NotifyResult(Command cmd)
         {
+            if (!ReferenceEquals(cmd, _latestCourseListCmd))
+                return;
             // The viewer is told the result before any early return. This lets it finish its
             // loading state even when the request failed.
             CourseIncrementalViewer.Notify(cmd.LoadResult);
