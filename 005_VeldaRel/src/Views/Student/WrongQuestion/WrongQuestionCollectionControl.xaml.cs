@@ -53,6 +53,9 @@ namespace VeldaRel.Views.Student.WrongQuestion
         //页面是否初始化（已完成）
         private bool _inited;
 
+        //最近一次发出的列表请求
+        private BusCmd _latestListCmd;
+
         #endregion
 
         public void Dispose()
@@ -110,11 +113,17 @@ namespace VeldaRel.Views.Student.WrongQuestion
             // Each request is a new command object, so the handler is attached to each one and the
             // results of every request reach the same handler.
             cmd.NotifyResult += cmd_NotifyResult;
+            _latestListCmd = cmd;
             BusCmdManager.Start(cmd);
         }
 
         private void cmd_NotifyResult(BusCmd cmd)
         {
+            // Only the reply to the most recent list request is applied.
+            if (!ReferenceEquals(cmd, _latestListCmd))
+            {
+                return;
+            }
             // The viewer is told the outcome before anything else, so its refresh or load-more
             // state ends even on failure.
             QuestionIncrementalViewer.Notify(cmd.LoadResult);
