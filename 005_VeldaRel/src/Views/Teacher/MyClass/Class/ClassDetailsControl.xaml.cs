@@ -108,6 +108,9 @@ namespace VeldaRel.Views.Teacher.MyClass.Class
 
         private void ClassDetails_NotifyResult(Command cmd)
         {
+            // A response for a class other than the one currently set is ignored.
+            if (((ClassDetailOfTeacherParam)cmd.UriParam).ClassId != _classId) return;
+
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 ShowDetailLayoutByState(LoadState.Repeat);
