@@ -306,6 +306,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
             // The view models must exist before ChangeDataContext binds them and before the first
             // load reads the local view model. Keep CreateViewModel ahead of both calls.
             CreateViewModel(_clientType, _sourceType);
+            if (_localCourseListViewModel == null) CreateViewModel(_clientType, CourseSourceType.Local);
             ChangeDataContext(_clientType, _sourceType);
             FirstLoadLocalCourseList();
 
