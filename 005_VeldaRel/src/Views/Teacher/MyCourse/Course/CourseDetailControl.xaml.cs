@@ -830,7 +830,11 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
 
             // A new command is built on every call, so each request gets its own handler
             // subscription.
-            cmd.NotifyResult += GetCloudCourseDetail_NotifyResult;
+            cmd.NotifyResult += c =>
+            {
+                if (courseId != _detailsViewModel.Id) return;
+                GetCloudCourseDetail_NotifyResult(c);
+            };
             BusinessCommandManager.Start(cmd);
         }
 
