@@ -52,6 +52,8 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
             int res = exportor.ExportToMp4(_course, _file, ref _taskId, DradarelCourseExportMp4Profile.Mp4Profile854X480800Kbps);
             if (res != 0)
             {
+                exportor.CourseExportorProgessChanged -= Exportor_CourseExportorProgessChanged;
+                exportor.CourseExportorExportCompleted -= Exportor_CourseExportorExportCompleted;
                 CompleteTextBlock.Text = "导出视频失败,错误码:" + res;
                 UpdateLayout(1);
                 OpenDirectoryGrid.Visibility = Visibility.Collapsed;
@@ -71,6 +73,9 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
         {
             if (suc)
             {
+                DradarelCourseExportor successExportor = DradarelCourseExportor.Instance();
+                successExportor.CourseExportorProgessChanged -= Exportor_CourseExportorProgessChanged;
+                successExportor.CourseExportorExportCompleted -= Exportor_CourseExportorExportCompleted;
                 // A non-blank errorDescription replaces the success message, but the folder hint
                 // is still appended.
                 CompleteTextBlock.Text = String.IsNullOrWhiteSpace(errorDescription) ? _fileName + "导出成功，请到" + _path + "查看。" : errorDescription + "\r\n请到" + _path + "查看。";
