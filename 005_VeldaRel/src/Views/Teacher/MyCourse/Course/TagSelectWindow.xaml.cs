@@ -113,7 +113,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
                     {
                         //如果超过最大字数
                         ToastMessage(string.Format("单个标签字数超过{0}个。", SiteConst.TagTextMaxCount));
-                        break;
+                        continue;
                     }
 
                     if (!string.IsNullOrWhiteSpace(tag))
