@@ -685,13 +685,16 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
         }
 
         /// <summary>
-        /// A detail retry always goes through the online path using the Id kept in the detail
-        /// model.
+        /// A detail retry fetches by the Id kept in the detail model, from the cloud for a local
+        /// course and through the online path otherwise.
         /// </summary>
         private void QuestionInfoLoadingWaiting_OnTryLoad()
         {
             ShowDetailLoadStateLayout(LoadState.Loading);
-            LoadOnlineQuestionInfo(_detailsViewModel.Id);
+            if (_sourceType == CourseSourceType.Local)
+                PostNewGetCloudQuestionInfoCommand(_detailsViewModel.Id);
+            else
+                LoadOnlineQuestionInfo(_detailsViewModel.Id);
         }
 
         private void OnLibraryAddQuestion(object sender, RoutedEventArgs e)
