@@ -27,7 +27,8 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
     public partial class TextInputWindow
     {
         private int _allowLength;
-        private readonly TextInputResult _result = new TextInputResult();
+        private readonly TextInputResult _result = new TextInputResult { Cancel = true };
+        private bool _allowEmptyString = true;
         /// <summary>
         /// False turns off the over-length check in OnOk; the counter still shows.
         /// </summary>
@@ -62,6 +63,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
                     Owner = owner,
                     _allowLength = allowLength,
                     _usedAllowLength = usedAllowLength,
+                    _allowEmptyString = allowEmptyString,
                     CaptionTextBlock = { Text = caption },
                     InputTextBox = { Text = description, MaxLength = allowLength },
                     CancelButton = { Visibility = canCancel ? Visibility.Visible : Visibility.Collapsed }
@@ -103,7 +105,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
             {
                 Toaster.Toast(this, "字符数超出允许的最大范围,请修改。");
             }
-            else if (string.IsNullOrWhiteSpace(InputTextBox.Text.Trim()))
+            else if (!_allowEmptyString && string.IsNullOrWhiteSpace(InputTextBox.Text.Trim()))
             {
                 Toaster.Toast(this, "输入字串不能为空,请修改。");
             }
