@@ -132,6 +132,7 @@ namespace VeldaRel.Bridger
         public DradarelCourseDownloadTask CreateCourseTask()
         {
             var baseTask = _dradarelDownloader.CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeCourse);
+            if (baseTask == null) return null;
             // The typed wrapper takes its own reference to the same native task through addRef
             // true. Each Create method below follows this pattern.
             var task = new DradarelCourseDownloadTask(baseTask.Ptr(), true);
@@ -142,6 +143,7 @@ namespace VeldaRel.Bridger
         public DradarelQuestionDownloadTask CreateQuestionTask(DradarelQuestionManager manager)
         {
             var baseTask = _dradarelDownloader.CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeQuestion);
+            if (baseTask == null) return null;
             var task = new DradarelQuestionDownloadTask(baseTask.Ptr(), true);
             task.Init(manager);
             return task;
@@ -150,6 +152,7 @@ namespace VeldaRel.Bridger
         public DradarelCourseExtInfoDownloadTask CreateExtInfoTask()
         {
             var baseTask = _dradarelDownloader.CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeCourseExtInfo);
+            if (baseTask == null) return null;
             var task = new DradarelCourseExtInfoDownloadTask(baseTask.Ptr(), true);
             task.Init(App.CourseExtInfoManager());
             return task;
@@ -158,6 +161,7 @@ namespace VeldaRel.Bridger
         public DradarelAnswerPackageDownloadTask CreateAnswerPackageTask(DradarelAnswerPackageManager manager)
         {
             var basetask = _dradarelDownloader.CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeAnswerPackage);
+            if (basetask == null) return null;
             DradarelAnswerPackageDownloadTask task = new DradarelAnswerPackageDownloadTask(basetask.Ptr(), true);
             task.Init(manager);
             return task;
@@ -166,6 +170,7 @@ namespace VeldaRel.Bridger
         public DradarelMarkingPackageDownloadTask CreateMarkingPackageTask()
         {
             var baseTask = _dradarelDownloader.CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeMarkingPackage);
+            if (baseTask == null) return null;
             var task = new DradarelMarkingPackageDownloadTask(baseTask.Ptr(), true);
             task.Init(App.MarkingPackageManager());
             return task;
@@ -174,6 +179,7 @@ namespace VeldaRel.Bridger
         public DradarelGeneralFileDownloadTask CreateGeneralFileTask(string outputPath, string fileName)
         {
             var baseTask = _dradarelDownloader.CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeGeneralFile);
+            if (baseTask == null) return null;
             DradarelGeneralFileDownloadTask task = new DradarelGeneralFileDownloadTask(baseTask.Ptr(), true);
             task.Init(App.GeneralFileManager(), outputPath, fileName);
             return task;
@@ -182,6 +188,7 @@ namespace VeldaRel.Bridger
         public DradarelActivityDownloadTask CreateActivityTask(DradarelActivityManager manager)
         {
             var baseTask = _dradarelDownloader.CreateTask(DradarelDownloadTaskType.DradarelDownloadTaskTypeActivity);
+            if (baseTask == null) return null;
             DradarelActivityDownloadTask task = new DradarelActivityDownloadTask(baseTask.Ptr(), true);
             task.Init(manager);
             return task;
