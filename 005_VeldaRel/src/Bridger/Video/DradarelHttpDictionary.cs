@@ -71,9 +71,11 @@ namespace VeldaRel.Bridger.Video
 
         public void Insert(string key, string value)
         {
-            var converter1 = new String2AnsiPtrConverter(key);
-            var converter2 = new String2AnsiPtrConverter(value);
-            Insert(BasePtr, converter1.Ptr(), converter2.Ptr());
+            using (var converter1 = new String2AnsiPtrConverter(key))
+            using (var converter2 = new String2AnsiPtrConverter(value))
+            {
+                Insert(BasePtr, converter1.Ptr(), converter2.Ptr());
+            }
         }
     }
 }
