@@ -128,6 +128,7 @@ namespace VeldaRel.Views.Common.ClassTest.Student
             // saved package is found again.
             _answerPackageGuid = _inClassStudent.CalcMd5(_activityGuid, questionSubactivityGuid, question.QuestionGuid(), UserConfigInfos.Instance().Id);
             _answerItemViewModel.AnswerPackage = App.AnswerPackageManager().Find(_answerPackageGuid);
+            LoadAnswerPackageByBrowser(_answerItemViewModel.AnswerPackage, _loadedBrowser);
             SubmitButton.Visibility = Visibility.Visible;
             CloseButton.Visibility = Visibility.Collapsed;
             _durationTimer.Start();
