@@ -383,8 +383,11 @@ namespace VeldaRel.Pages.ClassTest
         {
             if (!CanSaveQuestion()) return;
 
-            // This overwrites any name given through SetQuestionName.
-            _questionViewModel.Name = "未命名";
+            // A default is filled in only when no name was given through SetQuestionName.
+            if (string.IsNullOrWhiteSpace(_questionViewModel.Name))
+            {
+                _questionViewModel.Name = "未命名";
+            }
 
             // Save and read the guid before Clear, because Clear resets the view model and raises
             // Complete.
