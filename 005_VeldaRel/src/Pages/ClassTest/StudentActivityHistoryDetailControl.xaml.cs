@@ -54,9 +54,10 @@ namespace VeldaRel.Pages.ClassTest
         /// </summary>
         public void DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
         {
-            // On failure only a toast is shown, and the layout keeps its current state.
+            // On failure a toast is shown and the info area switches to its retry state.
             if (suc == false)
             {
+                ShowLayout(0, LoadState.Failed);
                 Toaster.Toast(this, "下载失败。" + "\r\n" + errorDescription, false);
             }
             else
