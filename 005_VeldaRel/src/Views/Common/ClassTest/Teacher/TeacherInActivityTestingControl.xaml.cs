@@ -319,6 +319,10 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
                         break;
                     }
                 }
+                if (index != -1)
+                {
+                    break;
+                }
             }
             return index;
         }
