@@ -168,6 +168,10 @@ namespace VeldaRel.Pages.ClassTest
 								break;
 							}
 						}
+						if (uiIdx != -1)
+						{
+							break;
+						}
 					}
 					if (uiIdx == -1)
 					{
