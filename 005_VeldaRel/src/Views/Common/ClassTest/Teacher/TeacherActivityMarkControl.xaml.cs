@@ -34,6 +34,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         private AnswerStudent _student;
         private DradarelQuestion _dradarelQuestion;
         private DradarelAnswerPackage _answerPackage;
+        private DradarelAnswerPackage _tempPackage;
         private bool _loadedBrowser;
 
         public TeacherActivityMarkControl()
@@ -97,6 +98,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
             this.ShowAnswerCheckBox.IsChecked = ss.ShowAnswer;
 
             _answerPackage = null;
+            _tempPackage = null;
             _questionSubActivity = questionSubActivity;
             this.StudentListBox.ItemsSource = null;
 
@@ -139,11 +141,16 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         {
             DradarelAnswerPackage answerPackage = _questionSubActivity.QuestionAnswer(id);
             // Id 0 is the explain answer and is the only id for which a missing package is created
-            // and registered. Any other id returns whatever QuestionAnswer gives.
+            // and registered. It is kept in _tempPackage, so later inserts and the save share it.
+            // Any other id returns whatever QuestionAnswer gives.
             if (answerPackage == null && id == 0)
             {
-                answerPackage = App.UserAnswerPackageManager().CreateItem(null);
-                App.UserAnswerPackageManager().Append(answerPackage);
+                if (_tempPackage == null)
+                {
+                    _tempPackage = App.UserAnswerPackageManager().CreateItem(null);
+                    App.UserAnswerPackageManager().Append(_tempPackage);
+                }
+                answerPackage = _tempPackage;
             }
             return answerPackage;
         }
