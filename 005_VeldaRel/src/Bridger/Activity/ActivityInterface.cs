@@ -689,7 +689,8 @@ namespace VeldaRel.Bridger.Activity
 
         /// <summary>
         /// Collects questions in this activity whose list entry has QuestionId 0, as full-info
-        /// upload items. Every list entry that matches a guid adds one item, so repeated guids in
+        /// upload items, and those whose InfoVersion differs from the local metadata version, as
+        /// info-only items. Every list entry that matches a guid adds one item, so repeated guids in
         /// the list give repeated items. Questions missing from the library are skipped.
         /// </summary>
         public IList<UploadQuestionInfo> GetNeedUploadQuestionList(IList<QuestionVersionInfoModel> questionGuidList)
@@ -719,7 +720,8 @@ namespace VeldaRel.Bridger.Activity
         }
 
         /// <summary>
-        /// Returns null for any nonzero QuestionId. The caller filters those out.
+        /// Returns null for a nonzero QuestionId whose InfoVersion matches the local metadata
+        /// version. The caller filters those out.
         /// </summary>
         UploadQuestionInfo GetUploadQuestionInfo(QuestionVersionInfoModel model, DradarelQuestion question)
         {
@@ -727,6 +729,10 @@ namespace VeldaRel.Bridger.Activity
             {
                 var item = new UploadQuestionInfo {AllInfo = true, DradarelQuestion = question};
                 return item;
+            }
+            if (model.InfoVersion != question.MetadataVersion())
+            {
+                return new UploadQuestionInfo {AllInfo = false, DradarelQuestion = question};
             }
             return null;
         }
