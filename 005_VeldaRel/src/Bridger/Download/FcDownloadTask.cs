@@ -68,6 +68,17 @@ namespace VeldaRel.Bridger.Download
             _downloader.StartDownload(_task);
         }
 
+        /// <summary>
+        /// Stops the task while it runs, that is after Start and before completion.
+        /// </summary>
+        public void Cancel()
+        {
+            if (_eventSet)
+            {
+                _downloader.CancelDownload(_task);
+            }
+        }
+
         private int _dradarelDownloader_DownloadOverwrite(DradarelDownloadTask task)
         {
             // The downloader raises events for every task it runs. Comparing native task pointers
