@@ -26,6 +26,12 @@ namespace VeldaRel.Views.Common.Download
 
         private bool _loaded = false;
         private bool _downloadSuc = false;
+        /// <summary>
+        /// Set when the user cancels, so later results no longer act on this window.
+        /// </summary>
+        private bool _canceled = false;
+
+        private FcCourseDownloadTask _downloadTask;
 
         /// <summary>
         /// Show sets these before ShowDialog, and Loaded reads them to build the request.
@@ -87,11 +93,13 @@ namespace VeldaRel.Views.Common.Download
 
         private void _dradarelDownloader_DownloadProgress(DradarelDownloadTask task, float progress)
         {
+            if (_canceled) return;
             ShowProgress(progress, true);
         }
 
         private void _dradarelDownloader_DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
         {
+            if (_canceled) return;
             // This is set before Close because Close ends ShowDialog in Show, which then reads
             // this field.
             _downloadSuc = suc;
@@ -185,7 +193,12 @@ namespace VeldaRel.Views.Common.Download
 
         private void OnCancel(object sender, RoutedEventArgs e)
         {
+            _canceled = true;
             _downloadSuc = false;
+            if (_downloadTask != null)
+            {
+                _downloadTask.Cancel();
+            }
             Close(); 
         }
 
@@ -227,6 +240,7 @@ namespace VeldaRel.Views.Common.Download
         }
         private void HandleCourseDownloadInfo(Command cmd, bool isCloud = true)
         {
+            if (_canceled) return;
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 // When disconnected, the window closes without a toast here and Show returns
@@ -257,6 +271,7 @@ namespace VeldaRel.Views.Common.Download
             task.DownloadOverwrite += _dradarelDownloader_DownloadOverwrite;
             task.DownloadProgress += _dradarelDownloader_DownloadProgress;
             task.DownloadCompleted += _dradarelDownloader_DownloadCompleted;
+            _downloadTask = task;
             task.Start();
         }
 
