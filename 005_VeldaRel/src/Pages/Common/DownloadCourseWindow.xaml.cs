@@ -30,6 +30,8 @@ namespace VeldaRel.Pages.Common
         /// </summary>
         private bool _downloadSuc;
 
+        private bool _cancelled;
+
         private int _courseId;
         private bool _isSchoolCourse;
         private int _teacherId;
@@ -125,6 +127,8 @@ namespace VeldaRel.Pages.Common
         /// </summary>
         public void DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
         {
+            if (_cancelled)
+                return;
             _downloadSuc = suc;
             Close();
             string message;
@@ -184,6 +188,7 @@ namespace VeldaRel.Pages.Common
         /// </summary>
         private void OnCancel(object sender, RoutedEventArgs e)
         {
+            _cancelled = true;
             _downloadSuc = false;
             Close();
         }
@@ -217,6 +222,8 @@ namespace VeldaRel.Pages.Common
         }
         private void HandleCourseDownloadInfo(Business.Command cmd, bool isCloud = true)
         {
+            if (_cancelled)
+                return;
             if (cmd.LoadResult == LoadResult.Failed)
             {
                 // When disconnected, the window closes silently and Show returns false.
