@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using VeldaRel.Business.Cmd;
@@ -25,6 +26,13 @@ namespace VeldaRel.Views.Common.Query
         private VeldaRel.Common.Other.QuestionQuery _query;
 
         private bool _isTeacher;
+        /// <summary>
+        /// The caller's earlier filter, selected again once the lists have loaded.
+        /// </summary>
+        private int _stageId;
+        private int _gradeId;
+        private int _subjectId;
+        private QuestionType _type;
         public QuestionQueryWindow()
         {
             InitializeComponent();
@@ -118,6 +126,10 @@ namespace VeldaRel.Views.Common.Query
                 {
                     Owner = owner,
                     _isTeacher = isTeacher,
+                    _stageId = stageId,
+                    _gradeId = gradeId,
+                    _subjectId = subjectId,
+                    _type = type,
                     _query = new QuestionQuery()
                 };
 
@@ -224,6 +236,16 @@ namespace VeldaRel.Views.Common.Query
                 // Selecting the first stage starts the chain that selects the first grade, subject
                 // and type.
                 StageListBox.SelectedIndex = 0;
+
+                // The caller's earlier choice is selected again at each level that still lists it.
+                var stage = list.FirstOrDefault(t => t.SchoolStageId == _stageId);
+                if (stage != null) StageListBox.SelectedItem = stage;
+                var grade = GradeListBox.Items.OfType<GradeFilterModel>().FirstOrDefault(t => t.GradeId == _gradeId);
+                if (grade != null) GradeListBox.SelectedItem = grade;
+                var subject = SubjectListBox.Items.OfType<SubjectFilterModel>().FirstOrDefault(t => t.SubjectId == _subjectId);
+                if (subject != null) SubjectListBox.SelectedItem = subject;
+                var type = QuestionTypeListBox.Items.OfType<CourseOrQuestionTypeFilterModel>().FirstOrDefault(t => t.TypeCode == (int)_type);
+                if (type != null) QuestionTypeListBox.SelectedItem = type;
             }
 
         }
