@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -22,6 +23,12 @@ namespace VeldaRel.Views.Common.Query
         /// </summary>
         private ClassCourseQuery _query;
         private int _classId;
+        /// <summary>
+        /// The caller's earlier filter, selected again once the lists have loaded.
+        /// </summary>
+        private int _gradeId;
+        private int _subjectId;
+        private DradarelCourseContentType _type;
         /// <summary>
         /// IsVisibleChanged fires on every show and hide, so this flag keeps the first load from
         /// being posted more than once.
@@ -85,6 +92,9 @@ namespace VeldaRel.Views.Common.Query
                 {
                     Owner = owner,
                     _classId = classId,
+                    _gradeId = gradeId,
+                    _subjectId = subjectId,
+                    _type = type,
                     _query = new ClassCourseQuery()
                 };
                 window.ShowDialog();
@@ -141,6 +151,14 @@ namespace VeldaRel.Views.Common.Query
                 // Selecting the first grade fills the subject list through its binding. The
                 // SelectionChanged handlers then pick the first subject and the first type.
                 GradeListBox.SelectedIndex = 0;
+
+                // The caller's earlier choice is selected again at each level that still lists it.
+                var grade = model.FirstOrDefault(t => t.GradeId == _gradeId);
+                if (grade != null) GradeListBox.SelectedItem = grade;
+                var subject = SubjectListBox.Items.OfType<SubjectFilterModel>().FirstOrDefault(t => t.SubjectId == _subjectId);
+                if (subject != null) SubjectListBox.SelectedItem = subject;
+                var type = TypeListBox.Items.OfType<CourseOrQuestionTypeFilterModel>().FirstOrDefault(t => t.TypeCode == (int)_type);
+                if (type != null) TypeListBox.SelectedItem = type;
             }
         }
 
