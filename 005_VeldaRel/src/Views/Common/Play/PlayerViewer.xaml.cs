@@ -190,7 +190,7 @@ namespace VeldaRel.Views.Common.Play
                                                                    var intPtr = gcHandle.AddrOfPinnedObject();
                                                                    // The bitmap can be gone by the time this runs,
                                                                    // hence the null check.
-                                                                   _whiteboardBitmap?.WritePixels(rc, intPtr, size, pitch);
+                                                                   _whiteboardBitmap?.WritePixels(rc, intPtr, size, pitch, rc.X, rc.Y);
 
                                                                    if (gcHandle.IsAllocated)
                                                                        gcHandle.Free();
@@ -641,8 +641,7 @@ namespace VeldaRel.Views.Common.Play
         {
             if (_playInfo.QuestionCount > 0)
             {
-                // Pausing here leaves _lastPaused as it was.
-                _dradarelPlayer.Pause();
+                PausePlay();
                 OnAnswer();
             }
             else
