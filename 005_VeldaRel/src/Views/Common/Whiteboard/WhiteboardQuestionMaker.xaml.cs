@@ -25,6 +25,10 @@ namespace VeldaRel.Views.Common.Whiteboard
 
         private void OnComplete(object sender, RoutedEventArgs e)
         {
+            if (whiteboardControl.Whiteboard == null)
+            {
+                return;
+            }
             // Without a directory from Config, a new item is created so Save always has a target;
             // the event then reports this new directory.
             if (_dir == null)
