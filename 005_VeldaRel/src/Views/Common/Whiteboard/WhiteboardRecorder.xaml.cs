@@ -402,6 +402,7 @@ namespace VeldaRel.Views.Common.Whiteboard
         private void OnStartPause(bool pause)
         {
             whiteboardControl.EndEditImage(DradarelFixedPos.DradarelFixedPosNone, true);
+            if (_recorder == null) return;
             if (pause)
             {
                 int result = _recorder.StartRecord();
@@ -450,6 +451,11 @@ namespace VeldaRel.Views.Common.Whiteboard
             if (_previewDradarelCourse == null)
             {
                 _previewDradarelCourse = App.TempSaveDradarelCourseManager().CreateCourse(null, DradarelCourseContentType.Dradarel);
+            }
+            if (_recorder == null)
+            {
+                MessageBox.Show(Application.Current.MainWindow, "创建预览课件失败");
+                return;
             }
             int result = _recorder.SaveAs(_previewDradarelCourse);
             if (result != 0)
