@@ -258,13 +258,9 @@ namespace VeldaRel.Pages.RecordPlay
                     {
                         GifShape = DradarelWhiteboard.GetGifShape(_selectedShapeId);
                     }
-                    if (imgworker.pixel_format == VeldaRel.Bridger.DradarelPixelFormat.BGRA32)
-                    {
-                        // Release comes last, after the image, id and position have been read out
-                        // of ws and the text or gif shape has been fetched by id. Shapes in any
-                        // other pixel format are not released here.
-                        VeldaRel.Bridger.DradarelWhiteboard.ReleaseShape(ws);
-                    }
+                    // Release comes last, after the image, id and position have been read out
+                    // of ws and the text or gif shape has been fetched by id.
+                    VeldaRel.Bridger.DradarelWhiteboard.ReleaseShape(ws);
                 }
                 return true;
             }
@@ -322,10 +318,7 @@ namespace VeldaRel.Pages.RecordPlay
                 {
                     GifShape = DradarelWhiteboard.GetGifShape(_selectedShapeId);
                 }
-                if (imgworker.pixel_format == VeldaRel.Bridger.DradarelPixelFormat.BGRA32)
-                {
-                    VeldaRel.Bridger.DradarelWhiteboard.ReleaseShape(ws);
-                }
+                VeldaRel.Bridger.DradarelWhiteboard.ReleaseShape(ws);
                 return true;
             }
             catch (System.Exception e)
