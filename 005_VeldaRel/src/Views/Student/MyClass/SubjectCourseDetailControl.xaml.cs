@@ -461,6 +461,9 @@ namespace VeldaRel.Views.Student.MyClass
         /// <param name="cmd">业务指令</param>        
         private void CourseDetails_NotifyResult(Command cmd)
         {
+            // A reply for a course other than the one now shown is ignored.
+            if (((CourseDetailsOfStudentParam) cmd.UriParam).CourseId != _detailsViewModel.CourseId) return;
+
             // On failure the waiting control switches to Repeat and the grid stays hidden.
             if (cmd.LoadResult == LoadResult.Failed)
             {
