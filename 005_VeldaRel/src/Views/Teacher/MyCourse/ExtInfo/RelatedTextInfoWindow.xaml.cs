@@ -12,10 +12,10 @@ namespace VeldaRel.Views.Teacher.MyCourse.ExtInfo {
 	/// </summary>
 	public partial class RelatedTextInfoWindow : Window {
 		/// <summary>
-		/// Closing by the title bar runs neither OnOk nor OnCancel, so this object is returned as
-		/// constructed.
+		/// Closing by the title bar runs neither OnOk nor OnCancel, so Cancel stays true until
+		/// HandleInput accepts the input.
 		/// </summary>
-		private RelatedTextInfoResult _result = new RelatedTextInfoResult();
+		private RelatedTextInfoResult _result = new RelatedTextInfoResult { Cancel = true };
 
 		public RelatedTextInfoWindow() {
 			InitializeComponent();
