@@ -84,8 +84,8 @@ namespace VeldaRel.Views.Teacher.MyCourse.ExtInfo
         }
 
         /// <summary>
-        /// Runs once per download task. On failure only a toast is shown and the layout is left as
-        /// it is. If the store has nothing under _guid, the method also returns without changing
+        /// Runs once per download task. On failure a toast is shown and the layout offers a retry.
+        /// If the store has nothing under _guid, the method also returns without changing
         /// the layout.
         /// </summary>
         private void _dradarelDownloader_DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
@@ -93,6 +93,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.ExtInfo
             if (!suc)
             {
                 ToastMessage("关联内容下载失败。\r\n" + errorDescription);
+                ShowLoadStateLayout(LoadState.Repeat);
             }
             else
             {
