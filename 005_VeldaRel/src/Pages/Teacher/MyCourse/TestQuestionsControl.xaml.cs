@@ -788,7 +788,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
         {
             // Retries using the id of the question currently in the detail view.
             ShowLoadStateLayout(1, LoadState.Loading);
-            if (_sourceType == CourseSourceType.Cloud)
+            if (_sourceType != CourseSourceType.Resource)
             {
                 PostNewGetCloudQuestionInfoCommand(_detailsViewModel.Id);
             }
