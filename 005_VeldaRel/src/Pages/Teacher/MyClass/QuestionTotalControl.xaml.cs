@@ -510,6 +510,7 @@ namespace VeldaRel.Pages.Teacher.MyClass
                             break;
                         }
                     }
+                    if (position != -1) break;
                 }
                 // A group whose Answer is -2 or lower never opens the board. The -1 start value is
                 // caught by the position check below when no group holds the student.
