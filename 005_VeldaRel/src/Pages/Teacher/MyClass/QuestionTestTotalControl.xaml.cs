@@ -509,6 +509,7 @@ namespace VeldaRel.Pages.Teacher.MyClass
 							break;
 						}
 					}
+					if (studentIndex != -1) break;
 				}
 				// A matched group whose Answer is -2 or lower never opens the marking view. When
 				// nothing matched, both values stay -1 and the next check returns.
