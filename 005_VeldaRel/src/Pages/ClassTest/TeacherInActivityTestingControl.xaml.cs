@@ -263,6 +263,7 @@ namespace VeldaRel.Pages.ClassTest
                         break;
                     }
                 }
+                if (selectIndex != -1) break;
             }
 
             // The value stays -1 when the student is in no answer group, and then nothing opens.
