@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -22,6 +23,10 @@ namespace VeldaRel.Views.Common.Query
         /// </summary>
         private bool _inited;
         private CloudCourseQuery _query = new CloudCourseQuery();
+        private int _stageId;
+        private int _gradeId;
+        private int _subjectId;
+        private DradarelCourseContentType _type;
 
         public CloudCourseQueryWindow()
         {
@@ -95,6 +100,7 @@ namespace VeldaRel.Views.Common.Query
                 CloudCourseQueryWindow window = new CloudCourseQueryWindow
                 {
                     Owner = owner,
+                    _stageId = stageId, _gradeId = gradeId, _subjectId = subjectId, _type = type,
                     _query = new CloudCourseQuery()
                 };
                 window.ShowDialog();
@@ -167,6 +173,15 @@ namespace VeldaRel.Views.Common.Query
                 // Selecting the first stage fills the grade list through its binding, and the
                 // handlers above pick the first grade and subject.
                 StageListBox.SelectedIndex = 0;
+                // The caller's earlier choice is selected again at each level that still lists it.
+                var stage = model.FirstOrDefault(t => t.SchoolStageId == _stageId);
+                if (stage != null) StageListBox.SelectedItem = stage;
+                var grade = GradeListBox.Items.OfType<GradeFilterModel>().FirstOrDefault(t => t.GradeId == _gradeId);
+                if (grade != null) GradeListBox.SelectedItem = grade;
+                var subject = SubjectListBox.Items.OfType<SubjectFilterModel>().FirstOrDefault(t => t.SubjectId == _subjectId);
+                if (subject != null) SubjectListBox.SelectedItem = subject;
+                var type = TypeListBox.Items.OfType<CourseOrQuestionTypeFilterModel>().FirstOrDefault(t => t.TypeCode == (int)_type);
+                if (type != null) TypeListBox.SelectedItem = type;
             }
         }
 
