@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -22,6 +23,11 @@ namespace VeldaRel.Views.Common.Query
         /// </summary>
         private bool _inited;
         private SchoolCourseQuery _query = new SchoolCourseQuery();
+        private int _schoolId;
+        private int _stageId;
+        private int _gradeId;
+        private int _subjectId;
+        private DradarelCourseContentType _type;
 
         public SchoolCourseQueryWindow()
         {
@@ -102,6 +108,7 @@ namespace VeldaRel.Views.Common.Query
                 SchoolCourseQueryWindow window = new SchoolCourseQueryWindow
                 {
                     Owner = owner,
+                    _schoolId = schoolId, _stageId = stageId, _gradeId = gradeId, _subjectId = subjectId, _type = type,
                     _query = new SchoolCourseQuery()
                 };
                 window.ShowDialog();
@@ -183,6 +190,17 @@ namespace VeldaRel.Views.Common.Query
                 // Picking the first school starts the cascade that selects the first stage, grade,
                 // subject and type.
                 SchoolListBox.SelectedIndex = 0;
+                // The caller's earlier choice is selected again at each level that still lists it.
+                var school = model.FirstOrDefault(t => t.SchoolId == _schoolId);
+                if (school != null) SchoolListBox.SelectedItem = school;
+                var stage = StageListBox.Items.OfType<StageFilterModel>().FirstOrDefault(t => t.SchoolStageId == _stageId);
+                if (stage != null) StageListBox.SelectedItem = stage;
+                var grade = GradeListBox.Items.OfType<GradeFilterModel>().FirstOrDefault(t => t.GradeId == _gradeId);
+                if (grade != null) GradeListBox.SelectedItem = grade;
+                var subject = SubjectListBox.Items.OfType<SubjectFilterModel>().FirstOrDefault(t => t.SubjectId == _subjectId);
+                if (subject != null) SubjectListBox.SelectedItem = subject;
+                var type = TypeListBox.Items.OfType<CourseOrQuestionTypeFilterModel>().FirstOrDefault(t => t.TypeCode == (int)_type);
+                if (type != null) TypeListBox.SelectedItem = type;
             }
         }
 
