@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -51,6 +52,10 @@ namespace VeldaRel.Views.Common.Query
         #region 查询数据
 
         private PlanDesignQuery _query = new PlanDesignQuery();
+        private int _schoolId;
+        private int _stageId;
+        private int _gradeId;
+        private int _subjectId;
 
         /// <summary>
         /// 确定
@@ -108,7 +113,7 @@ namespace VeldaRel.Views.Common.Query
             // Modal. An exception is toasted and logged, and a query with Suc false is returned.
             try
             {
-                var w = new PlanDesignQueryWindow { Owner = owner, _query = new PlanDesignQuery()};
+                var w = new PlanDesignQueryWindow { Owner = owner, _schoolId = schoolId, _stageId = stageId, _gradeId = gradeId, _subjectId = subjectId, _query = new PlanDesignQuery()};
                 w.ShowDialog();
                 return w._query;
             }
@@ -194,6 +199,15 @@ namespace VeldaRel.Views.Common.Query
                 var user = (IList<SchoolFilterModel>) cmd.Model;
                 SchoolListBox.ItemsSource = user;
                 SchoolListBox.SelectedIndex = 0;
+                // The caller's earlier choice is selected again at each level that still lists it.
+                var school = user.FirstOrDefault(t => t.SchoolId == _schoolId);
+                if (school != null) SchoolListBox.SelectedItem = school;
+                var stage = StageListBox.Items.OfType<StageFilterModel>().FirstOrDefault(t => t.SchoolStageId == _stageId);
+                if (stage != null) StageListBox.SelectedItem = stage;
+                var grade = GradeListBox.Items.OfType<GradeFilterModel>().FirstOrDefault(t => t.GradeId == _gradeId);
+                if (grade != null) GradeListBox.SelectedItem = grade;
+                var subject = SubjectListBox.Items.OfType<SubjectFilterModel>().FirstOrDefault(t => t.SubjectId == _subjectId);
+                if (subject != null) SubjectListBox.SelectedItem = subject;
             }
         }
 
