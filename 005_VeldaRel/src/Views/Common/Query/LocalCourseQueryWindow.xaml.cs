@@ -69,7 +69,7 @@ namespace VeldaRel.Views.Common.Query
             try
             {
                 var w = new LocalCourseQueryWindow { Owner = owner};
-                w.ConfigCourseContentType();
+                w.ConfigCourseContentType(type);
                 // Replaces the field's instance after the type list is set up.
                 // ConfigCourseContentType never touches _query, so the order is free.
                 w._query = new LocalCourseQuery();
@@ -91,7 +91,7 @@ namespace VeldaRel.Views.Common.Query
         /// <summary>
         /// 配置类型
         /// </summary>
-        private void ConfigCourseContentType()
+        private void ConfigCourseContentType(DradarelCourseContentType type)
         {
             var list = new List<CourseContentTypeModel>
                            {
@@ -101,8 +101,8 @@ namespace VeldaRel.Views.Common.Query
                                new CourseContentTypeModel { Name = "作业单", Type = DradarelCourseContentType.Homework },
                            };
             TypeListBox.ItemsSource = list;
-            // Preselects "全部" (None), so OK always has a type to copy.
-            TypeListBox.SelectedIndex = 0;
+            // Preselects the caller's type, else "全部" (None), so OK always has a type to copy.
+            TypeListBox.SelectedIndex = Math.Max(0, list.FindIndex(t => t.Type == type));
         }
     }
 }
