@@ -28,6 +28,7 @@ namespace VeldaRel.Views.Common.Query
         private int _subjectId;
         private int _gradeId;
         private StudyStatus _studyStatus;
+        private DradarelCourseContentType _type;
         /// <summary>
         /// When true, the grade list is narrowed to the single grade matching _gradeId.
         /// </summary>
@@ -103,7 +104,7 @@ namespace VeldaRel.Views.Common.Query
                 // triggered by IsVisibleChanged reads them, so they must be in place when the
                 // window first appears.
                 var w = new SubjectCourseQueryWindow { Owner = owner, 
-                    _gradeId = gradeId, _classId = classId, _subjectId = subjectId, _studyStatus = studyStatus, _isSelectedGrade = isSelectedGrade, _query = new SubjectCourseQuery() };
+                    _gradeId = gradeId, _type = type, _classId = classId, _subjectId = subjectId, _studyStatus = studyStatus, _isSelectedGrade = isSelectedGrade, _query = new SubjectCourseQuery() };
                 w.ShowDialog();
                 return w._query;
             }
@@ -190,6 +191,11 @@ namespace VeldaRel.Views.Common.Query
                 // Selecting the first grade also resets TypeListBox through
                 // GradeListBox_OnSelectionChanged.
                 GradeListBox.SelectedIndex = 0;
+                // The caller's earlier choice is selected again at each level that still lists it.
+                var grade = list.FirstOrDefault(t => t.GradeId == _gradeId);
+                if (grade != null) GradeListBox.SelectedItem = grade;
+                var type = TypeListBox.Items.OfType<CourseOrQuestionTypeFilterModel>().FirstOrDefault(t => t.TypeCode == (int)_type);
+                if (type != null) TypeListBox.SelectedItem = type;
             }
         }
 
