@@ -22,6 +22,10 @@ namespace VeldaRel.Pages.Query
 
         private CloudCourseQuery _query;
 
+        private int _stageId;
+        private int _gradeId;
+        private int _subjectId;
+
         public CloudCourseQueryWindow()
         {
             InitializeComponent();
@@ -92,7 +96,10 @@ namespace VeldaRel.Pages.Query
             {
                 CloudCourseQueryWindow wnd = new CloudCourseQueryWindow();
                 wnd.Owner = owner;
-                wnd.ConfigCourseContentType();
+                wnd._stageId = stageId;
+                wnd._gradeId = gradeId;
+                wnd._subjectId = subjectId;
+                wnd.ConfigCourseContentType(type);
                 // This must exist before ShowDialog, because OK and Cancel fill it during the
                 // dialog. A close caused by a lost connection leaves Suc false.
                 wnd._query = new CloudCourseQuery();
@@ -110,7 +117,7 @@ namespace VeldaRel.Pages.Query
             }
         }
 
-        private void ConfigCourseContentType()
+        private void ConfigCourseContentType(DradarelCourseContentType type)
         {
             System.Collections.Generic.List<CourseContentTypeModel> courseContentTypes = new System.Collections.Generic.List<CourseContentTypeModel>()
             {
@@ -121,7 +128,7 @@ namespace VeldaRel.Pages.Query
             };
 
             TypeListBox.ItemsSource = courseContentTypes;
-            TypeListBox.SelectedIndex = 0;
+            TypeListBox.SelectedIndex = System.Math.Max(0, courseContentTypes.FindIndex(t => t.Type == type));
         }
         /// <summary>
         /// A new stage selects its first grade. Through GradeListBox_OnSelectionChanged, that
@@ -177,6 +184,19 @@ namespace VeldaRel.Pages.Query
             StageListBox.ItemsSource = tmp;
             // Selecting the first stage starts the cascade down to grade and subject.
             StageListBox.SelectedIndex = 0;
+            // The caller's earlier choice is selected again at each level that still lists it.
+            foreach (StageLevelModel stage in StageListBox.Items)
+            {
+                if (stage != null && stage.Id == _stageId) { StageListBox.SelectedItem = stage; break; }
+            }
+            foreach (GradeLevelModel grade in GradeListBox.Items)
+            {
+                if (grade != null && grade.Id == _gradeId) { GradeListBox.SelectedItem = grade; break; }
+            }
+            foreach (SubjectLevelModel subject in SubjectListBox.Items)
+            {
+                if (subject != null && subject.Id == _subjectId) { SubjectListBox.SelectedItem = subject; break; }
+            }
         }
 
         /// <summary>
