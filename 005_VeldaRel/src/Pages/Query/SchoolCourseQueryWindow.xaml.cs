@@ -23,6 +23,11 @@ namespace VeldaRel.Pages.Query
 
         private DradarelCourseContentType _type;
 
+        private int _schoolId;
+        private int _stageId;
+        private int _gradeId;
+        private int _subjectId;
+
         public SchoolCourseQueryWindow()
         {
             InitializeComponent();
@@ -99,6 +104,10 @@ namespace VeldaRel.Pages.Query
                 SchoolCourseQueryWindow wnd = new SchoolCourseQueryWindow();
                 wnd.Owner = owner;
                 wnd._type = type;
+                wnd._schoolId = schoolId;
+                wnd._stageId = stageId;
+                wnd._gradeId = gradeId;
+                wnd._subjectId = subjectId;
                 wnd.ConfigCourseContentType();
                 // This must be created before ShowDialog, because OK and Cancel write into it.
                 // Closing after a lost connection leaves Suc false.
@@ -128,7 +137,7 @@ namespace VeldaRel.Pages.Query
             };
 
             TypeListBox.ItemsSource = courseContentTypes;
-            TypeListBox.SelectedIndex = 0;
+            TypeListBox.SelectedIndex = System.Math.Max(0, courseContentTypes.FindIndex(t => t.Type == _type));
         }
 
         /// <summary>
@@ -189,6 +198,23 @@ namespace VeldaRel.Pages.Query
             SchoolListBox.ItemsSource = tmp;
             // Selecting the first school starts the cascade through stage, grade and subject.
             SchoolListBox.SelectedIndex = 0;
+            // The caller's earlier choice is selected again at each level that still lists it.
+            foreach (SchoolLevelModel school in SchoolListBox.Items)
+            {
+                if (school != null && school.Id == _schoolId) { SchoolListBox.SelectedItem = school; break; }
+            }
+            foreach (StageLevelModel stage in StageListBox.Items)
+            {
+                if (stage != null && stage.Id == _stageId) { StageListBox.SelectedItem = stage; break; }
+            }
+            foreach (GradeLevelModel grade in GradeListBox.Items)
+            {
+                if (grade != null && grade.Id == _gradeId) { GradeListBox.SelectedItem = grade; break; }
+            }
+            foreach (SubjectLevelModel subject in SubjectListBox.Items)
+            {
+                if (subject != null && subject.Id == _subjectId) { SubjectListBox.SelectedItem = subject; break; }
+            }
         }
 
         /// <summary>
