@@ -45,6 +45,11 @@ namespace VeldaRel.Pages.Query
 
         private PlanDesignQuery _query;
 
+        private int _schoolId;
+        private int _stageId;
+        private int _gradeId;
+        private int _subjectId;
+
         public PlanDesignQueryWindow()
         {
             InitializeComponent();
@@ -116,7 +121,7 @@ namespace VeldaRel.Pages.Query
         {
             try
             {
-                var query = new PlanDesignQueryWindow { Owner = owner };
+                var query = new PlanDesignQueryWindow { Owner = owner, _schoolId = schoolId, _stageId = stageId, _gradeId = gradeId, _subjectId = subjectId };
 
                 query._query = new PlanDesignQuery();
                 query.ShowDialog();
@@ -197,6 +202,23 @@ namespace VeldaRel.Pages.Query
             // Selecting the first school starts the cascade that preselects the first stage, grade
             // and subject.
             SchoolListBox.SelectedIndex = 0;
+            // The caller's earlier choice is selected again at each level that still lists it.
+            foreach (SchoolLevelModel school in SchoolListBox.Items)
+            {
+                if (school != null && school.Id == _schoolId) { SchoolListBox.SelectedItem = school; break; }
+            }
+            foreach (StageLevelModel stage in StageListBox.Items)
+            {
+                if (stage != null && stage.Id == _stageId) { StageListBox.SelectedItem = stage; break; }
+            }
+            foreach (GradeLevelModel grade in GradeListBox.Items)
+            {
+                if (grade != null && grade.Id == _gradeId) { GradeListBox.SelectedItem = grade; break; }
+            }
+            foreach (SubjectLevelModel subject in SubjectListBox.Items)
+            {
+                if (subject != null && subject.Id == _subjectId) { SubjectListBox.SelectedItem = subject; break; }
+            }
         }
 
 
