@@ -138,8 +138,8 @@ namespace VeldaRel.Pages.Query
             List<CourseContentTypeModel> courseContentTypeModels = new List<CourseContentTypeModel> { new CourseContentTypeModel { Name = "全部", Type = Bridger.DradarelCourseContentType.None }, new CourseContentTypeModel { Name = "微课", Type = Bridger.DradarelCourseContentType.Dradarel }, new CourseContentTypeModel { Name = "视频", Type = Bridger.DradarelCourseContentType.Video }, new CourseContentTypeModel { Name = "作业单", Type = Bridger.DradarelCourseContentType.Homework } };
             //教师备课助手查询-资源类型配置
             TypeListBox.ItemsSource = courseContentTypeModels;
-            // The first entry, 全部, is preselected.
-            TypeListBox.SelectedIndex = 0;
+            // The caller's type is preselected, else the first entry, 全部.
+            TypeListBox.SelectedIndex = System.Math.Max(0, courseContentTypeModels.FindIndex(t => t.Type == type));
         }
 
         private void StageListBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
