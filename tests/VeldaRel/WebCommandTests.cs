@@ -19,8 +19,10 @@ namespace VeldaRel.Tests
 {
     /// <summary>
     /// Web commands against a loopback listener that the server-URL setting points at, and the
-    /// SQLite stores of recent accounts, agency codes and tags.
+    /// SQLite stores of recent accounts, agency codes and tags. They share the "appdata" collection,
+    /// since setting %appdata% here would move the log file under a test that is writing it.
     /// </summary>
+    [Collection("appdata")]
     public class WebCommandTests
     {
         static WebCommandTests()
