@@ -191,7 +191,7 @@ namespace fc_talking_manager_org_datalib
         /// <summary>
         /// Writes the picture again as a JPEG of quality 50, to bring a large picture down in size.
         /// </summary>
-        public static void ystp(string sFile, string outPath)
+        public static void CompressImage(string sFile, string outPath)
         {
             BitmapFrame frame;
             using (FileStream src = File.OpenRead(sFile))

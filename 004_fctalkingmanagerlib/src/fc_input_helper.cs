@@ -1100,7 +1100,7 @@ namespace fc_talking_managerlib
             if (fileInfo.Length > 3145728)
             {
                 string strOutFilePath = path + "_temp";
-                GlobalMethod.ystp(path, strOutFilePath);
+                GlobalMethod.CompressImage(path, strOutFilePath);
 
                 return strOutFilePath;
             }
