@@ -45,9 +45,9 @@ namespace fc_talking_manager_user_control
         private bool bLoaded;
         private bool bSetRead;
         private int nIndex;
-        private Image x1;
-        private Image x2;
-        private Image x3;
+        private Image frame1;
+        private Image frame2;
+        private Image frame3;
         private string _msgID = "";
 
         public delegate void OnStartPlayAudioDelegate(SoundEF soundObj);
@@ -119,7 +119,7 @@ namespace fc_talking_manager_user_control
             dTimer1.Stop();
             dTimer2.Stop();
 
-            x3.Visibility = System.Windows.Visibility.Visible;          
+            frame3.Visibility = System.Windows.Visibility.Visible;          
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -160,7 +160,7 @@ namespace fc_talking_manager_user_control
             {
                 tbLastingTime.HorizontalAlignment = HorizontalAlignment.Right;
 
-                x1 = new Image
+                frame1 = new Image
                 {
                     Source = new BitmapImage(new Uri(GlobalMethod._dicRes["AudioLeft1"], UriKind.RelativeOrAbsolute)),
                     MaxHeight = 30,
@@ -168,7 +168,7 @@ namespace fc_talking_manager_user_control
                     Tag = GlobalMethod._dicRes["AudioLeft1"],
                     HorizontalAlignment = HorizontalAlignment.Left
                 };
-                x2 = new Image
+                frame2 = new Image
                 {
                     Source = new BitmapImage(new Uri(GlobalMethod._dicRes["AudioLeft2"], UriKind.RelativeOrAbsolute)),
                     MaxHeight = 30,
@@ -176,7 +176,7 @@ namespace fc_talking_manager_user_control
                     Tag = GlobalMethod._dicRes["AudioLeft2"],
                     HorizontalAlignment = HorizontalAlignment.Left
                 };
-                x3 = new Image
+                frame3 = new Image
                 {
                     Source = new BitmapImage(new Uri(GlobalMethod._dicRes["AudioLeft3"], UriKind.RelativeOrAbsolute)),
                     MaxHeight = 30,
@@ -190,7 +190,7 @@ namespace fc_talking_manager_user_control
             {
                 tbLastingTime.HorizontalAlignment = HorizontalAlignment.Left;
 
-                x1 = new Image
+                frame1 = new Image
                 {
                     Source = new BitmapImage(new Uri(GlobalMethod._dicRes["AudioRight1"], UriKind.RelativeOrAbsolute)),
                     MaxHeight = 30,
@@ -198,7 +198,7 @@ namespace fc_talking_manager_user_control
                     Tag = GlobalMethod._dicRes["AudioRight1"],
                     HorizontalAlignment = HorizontalAlignment.Right
                 };
-                x2 = new Image
+                frame2 = new Image
                 {
                     Source = new BitmapImage(new Uri(GlobalMethod._dicRes["AudioRight2"], UriKind.RelativeOrAbsolute)),
                     MaxHeight = 30,
@@ -206,7 +206,7 @@ namespace fc_talking_manager_user_control
                     Tag = GlobalMethod._dicRes["AudioRight2"],
                     HorizontalAlignment = HorizontalAlignment.Right
                 };
-                x3 = new Image
+                frame3 = new Image
                 {
                     Source = new BitmapImage(new Uri(GlobalMethod._dicRes["AudioRight3"], UriKind.RelativeOrAbsolute)),
                     MaxHeight = 30,
@@ -216,14 +216,14 @@ namespace fc_talking_manager_user_control
                 };
             }  
             
-            gIner.Children.Add(x1);
-            gIner.Children.Add(x2);
-            gIner.Children.Add(x3);
+            gIner.Children.Add(frame1);
+            gIner.Children.Add(frame2);
+            gIner.Children.Add(frame3);
 
             // Keys 0 to 2 must match the frame index that dTimer_Tick1 cycles through.
-            listImg.Add(0, x1);
-            listImg.Add(1, x2);
-            listImg.Add(2, x3);
+            listImg.Add(0, frame1);
+            listImg.Add(1, frame2);
+            listImg.Add(2, frame3);
 
             foreach (KeyValuePair<int, Image> img in listImg)
             {
@@ -231,7 +231,7 @@ namespace fc_talking_manager_user_control
             }
             // Idle state shows only the third frame; StopTimer and dTimer_Tick2 restore this same
             // state.
-            x3.Visibility = System.Windows.Visibility.Visible;
+            frame3.Visibility = System.Windows.Visibility.Visible;
 
         }
         public void StartTimer()
@@ -240,14 +240,14 @@ namespace fc_talking_manager_user_control
             dTimer2.Start();
         }
         /// <summary>
-        /// Relies on x3, so it must not run before UserControl_Loaded has built the images.
+        /// Relies on frame3, so it must not run before UserControl_Loaded has built the images.
         /// </summary>
         public void StopTimer()
         {
             dTimer1.Stop();
             dTimer2.Stop();
 
-            x3.Visibility = System.Windows.Visibility.Visible;
+            frame3.Visibility = System.Windows.Visibility.Visible;
         }
         private void bd_Click(object sender, RoutedEventArgs e)
         {
