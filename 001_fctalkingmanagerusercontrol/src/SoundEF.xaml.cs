@@ -37,8 +37,8 @@ namespace fc_talking_manager_user_control
         public int LastingTime { get { return (int)GetValue(LastingTimeProperty); } set { SetValue(LastingTimeProperty, value); } }
         private string strLastSec { get { return (string)GetValue(strLastSecProperty); } set { SetValue(strLastSecProperty, value); } }
 
-        private DispatcherTimer dTimer1 = new DispatcherTimer();
-        private DispatcherTimer dTimer2 = new DispatcherTimer();
+        private DispatcherTimer frameTimer = new DispatcherTimer();
+        private DispatcherTimer clipTimer = new DispatcherTimer();
         private Dictionary<int, Image> listImg = new Dictionary<int, Image>();
 
         private MediaPlayer _player = new MediaPlayer();
@@ -73,8 +73,8 @@ namespace fc_talking_manager_user_control
             _msgID = msgID;
 
 
-            dTimer1.Tick += dTimer_Tick1;
-            dTimer2.Tick += dTimer_Tick2;
+            frameTimer.Tick += frameTimer_Tick;
+            clipTimer.Tick += clipTimer_Tick;
         }
         private void OnStartPlayInner()
         {
@@ -87,7 +87,7 @@ namespace fc_talking_manager_user_control
         /// Shows the frame whose key equals nIndex and hides the others, then advances nIndex
         /// through 0, 1, 2 and back to 0.
         /// </summary>
-        void dTimer_Tick1(object sender, EventArgs e)
+        void frameTimer_Tick(object sender, EventArgs e)
         {
             foreach (KeyValuePair<int,Image> img in listImg)
             { 
@@ -114,10 +114,10 @@ namespace fc_talking_manager_user_control
         /// Runs once per play after LastingTime and returns the bubble to idle; the player is not
         /// stopped here.
         /// </summary>
-        void dTimer_Tick2(object sender, EventArgs e)
+        void clipTimer_Tick(object sender, EventArgs e)
         {
-            dTimer1.Stop();
-            dTimer2.Stop();
+            frameTimer.Stop();
+            clipTimer.Stop();
 
             frame3.Visibility = System.Windows.Visibility.Visible;          
         }
@@ -148,11 +148,11 @@ namespace fc_talking_manager_user_control
             tbLastingTime.Text = seconds.ToString() + "\"";
 
             tbLastingTime.VerticalAlignment = VerticalAlignment.Center;
-            // dTimer1 steps the wave frame every 300 ms.
-            dTimer1.Interval = new TimeSpan(0, 0, 0, 0, 300);
-            // dTimer2 fires once after the clip length and ends the animation; its interval is
+            // frameTimer steps the wave frame every 300 ms.
+            frameTimer.Interval = new TimeSpan(0, 0, 0, 0, 300);
+            // clipTimer fires once after the clip length and ends the animation; its interval is
             // LastingTime milliseconds.
-            dTimer2.Interval = new TimeSpan(0, 0, 0, 0, LastingTime);
+            clipTimer.Interval = new TimeSpan(0, 0, 0, 0, LastingTime);
 
             // Left-aligned bubbles put the wave on the left and the seconds on the right; other
             // alignments mirror this.
@@ -220,7 +220,7 @@ namespace fc_talking_manager_user_control
             gIner.Children.Add(frame2);
             gIner.Children.Add(frame3);
 
-            // Keys 0 to 2 must match the frame index that dTimer_Tick1 cycles through.
+            // Keys 0 to 2 must match the frame index that frameTimer_Tick cycles through.
             listImg.Add(0, frame1);
             listImg.Add(1, frame2);
             listImg.Add(2, frame3);
@@ -229,23 +229,23 @@ namespace fc_talking_manager_user_control
             {
                 img.Value.Visibility = System.Windows.Visibility.Hidden;
             }
-            // Idle state shows only the third frame; StopTimer and dTimer_Tick2 restore this same
+            // Idle state shows only the third frame; StopTimer and clipTimer_Tick restore this same
             // state.
             frame3.Visibility = System.Windows.Visibility.Visible;
 
         }
         public void StartTimer()
         {
-            dTimer1.Start();
-            dTimer2.Start();
+            frameTimer.Start();
+            clipTimer.Start();
         }
         /// <summary>
         /// Relies on frame3, so it must not run before UserControl_Loaded has built the images.
         /// </summary>
         public void StopTimer()
         {
-            dTimer1.Stop();
-            dTimer2.Stop();
+            frameTimer.Stop();
+            clipTimer.Stop();
 
             frame3.Visibility = System.Windows.Visibility.Visible;
         }
@@ -258,9 +258,9 @@ namespace fc_talking_manager_user_control
             EL.Visibility = System.Windows.Visibility.Hidden;
 
             // Either timer running means playback is in progress, so a click stops it; otherwise a
-            // click starts it. dTimer2 stops both timers after LastingTime, so the state returns
+            // click starts it. clipTimer stops both timers after LastingTime, so the state returns
             // to idle on its own when the clip ends.
-            if (dTimer1.IsEnabled || dTimer2.IsEnabled)
+            if (frameTimer.IsEnabled || clipTimer.IsEnabled)
             {
                 _player.Stop();
 
