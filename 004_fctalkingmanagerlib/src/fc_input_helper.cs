@@ -98,7 +98,7 @@ namespace fc_talking_managerlib
                      {
                          // A failed automatic download is retried with an explicit DownLoadMedia
                          // for every pending entry whose MD5 appears inside the reported path.
-                         if (rescode != 200)
+                         if (rescode != (int)ResponseCode.kNIMResSuccess)
                          {
                              foreach (var item_msg in dicPhotoBuf)
                              {
@@ -838,7 +838,7 @@ namespace fc_talking_managerlib
             NIM.Nos.NosAPI.DownloadMedia(msg, (resCode, filePath, callId, resId) =>
             {
                 fc_talking_manager_logger.WriteLog("DownloadMedia  resCode:{0}  filePath:{1}  callId:{2}  resId:{3}*******\n", resCode, filePath, callId, resId);
-                if (resCode != 200)
+                if (resCode != (int)ResponseCode.kNIMResSuccess)
                 {
                     Action aa = () =>
                     {
