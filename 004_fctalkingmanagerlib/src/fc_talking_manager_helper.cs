@@ -432,11 +432,11 @@ namespace fc_talking_managerlib
 			switch (msg.MessageType)
 			{
 				case NIMMessageType.MessageTypeImage:
-					displayName = ((msg as NIMImageMessage).ImageAttachment as NIMMessageAttachment).MD5;
+					displayName = (msg as NIMImageMessage).ImageAttachment.MD5;
 					medialPath = _appImageBaseDir + displayName;
 					break;
 				case NIMMessageType.MessageTypeAudio:
-					displayName = ((msg as NIMAudioMessage).AudioAttachment as NIMMessageAttachment).MD5;
+					displayName = (msg as NIMAudioMessage).AudioAttachment.MD5;
 					medialPath = _appAudioBaseDir + displayName;
 					break;
 				default:
@@ -536,7 +536,7 @@ namespace fc_talking_managerlib
                 {
                     case NIMMessageType.MessageTypeImage:
                         {
-                            string displayName = ((msg as NIMImageMessage).ImageAttachment as NIMMessageAttachment).DisplayName;
+                            string displayName = (msg as NIMImageMessage).ImageAttachment.DisplayName;
                             BitmapImage bi = new BitmapImage(new Uri(fullPath, UriKind.RelativeOrAbsolute));
                             MyImage temImg = new MyImage()
                             {
@@ -711,19 +711,19 @@ namespace fc_talking_managerlib
 				}
 				else if (msg.MessageType == NIMMessageType.MessageTypeImage)
 				{
-					string imagePath = ((msg as NIMImageMessage).ImageAttachment as NIMMessageAttachment).MD5;
+					string imagePath = (msg as NIMImageMessage).ImageAttachment.MD5;
 					lstMsgItem.Add(new MessageItem() { msgType = EnumType.MessageType.Image, filePath = imagePath });
 				}
 				else if (msg.MessageType == NIMMessageType.MessageTypeAudio)
 				{
 					NIMAudioMessage audioMsg = msg as NIMAudioMessage;
-					string auidoPath = (audioMsg.AudioAttachment as NIMMessageAttachment).MD5;
+					string auidoPath = audioMsg.AudioAttachment.MD5;
 					lstMsgItem.Add(new MessageItemAudio() { msgType = EnumType.MessageType.Audio, filePath = auidoPath, duration =audioMsg.AudioAttachment.Duration.ToString(), });
 				}
 				else if (msg.MessageType == NIMMessageType.MessageTypeVideo)
 				{
 					NIMVedioMessage msgVideo = msg as NIMVedioMessage;
-					lstMsgItem.Add(new MessageItem() { msgType = EnumType.MessageType.Vedio, msgContent = (msgVideo.VedioAttachment as NIMMessageAttachment).MD5 });
+					lstMsgItem.Add(new MessageItem() { msgType = EnumType.MessageType.Vedio, msgContent = msgVideo.VedioAttachment.MD5 });
 					//界面不展示msg2DSP
 					continue;
 				}
