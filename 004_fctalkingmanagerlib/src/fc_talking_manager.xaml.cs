@@ -154,7 +154,7 @@ namespace fc_talking_managerlib
                 sType = NIMSessionType.kNIMSessionTypeTeam;
             }
 			fc_talking_manager_logger.WriteLog("DeleteRecentSession: (in) Id:{0}  SessionType:{1}****", sID, sType);
-			NIM.Session.SessionAPI.DeleteRecentSession((NIM.Session.NIMSessionType)sType, sID, delegate (int rescode, SessionInfo result, int totalUnreadCounts)
+			NIM.Session.SessionAPI.DeleteRecentSession(sType, sID, delegate (int rescode, SessionInfo result, int totalUnreadCounts)
 			{
 				fc_talking_manager_logger.WriteLog("DeleteRecentSession:(out) rescode:{0} Id:{1} MsgId{2} SessionType:{3}****", rescode, result.Id, result.MsgId, result.SessionType);
 				// The callback reports the session type that was actually deleted. If it differs
@@ -2646,7 +2646,7 @@ namespace fc_talking_managerlib
 						var message = (i as MyGrid)._msgItem;
 						List<MessageItem> listMsg = (i as MyGrid)._listMsg;
 						// 防止原条目滚动条处闪烁
-						(message as Message2DSP).SetLength(_fc_input_helper.AdjustMessageLength(listMsg));
+						message.SetLength(_fc_input_helper.AdjustMessageLength(listMsg));
 					}
 				}
 
