@@ -193,9 +193,7 @@ namespace fc_talking_managerlib
 		{
 			if (LoginStatus != null)
 			{
-				int retCode = 0;
-                retCode = (int)resCode;
-				LoginStatus(retCode, resCode.ToString());
+				LoginStatus((int)resCode, resCode.ToString());
 			}
 		}
 
@@ -597,8 +595,7 @@ namespace fc_talking_managerlib
 		public void DeleteAllSessions()
 		{
 			fc_talking_manager_logger.WriteLog("DeleteAllSessions--------------------------");
-			Action deleteAll = () => NIM.Session.SessionAPI.DeleteAllRecentSession(null);
-			deleteAll();
+			NIM.Session.SessionAPI.DeleteAllRecentSession(null);
 		}
 
 		public void getAllSessions()
@@ -1498,7 +1495,6 @@ namespace fc_talking_managerlib
                     {
                         if (inl is InlineUIContainer)
                         {
-                            object obj = (inl as InlineUIContainer).Child;
                             toPara[inl] = p1;
                         }
                         else if (inl is Span)
@@ -1518,7 +1514,6 @@ namespace fc_talking_managerlib
                 {
                     if (bl is BlockUIContainer)
                     {
-                        object obj = (bl as BlockUIContainer).Child;
                         l.Add(bl);
                     }
                 }
@@ -1805,7 +1800,6 @@ namespace fc_talking_managerlib
 				{
 					return;
 				}
-				Image newi = new Image() { Source = i.Source, Width = i.Width, Height = i.Height};
 				listMsg.Add(new MessageItem() { msgType = EnumType.MessageType.Image, filePath = i.Source.ToString() });
 			}
 			else if (item is Span)
@@ -1830,7 +1824,6 @@ namespace fc_talking_managerlib
 						{
 							return;
 						}
-						Image newi = new Image() { Source = i.Source, Width = i.Width, Height = i.Height};
 						listMsg.Add(new MessageItem() { msgType = EnumType.MessageType.Image, filePath = i.Source.ToString() });
 					}
 				}
