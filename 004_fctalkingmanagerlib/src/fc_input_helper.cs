@@ -1322,9 +1322,7 @@ namespace fc_talking_managerlib
                     return;
                 }
 
-                Image image = new Image() { Source = timg.Source, Width = timg.Width, Height = timg.Height };
-
-                _textToSent += EmoParser.GetEmoTagFromPath(image.Source.ToString());
+                _textToSent += EmoParser.GetEmoTagFromPath(timg.Source.ToString());
 
                 listMsg.Add(new MessageItem() { msgType = EnumType.MessageType.emo, filePath = timg.Source.ToString() });
             }
@@ -1351,8 +1349,7 @@ namespace fc_talking_managerlib
                             return;
                         }
 
-                        Image image = new Image() { Source = timg.Source, Width = timg.Width, Height = timg.Height };
-                        _textToSent += EmoParser.GetEmoTagFromPath(image.Source.ToString());
+                        _textToSent += EmoParser.GetEmoTagFromPath(timg.Source.ToString());
                         listMsg.Add(new MessageItem() { msgType = EnumType.MessageType.emo, filePath = timg.Source.ToString() });
                     }
                 }
