@@ -650,7 +650,7 @@ namespace fc_talking_managerlib
 				theMsg = new Message2DSP_Rev();
 				theMsg.SetHeadIcon(GlobalMethod._dicRes["Receiver"]);
 				//添加缓存
-                string name = GetOrQueryUserName(msg.SenderID);
+                GetOrQueryUserName(msg.SenderID);
                 // GetOrQueryUserName has just ensured the id is in the cache, so this indexer does
                 // not throw, though the name may still be empty until the query returns.
                 theMsg.SetUserName(GlobalMethod._allUsersDictionary[msg.SenderID].userName);
@@ -744,7 +744,7 @@ namespace fc_talking_managerlib
 					theMsg = new Message2DSP_Rev();
 					theMsg.SetHeadIcon(GlobalMethod._dicRes["Receiver"]);
 						//添加缓存
-                    string name = GetOrQueryUserName(msg.SenderID);
+                    GetOrQueryUserName(msg.SenderID);
                     theMsg.SetUserName(GlobalMethod._allUsersDictionary[msg.SenderID].userName);
 					theMsg.SetNimMsg(msg);
 				}
