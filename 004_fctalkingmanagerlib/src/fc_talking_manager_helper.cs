@@ -428,16 +428,16 @@ namespace fc_talking_managerlib
 		private void DownLoadMedia(NIMIMMessage msg)
 		{
 			string medialPath = "";
-			string displayName = "";
+			string md5 = "";
 			switch (msg.MessageType)
 			{
 				case NIMMessageType.MessageTypeImage:
-					displayName = (msg as NIMImageMessage).ImageAttachment.MD5;
-					medialPath = _appImageBaseDir + displayName;
+					md5 = (msg as NIMImageMessage).ImageAttachment.MD5;
+					medialPath = _appImageBaseDir + md5;
 					break;
 				case NIMMessageType.MessageTypeAudio:
-					displayName = (msg as NIMAudioMessage).AudioAttachment.MD5;
-					medialPath = _appAudioBaseDir + displayName;
+					md5 = (msg as NIMAudioMessage).AudioAttachment.MD5;
+					medialPath = _appAudioBaseDir + md5;
 					break;
 				default:
 					break;
@@ -452,7 +452,7 @@ namespace fc_talking_managerlib
 			{
                 foreach (var pair in dicPhotoBuf)
                 {
-                    if (displayName == pair.Key.filePath)
+                    if (md5 == pair.Key.filePath)
                     {
                         SetDownloadMsg(medialPath, pair, msg, widthLimit, _selfId);
 				        // Removing during foreach is allowed only because the loop returns at
