@@ -784,12 +784,12 @@ namespace fc_talking_managerlib
 					DownLoadMedia(msg);
 				}
 			}
-			int nSizeAfterAdd = _pWindow.LVHistoryDoc.Items.Count - nSizeBeforeAdd;
-				if (nSizeAfterAdd>0)
+			int nAdded = _pWindow.LVHistoryDoc.Items.Count - nSizeBeforeAdd;
+				if (nAdded>0)
 			{
 				// The scroll target is the item at index added-minus-one, counted from the top of
 				// the list.
-				GlobalMethod.ScrollToItem(_pWindow.LVHistoryDoc, _pWindow.LVHistoryDoc.Items[nSizeAfterAdd-1]);
+				GlobalMethod.ScrollToItem(_pWindow.LVHistoryDoc, _pWindow.LVHistoryDoc.Items[nAdded-1]);
 			}
 		}
 
