@@ -978,7 +978,7 @@ namespace fc_talking_managerlib
 
         private bool IsImageFile(string path)
         {
-            int[] a = new int[] { 35152, 65496, 19778, 16973 };
+            int[] imageHeaders = new int[] { 35152, 65496, 19778, 16973 };
           
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
@@ -986,10 +986,10 @@ namespace fc_talking_managerlib
                 int b2 = fs.ReadByte();
                 // Combines the first two bytes big-endian into one value. For example, bytes 0x12
                 // and 0x34 give 0x1234. The file's extension is never consulted.
-                int v = (b1 << 8) + b2;
+                int header = (b1 << 8) + b2;
                 // The file counts as an image only if this two-byte header matches one of the
                 // fixed values in the list. Anything else is sent as a plain file message.
-                return a.Contains(v);
+                return imageHeaders.Contains(header);
             }
         }
 
