@@ -921,10 +921,10 @@ namespace fc_talking_managerlib
 
 			if (this.IsImageFile(path))
 			{
-				string t = _fc_input_helper.ChecktoCompress(path);
-				if(t == null)
+				string sendPath = _fc_input_helper.ChecktoCompress(path);
+				if(sendPath == null)
 				{
-					t = path;
+					sendPath = path;
 				}
 				NIM.NIMImageMessage msg = new NIM.NIMImageMessage();
 				// 消息相关信息（一些SDK试用的特有参数）
@@ -933,14 +933,14 @@ namespace fc_talking_managerlib
 					msg.ClientMsgID = ClientMsgId;
 					msg.ResendFlag = 1;// 1标示message中的消息标记为重发消息
 				}
-				msg.LocalFilePath = t;
+				msg.LocalFilePath = sendPath;
 				msg.ImageAttachment = new NIM.NIMImageAttachment();
 				msg.ImageAttachment.DisplayName = name+ex;
 				msg.ImageAttachment.FileExtension = ex;
 				msg.ReceiverID = _selectedId;// 接收方是谁
 				msg.SessionType = _curSessionType;//会话类型
 
-				using (FileStream stream = new FileStream(t, FileMode.Open, FileAccess.Read, FileShare.Read))
+				using (FileStream stream = new FileStream(sendPath, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{ 
 					// 读取图像长宽
 					BitmapFrame decoder = BitmapFrame.Create(
