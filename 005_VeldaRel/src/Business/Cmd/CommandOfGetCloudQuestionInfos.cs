@@ -6,7 +6,7 @@ using VeldaRel.Common.Other;
 namespace VeldaRel.Business.Cmd
 {
     /// <summary>
-    /// Fetches one cloud question by id with the user's token and, on a nonzero load result,
+    /// Fetches one cloud question by id with the user's token and, unless the load failed,
     /// rewrites the model's picture path and option list in place.
     /// </summary>
     public class CommandOfGetCloudQuestionInfos : Command<ClientResult<QuestionDetailModel>>
@@ -27,7 +27,7 @@ namespace VeldaRel.Business.Cmd
         {
             base.HandleResponseContent(json);
 
-            if ((int)this.LoadResult != 0)
+            if (this.LoadResult != Enum.LoadResult.Failed)
             {
                 QuestionDetailModel questionDetailModel = (QuestionDetailModel)this.Model;
 
