@@ -60,15 +60,15 @@ namespace VeldaRel.Common.Other
 
         public static Size GetSameRatioSize(double ratio, double width, double height)
         {
-            double beHeight = height / ratio;
-            double beWidth = height;
+            double fitWidth = height / ratio;
+            double fitHeight = height;
 
-            if (beHeight > width)
+            if (fitWidth > width)
             {
-                beHeight = width;
-                beWidth = width * ratio;
+                fitWidth = width;
+                fitHeight = width * ratio;
             }
-            return new Size(beHeight, beWidth);
+            return new Size(fitWidth, fitHeight);
         }
 
         public static bool IsPad()
