@@ -129,11 +129,11 @@ namespace VeldaRel.Common.Other
             // 10 mm gives 40 px.
             Graphics graphics = Graphics.FromHwnd(handle);
             IntPtr hdc = graphics.GetHdc();
-            int lgpxWidth = GetDeviceCaps(hdc, HORZSIZE);
+            int widthMm = GetDeviceCaps(hdc, HORZSIZE);
             int horz = GetDeviceCaps(hdc, HORZRES);
             graphics.ReleaseHdc(hdc);
 
-            return (double)horz / lgpxWidth * length;
+            return (double)horz / widthMm * length;
         }
 
         public static float lp2dp_scale_x()
@@ -143,11 +143,11 @@ namespace VeldaRel.Common.Other
             using (Graphics theGraphics = Graphics.FromHwnd(IntPtr.Zero))
             {
                 IntPtr hdc = theGraphics.GetHdc();
-                int lgpxWidth = GetDeviceCaps(hdc, HORZSIZE);
+                int widthMm = GetDeviceCaps(hdc, HORZSIZE);
                 int horz = GetDeviceCaps(hdc, HORZRES);
                 // Inverse ratio, millimetres per pixel, taken from the whole-screen DC. Example:
                 // 480 mm / 1920 px = 0.25.
-                result = (float)lgpxWidth / horz;
+                result = (float)widthMm / horz;
             }
             return result;
         }
@@ -159,10 +159,10 @@ namespace VeldaRel.Common.Other
             using (Graphics theGraphics = Graphics.FromHwnd(IntPtr.Zero))
             {
                 IntPtr hdc = theGraphics.GetHdc();
-                int lgpxHeight = GetDeviceCaps(hdc, VERTSIZE);
+                int heightMm = GetDeviceCaps(hdc, VERTSIZE);
                 int vert = GetDeviceCaps(hdc, VERTRES);
                 // Same as lp2dp_scale_x for the vertical axis. Example: 270 mm / 1080 px = 0.25.
-                result = (float)lgpxHeight / vert;
+                result = (float)heightMm / vert;
             }
             return result;
         }
