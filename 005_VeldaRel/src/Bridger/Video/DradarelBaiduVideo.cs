@@ -297,8 +297,7 @@ namespace VeldaRel.Bridger.Video
         public string AppId()
         {
             IntPtr ptr = AppId(this.BasePtr);
-            var retPtr = Marshal.PtrToStringAnsi(ptr);
-            return retPtr;
+            return Marshal.PtrToStringAnsi(ptr);
         }
 
         public void SetAccessKey([MarshalAs(UnmanagedType.LPStr), In] string key)
@@ -317,8 +316,7 @@ namespace VeldaRel.Bridger.Video
         public string AccessKey()
         {
             IntPtr ptr = AccessKey(this.BasePtr);
-            var retPtr = Marshal.PtrToStringAnsi(ptr);
-            return retPtr;
+            return Marshal.PtrToStringAnsi(ptr);
         }
 
         public void SetSecretKey([MarshalAs(UnmanagedType.LPStr), In] string key)
@@ -337,8 +335,7 @@ namespace VeldaRel.Bridger.Video
         public string SecretKey()
         {
             IntPtr ptr = SecretKey(this.BasePtr);
-            var retPtr = Marshal.PtrToStringAnsi(ptr);
-            return retPtr;
+            return Marshal.PtrToStringAnsi(ptr);
         }
 
         public void SetBucket([MarshalAs(UnmanagedType.LPStr), In] string bucket)
@@ -357,8 +354,7 @@ namespace VeldaRel.Bridger.Video
         public string Bucket()
         {
             IntPtr ptr = Bucket(this.BasePtr);
-            var retPtr = Marshal.PtrToStringAnsi(ptr);
-            return retPtr;
+            return Marshal.PtrToStringAnsi(ptr);
         }
 
         public void SetMediaCloudApiUrl(string url)

@@ -83,8 +83,7 @@ namespace VeldaRel.Bridger.Video
         public string Item(int index)
         {
             IntPtr ptr = Item(BasePtr, index);
-            var retPtr = Marshal.PtrToStringAnsi(ptr);
-            return retPtr;
+            return Marshal.PtrToStringAnsi(ptr);
         }
     }
 
