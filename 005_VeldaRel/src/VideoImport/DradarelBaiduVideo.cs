@@ -76,7 +76,7 @@ namespace VeldaRel.VideoImport
         static extern IntPtr SecretKey(IntPtr video);
 
         [DllImport("fc_baidu_video.dll")]
-        static extern void SetBucket(IntPtr video, IntPtr key);
+        static extern void SetBucket(IntPtr video, IntPtr bucket);
 
         [DllImport("fc_baidu_video.dll")]
         static extern IntPtr Bucket(IntPtr video);

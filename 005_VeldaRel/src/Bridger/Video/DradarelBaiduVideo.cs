@@ -67,7 +67,7 @@ namespace VeldaRel.Bridger.Video
         static extern IntPtr SecretKey(IntPtr video);
 
         [DllImport("fc_baidu_video.dll", CallingConvention = CallingConvention.StdCall)]
-        static extern void SetBucket(IntPtr video, IntPtr key);
+        static extern void SetBucket(IntPtr video, IntPtr bucket);
 
         [DllImport("fc_baidu_video.dll", CallingConvention = CallingConvention.StdCall)]
         static extern IntPtr Bucket(IntPtr video);
