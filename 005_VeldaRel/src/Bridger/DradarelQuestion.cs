@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using VeldaRel.Bridger.Common;
 using VeldaRel.Business.Enum;
+using VeldaRel.Common.Const;
 
 namespace VeldaRel.Bridger
 {
@@ -158,11 +159,11 @@ namespace VeldaRel.Bridger
             // Text fields are converted to UTF-8 byte arrays of a fixed length: 12480 bytes for
             // the options, and 1560 each for title, answer and explain.
             _info.option_content = DradarelStringConverter.UnicodeStringToUtf8Bytes(info.option_content,
-                12480);
+                SiteConst.DradarelQuestionInfoOptionContentLength);
             _info.option_type = info.option_type;
             _info.option_count = info.option_count;
             _info.title_content = DradarelStringConverter.UnicodeStringToUtf8Bytes(info.title_content,
-                1560);
+                SiteConst.DradarelQuestionInfoTitleContentLength);
             _info.title_image_file_name = Marshal.StringToHGlobalAnsi(info.title_image_file_name);
 
             conv = new String2Utf8PtrConverter(info.guid);
@@ -172,12 +173,12 @@ namespace VeldaRel.Bridger
             _info.answer_type = info.answer_type;
             _info.answer_image = info.answer_image;
             _info.answer_content = DradarelStringConverter.UnicodeStringToUtf8Bytes(info.answer_content,
-                1560);
+                SiteConst.DradarelQuestionInfoAnswerContentLength);
             _info.answer_image_file_name = Marshal.StringToHGlobalAnsi(info.answer_image_file_name);
             _info.explain_type = info.explain_type;
             _info.explain_image = info.explain_image;
             _info.explain_content = DradarelStringConverter.UnicodeStringToUtf8Bytes(info.explain_content,
-                1560);
+                SiteConst.DradarelQuestionInfoAnswerContentLength);
             _info.explain_image_file_name = Marshal.StringToHGlobalAnsi(info.explain_image_file_name);
             SetQuestionInfo(BasePtr,ref _info);
         }
