@@ -25,7 +25,7 @@ namespace VeldaRel.Common.Other
         [DebuggerStepThrough]
         protected void VerifyPropertyName(string propertyName)
         {
-            var hasB = GetType().GetProperty(propertyName) == null;
+            var propertyMissing = GetType().GetProperty(propertyName) == null;
         }
 
         #endregion
