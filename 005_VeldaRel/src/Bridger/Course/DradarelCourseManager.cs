@@ -216,8 +216,7 @@ namespace VeldaRel.Bridger.Course
 	    {
 	        _manager = manager;
             var pathPtr = new String2AnsiPtrConverter(path);
-            var paPtrIntPtr = pathPtr.Ptr();
-            var ret = Init(BasePtr, paPtrIntPtr, maxCount, manager.Ptr());
+            var ret = Init(BasePtr, pathPtr.Ptr(), maxCount, manager.Ptr());
             return ret;
 	    }
 	    /// <summary>
