@@ -63,10 +63,9 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
 
         private void Exportor_CourseExportorProgessChanged(int taskId, float progress)
         {
-            var pro = progress;
             // Progress is a fraction: 0.5 shows as 50%, and the bar gets the same raw value.
-            ProgressTextBlock.Text = pro.ToString("P0");
-            ProgressBar.Value = pro;
+            ProgressTextBlock.Text = progress.ToString("P0");
+            ProgressBar.Value = progress;
         }
 
         private void Exportor_CourseExportorExportCompleted(int taskid, bool suc, string errorDescription)
