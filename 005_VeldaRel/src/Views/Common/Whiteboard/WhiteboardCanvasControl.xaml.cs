@@ -467,8 +467,7 @@ namespace VeldaRel.Views.Common.Whiteboard
         public bool EndEditImage(DradarelFixedPos pos = DradarelFixedPos.DradarelFixedPosNone, bool dispose = true)
         {
             ShowImageEditBar(false, DradarelSelectedShapeType.Image);
-            var edited = OnEndEdit(pos, dispose);
-            return edited;
+            return OnEndEdit(pos, dispose);
         }
 
         private List<DradarelPressurePoint> GetDradarelPressurePoints(PointType type, InputEventArgs e)
@@ -520,14 +519,12 @@ namespace VeldaRel.Views.Common.Whiteboard
 
         private bool BeginSelect(Point p1, Point p2)
         {
-            var result = ImageEditer.BeginSelect(p1, p2);
-            return result;
+            return ImageEditer.BeginSelect(p1, p2);
         }
 
         private bool BeginSelect(Point pt)
         {
-            var result = ImageEditer.BeginSelect(pt);
-            return result;
+            return ImageEditer.BeginSelect(pt);
         }
 
         private void UpdateMarkLayout(Point p1, Point p2, bool visible = true)
@@ -1033,8 +1030,7 @@ namespace VeldaRel.Views.Common.Whiteboard
         /* 结束编辑 */
         protected virtual bool OnEndEdit(DradarelFixedPos pos, bool dispose)
         {
-            var edited = ImageEditer.EndEdit(pos, dispose);
-            return edited;
+            return ImageEditer.EndEdit(pos, dispose);
         }
 
         /* 附加Gif动画 */

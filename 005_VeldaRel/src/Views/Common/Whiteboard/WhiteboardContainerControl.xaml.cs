@@ -521,8 +521,7 @@ namespace VeldaRel.Views.Common.Whiteboard
         {
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                int ret = CanvasControl.ScreenCountChanged(count, _oneScreenHeight);
-                return ret;
+                return CanvasControl.ScreenCountChanged(count, _oneScreenHeight);
             }
             else
             {
@@ -815,8 +814,7 @@ namespace VeldaRel.Views.Common.Whiteboard
             {
                 return 0;
             }
-            int ret = _whiteboard.AppendScreen();
-            return ret;
+            return _whiteboard.AppendScreen();
         }
 
         /// <summary>
@@ -849,8 +847,7 @@ namespace VeldaRel.Views.Common.Whiteboard
 
         private DrawType WhiteboardCanvasControl_OnGetDrawState()
         {
-            DrawType drawState = DrawState();
-            return drawState;
+            return DrawState();
         }
 
         private void WhiteboardCanvasControl_OnOffsetScreen(DradarelPoint obj)

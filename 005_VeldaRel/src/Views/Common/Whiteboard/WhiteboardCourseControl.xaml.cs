@@ -477,8 +477,7 @@ namespace VeldaRel.Views.Common.Whiteboard
 
         public bool EndEditImage(DradarelFixedPos pos = DradarelFixedPos.DradarelFixedPosNone, bool dispose = true)
         {
-            bool ret = ContainerControl.EndEditImage(pos,dispose);
-            return ret;
+            return ContainerControl.EndEditImage(pos,dispose);
         }
 
         private SwitchPagePop _switchPageWindow;

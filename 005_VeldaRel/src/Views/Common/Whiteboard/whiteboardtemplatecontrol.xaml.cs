@@ -449,8 +449,7 @@ namespace VeldaRel.Views.Common.Whiteboard
         /// <returns>是否需要保存</returns>
         public bool EndEditImage(DradarelFixedPos pos = DradarelFixedPos.DradarelFixedPosNone, bool dispose = true)
         {
-            var need = this.ContainerControl.EndEditImage(pos, dispose);
-            return need;
+            return this.ContainerControl.EndEditImage(pos, dispose);
         }
 
         private EraserSelectPop _eraserWindow;
@@ -906,8 +905,7 @@ namespace VeldaRel.Views.Common.Whiteboard
         {
             // Adds 17 to the width only and leaves the height as is. For example, a width of 1000
             // gives w = 1017.
-            var size = new DradarelSize { w = SiteConst.WhiteboardWidth + 17, h = SiteConst.WhiteboardHeight };
-            return size;
+            return new DradarelSize { w = SiteConst.WhiteboardWidth + 17, h = SiteConst.WhiteboardHeight };
         }
 
         private void ContainerControl_OnConfigToolWindow()
