@@ -157,8 +157,7 @@ namespace VeldaRel.Views.Common.MsgCenter
             {
                 return false;
             }
-            bool local = RemoveClassMsg(classId, error);
-            return local;
+            return RemoveClassMsg(classId, error);
         }
 
         void IncrementalViewer_OnLoadActionHandle(LoadAction loadaction)

@@ -125,8 +125,7 @@ namespace VeldaRel.Views.Common.MsgCenter
             }
             else 
             {
-                var success = RemoveLastMsg(accId, error);
-                return success;
+                return RemoveLastMsg(accId, error);
             }
         }
 

@@ -45,8 +45,7 @@ namespace VeldaRel.Views.Common.MsgCenter
             }
             else
             {
-                var result = RemovePersonMsg(classId, personId,error);
-                return result;
+                return RemovePersonMsg(classId, personId,error);
             }
         }
         public PersonMsgControl()
