@@ -74,8 +74,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
                 win.ShowDialog();
                 // This is read only after ShowDialog returns, and it stays 0 unless OnOk found a
                 // selected subject.
-                int id = win._subjectId;
-                return id;
+                return win._subjectId;
         }
             catch (Exception e)
             {

@@ -514,8 +514,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         private DradarelAnswerPackage GetCurrentAnswerPackage()
         {
             int id = _isExplain ? 0 : _student.Id;
-            DradarelAnswerPackage answerPackage = GetAnswerPackageByStudentId(id);
-            return answerPackage;
+            return GetAnswerPackageByStudentId(id);
         }
 
         private void Chromium_OnPhotoFinish(bool ok, BitmapImage image, string layername)

@@ -467,8 +467,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
                     }
                     return -1;
                 case InClassTeacherStartActivityFlag.AskResume:
-                    int result = AskActivityResumeMessageBox.Show(Application.Current.MainWindow, errorDescription, "提示");
-                    return result;
+                    return AskActivityResumeMessageBox.Show(Application.Current.MainWindow, errorDescription, "提示");
                 case InClassTeacherStartActivityFlag.Failed:
                     Toaster.Toast(this, errorDescription, false, 0, 0, PlacementMode.Center, 2000);
                     // Releasing here makes the next start build a fresh in-class teacher instead
@@ -769,8 +768,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         /// </summary>
         private int LibraryAddQuestionControl_OnAppendLibraryQuestion(IList<QuestionAppendInfo> list)
         {
-            int error = AddSubActivity(list[0].Guid, true);
-            return error;
+            return AddSubActivity(list[0].Guid, true);
         }
 
         private void _questionLibraryAddQuestionControl_Complete()
@@ -806,8 +804,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         /// </summary>
         private int CaptureAddQuestionControl_OnAppendScreenCaptureQuestion(string guid)
         {
-            int error = AddSubActivity(guid);
-            return error;
+            return AddSubActivity(guid);
         }
 
         private void _screenCaptureAddQuestionControl_Complete()
