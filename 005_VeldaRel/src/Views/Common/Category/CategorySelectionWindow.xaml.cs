@@ -114,8 +114,7 @@ namespace VeldaRel.Views.Common.Category
                 Toaster.Toast("出现异常：" + e.Message);
                 Log.LogHelper.WriteException(e);
                 // On failure the caller gets a new category whose Suc is left at its default.
-                CourseCategory category = new CourseCategory();
-                return category;
+                return new CourseCategory();
             }
         }
 
@@ -138,8 +137,7 @@ namespace VeldaRel.Views.Common.Category
         {
             if (_stageInfos == null)
                 return -1;
-            int stageIndex = _stageInfos.FindIndex(t => t.Id == selectStageId);
-            return stageIndex;
+            return _stageInfos.FindIndex(t => t.Id == selectStageId);
         }
 
         // GetStageInfoList

@@ -815,8 +815,7 @@ namespace VeldaRel.Views.Common.Play
 
         private bool CanHideToolbar()
         {
-            var flag = !_paused && !_draging && !_dragingVolume;
-            return flag;
+            return !_paused && !_draging && !_dragingVolume;
         }
 
         private bool _seekDelayTimer_TimerTick()

@@ -217,8 +217,7 @@ namespace VeldaRel.Views.Common.Record
             {
                 magnification2 = minDistance / distance;
             }
-            double magnification = (distance / distance2) * magnification2;
-            return magnification;
+            return (distance / distance2) * magnification2;
         }
 
         public double Angle { get { return _angle; } }

@@ -57,14 +57,12 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
         private string GetTitle()
         {
             // Encoded as UTF-8 so that Chinese course names survive the query string.
-            string title = System.Web.HttpUtility.UrlEncode(_name, Encoding.UTF8);
-            return title;
+            return System.Web.HttpUtility.UrlEncode(_name, Encoding.UTF8);
         }
 
         private string GetPic()
         {
-            string pic = System.Web.HttpUtility.UrlEncode("http://wk.example/FlipImgs/LOGO.png", Encoding.UTF8);
-            return pic;
+            return System.Web.HttpUtility.UrlEncode("http://wk.example/FlipImgs/LOGO.png", Encoding.UTF8);
         }
 
         private void OnShareSina(object sender, RoutedEventArgs e)

@@ -73,8 +73,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
         /// <returns></returns>
         private int ReocrdId()
         {
-            int recordId = _clientType == DradarelClientType.Guest ? 0 : UserConfigInfos.Instance().Id;
-            return recordId;
+            return _clientType == DradarelClientType.Guest ? 0 : UserConfigInfos.Instance().Id;
         }
 
         private void BindingTagListData()
