@@ -282,8 +282,7 @@ namespace VeldaRel.Component.Cutter
             Point pt = GetPosition(type, e);
             double offsetX = pt.X - _moveStartPt.X;
             double offsetY = pt.Y - _moveStartPt.Y;
-            Rect rect = GetValidMovePos(_cropRect, offsetX, offsetY);
-            return rect;
+            return GetValidMovePos(_cropRect, offsetX, offsetY);
         }
 
         /// <summary>
@@ -394,8 +393,7 @@ namespace VeldaRel.Component.Cutter
             Point pt = GetPosition(type, e);
             double offsetX = pt.X - _stretchStartPt.X;
             double offsetY = pt.Y - _stretchStartPt.Y;
-            Rect rect = GetValidStretchPos(_cropRect, offsetX, offsetY);
-            return rect;
+            return GetValidStretchPos(_cropRect, offsetX, offsetY);
         }
 
         /// <summary>

@@ -131,8 +131,7 @@ namespace VeldaRel.Component.QuestionHtml
                 JavascriptResponse ret = EvaluateScript(browser, script);
                 if (ret != null && ret.Success)
                 {
-                    String result = JsonConvert.SerializeObject(ret.Result);
-                    return result;
+                    return JsonConvert.SerializeObject(ret.Result);
                 }
             }
             catch (Exception e)

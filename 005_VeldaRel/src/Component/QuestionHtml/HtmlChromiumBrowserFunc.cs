@@ -131,8 +131,7 @@ namespace VeldaRel.Component.QuestionHtml
                     // The page's return value is turned back into a JSON string. If the page
                     // returns nothing, Result is null and the string "null" comes back, not a null
                     // reference.
-                    String result = JsonConvert.SerializeObject(ret.Result);
-                    return result;
+                    return JsonConvert.SerializeObject(ret.Result);
                 }
             }
             catch (Exception e)
