@@ -164,7 +164,7 @@ namespace VeldaRel.Component.Cutter
             double top = _cropRect.Top * _scale;
             double width = _cropRect.Width * _scale;
             double height = _cropRect.Height * _scale;
-            CroppedBitmap cropped = new CroppedBitmap((BitmapSource)_bitmapImage,
+            CroppedBitmap cropped = new CroppedBitmap(_bitmapImage,
                 new Int32Rect((int)left, (int)top, (int)width, (int)height));
             BitmapImage bitmap = BitmapImageConvertFunc.BitmapSourceToBitmapImage(cropped);
             Visibility = Visibility.Collapsed;

@@ -160,7 +160,7 @@ namespace VeldaRel.Views.Common.JoinClass
                 {
                     ClassId = classId,
                     ApplyerId = UserConfigInfos.Instance().Id,
-                    StuOrTeaSubIds = subjectIdList == null ? null : string.Join(",", (IEnumerable<int>)subjectIdList),
+                    StuOrTeaSubIds = subjectIdList == null ? null : string.Join(",", subjectIdList),
                     UserType = (int)type
                 }
             };

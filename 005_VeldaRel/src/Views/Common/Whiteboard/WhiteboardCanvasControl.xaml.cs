@@ -1250,7 +1250,7 @@ namespace VeldaRel.Views.Common.Whiteboard
                 {
                     if (_whiteboardBitmap != null)
                     {
-                        _whiteboardBitmap.WritePixels(int32Rect, ptr, (int)length, pitch);
+                        _whiteboardBitmap.WritePixels(int32Rect, ptr, length, pitch);
                         WhiteBoardShowCanvas.SetBitmap2(_whiteboardBitmap, new Rect(0, 0, _whiteboardBitmap.Width, _whiteboardBitmap.Height));
                     }
                 }
@@ -1258,7 +1258,7 @@ namespace VeldaRel.Views.Common.Whiteboard
                 {
                     /* 笔顺序变化刷新整块区域 */
                     var localBitmap = new WriteableBitmap(image.width, image.height, 96, 96, PixelFormats.Rgb24, BitmapPalettes.Halftone256);
-                    localBitmap.WritePixels(new Int32Rect(0, 0, image.width, image.height), ptr, (int)length, pitch);
+                    localBitmap.WritePixels(new Int32Rect(0, 0, image.width, image.height), ptr, length, pitch);
                     var newRect = new Rect(rect.X, rect.Y, rect.W, rect.H);
                     WhiteBoardShowCanvas.SetBitmap(localBitmap, newRect);
                 }

@@ -180,9 +180,8 @@ namespace VeldaRel.Views.Common.Whiteboard
         {
             this.EndEditImage(DradarelFixedPos.DradarelFixedPosNone, true);
 
-            // This requires the board to exist (set in ContainerControl_OnWhiteboardCreated). The
-            // cast requires CreateTextShape to return a DradarelTextShape.
-            DradarelTextShape shape = (DradarelTextShape)this.Whiteboard.CreateTextShape();
+            // This requires the board to exist (set in ContainerControl_OnWhiteboardCreated).
+            DradarelTextShape shape = this.Whiteboard.CreateTextShape();
             // A new text shape starts with the first font family and the first pen colour.
             shape.SetFontName(DradarelFontLibrary.DradarelFontFamilys[0].FontName);
             shape.SetColor(SiteConst.PenColors[0]);

@@ -397,7 +397,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
 
         private void ToastMessage(string message)
         {
-            Toaster.Toast(message, (FrameworkElement)null, false, 0d, 0d, System.Windows.Controls.Primitives.PlacementMode.Center, 2000);
+            Toaster.Toast(message, null, false, 0d, 0d, System.Windows.Controls.Primitives.PlacementMode.Center, 2000);
         }
 
         #region GetCloudQuestionInfoCommand
