@@ -22,7 +22,7 @@ namespace VeldaRel.Views.Common.MsgCenter
         private string _groupKeyword;
         private MessageCenterControl _control;
         private bool _config;
-        private readonly DelayTimer _timer = new DelayTimer(200);
+        private readonly DelayTimer _timer = new DelayTimer(SiteConst.SelectInterval);
         private NeClassListItemViewModel _itemViewModel;
         public ClassMsgControl()
         {

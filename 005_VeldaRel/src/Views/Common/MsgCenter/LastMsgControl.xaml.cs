@@ -25,7 +25,7 @@ namespace VeldaRel.Views.Common.MsgCenter
     {
         private bool _config;
 
-        private readonly DelayTimer _timer = new DelayTimer(200);
+        private readonly DelayTimer _timer = new DelayTimer(SiteConst.SelectInterval);
 
         private NeLastMsgItemViewModel _itemViewModel;
 

@@ -100,7 +100,7 @@ namespace VeldaRel.Views.Common.MsgCenter
         }
 
         readonly NePersonClassListViewModel _listViewModel = new NePersonClassListViewModel();
-        readonly DelayTimer _delayTimer = new DelayTimer(200);
+        readonly DelayTimer _delayTimer = new DelayTimer(SiteConst.SelectInterval);
 
         void KeyBox_OnKeyDown(object sender, KeyEventArgs e)
         {

@@ -81,7 +81,7 @@ namespace VeldaRel.Views.Common.ClassTest.Student
         private readonly ObservableCollection<ActivityQuestionTotalItem> _activityQuestionTotalItems =
             new ObservableCollection<ActivityQuestionTotalItem>();
 
-        private readonly DelayTimer _delayTimer = new DelayTimer(200);
+        private readonly DelayTimer _delayTimer = new DelayTimer(SiteConst.SelectInterval);
 
         /// <summary>
         /// LoadQuestionInfo reads _currentItem when the tick fires, so it requests the item

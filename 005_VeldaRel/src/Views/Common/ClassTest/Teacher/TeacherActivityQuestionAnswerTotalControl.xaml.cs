@@ -29,7 +29,7 @@ namespace VeldaRel.Views.Common.ClassTest.Teacher
         public event Notice.CompleteEventHandle Complete;
         private readonly ActivityQuestionListTotalDetailViewModel _questionDetailViewModel = new ActivityQuestionListTotalDetailViewModel();
         private readonly ObservableCollection<ActivityQuestionTotalItem> _activityQuestionTotalItems = new ObservableCollection<ActivityQuestionTotalItem>();
-        private readonly DelayTimer _delayTimer = new DelayTimer(200);
+        private readonly DelayTimer _delayTimer = new DelayTimer(SiteConst.SelectInterval);
         private int _index;
         private bool _isCloud;
         private IList<ActivityAnswerTotalInfos> _activityAnswerTotalInfosItems;
