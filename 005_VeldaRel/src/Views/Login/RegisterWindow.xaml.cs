@@ -206,7 +206,7 @@ namespace VeldaRel.Views.Login
                 ToastMessage("密码不能为空。");
                 return;
             }
-            if (password.Length <6 || password.Length > 20)
+            if (password.Length <SiteConst.MinPasswordLength || password.Length > 20)
             {
                 ChangePasswordBoxState(false);
                 ToastMessage("密码长度超过限制。");

@@ -8,6 +8,7 @@ using VeldaRel.Business.Cmd;
 using VeldaRel.Business.Enum;
 using VeldaRel.Business.Params;
 using VeldaRel.Common.Config;
+using VeldaRel.Common.Const;
 using VeldaRel.Common.Other;
 using VeldaRel.Log;
 
@@ -93,7 +94,7 @@ namespace VeldaRel.Views.Common.More
                 ToastMessage("密码不能为空。");
                 return;
             }
-            if (password.Length < 6 || password.Length > 20)
+            if (password.Length < SiteConst.MinPasswordLength || password.Length > 20)
             {
                 ChangePasswordBoxState(false);
                 ToastMessage("密码长度超过限制。");
