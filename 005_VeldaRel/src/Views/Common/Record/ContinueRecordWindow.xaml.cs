@@ -27,16 +27,16 @@ namespace VeldaRel.Views.Common.Record
             _duration = duration;
             try
             {
-                // Seconds are not zero-padded: duration 125 gives minute1 "2" and second1 5, shown
-                // as "2分5秒".
-                var minute1 = Convert.ToString(_duration / 60);
-                var second1 = _duration%60;
+                // Seconds are not zero-padded: duration 125 gives durationMinutes "2" and
+                // durationSeconds 5, shown as "2分5秒".
+                var durationMinutes = Convert.ToString(_duration / 60);
+                var durationSeconds = _duration%60;
 
-                var minute2 = Convert.ToString(_currentTime / 60);
-                var second2 = _currentTime % 60;
+                var currentMinutes = Convert.ToString(_currentTime / 60);
+                var currentSeconds = _currentTime % 60;
 
-                DescTextBlock.Text = "  已录制时长为：" + minute1 + "分" + second1 + "秒" +
-                                     ",当前时长为：" + minute2 + "分" + second2 + "秒" + "，从当前录制将丢失该位置后原微课内容及关键点试题";
+                DescTextBlock.Text = "  已录制时长为：" + durationMinutes + "分" + durationSeconds + "秒" +
+                                     ",当前时长为：" + currentMinutes + "分" + currentSeconds + "秒" + "，从当前录制将丢失该位置后原微课内容及关键点试题";
 
             }
             catch (Exception ex)
