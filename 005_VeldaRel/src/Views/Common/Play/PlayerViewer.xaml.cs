@@ -391,9 +391,8 @@ namespace VeldaRel.Views.Common.Play
             // Opening always starts playback from 0.
             _dradarelPlayer.Play(0);
 
-            var msel = _dradarelPlayer.Duration();
             // A course with no length never plays, so the evaluation prompt is offered here.
-            if (msel == 0)
+            if (_dradarelPlayer.Duration() == 0)
             {
                 AutoShowSubmitEvaluationWindow();
             }
