@@ -298,11 +298,10 @@ namespace VeldaRel.Views.Common.Play
         {
             double x1 = pt.X;
             double x = x1 - _pressedX;
-            double tx = _pressedThumbX;
             // Example: pressed at 100 with the thumb at 92, pointer now at 130, so the new margin
             // is 92 + 30 = 122.
-            double _x = tx + x;
-            CalcXChanged(_x);
+            double left = _pressedThumbX + x;
+            CalcXChanged(left);
         }
 
         private void Pop(Point pt)

@@ -176,9 +176,8 @@ namespace VeldaRel.Views.Common.Play
             if (!_thumbCaptured) return;
             double y1 = SliderHost.ActualHeight - e.GetPosition(SliderHost).Y;
             double y = y1 - _pressedY;
-            double ty = _pressedThumbY;
-            double _y = ty + y;
-            CalcYChanged(_y);
+            double bottom = _pressedThumbY + y;
+            CalcYChanged(bottom);
         }
 
         private void SliderThumb_OnMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
