@@ -461,8 +461,8 @@ namespace VeldaRel.Views.Common.MsgCenter
                     {
                         // The chat account id travels in Tag because the permission params carry
                         // only numeric ids.
-                        var _accId = (string)cmd.Tag;
-                        WDTalkingManagerBridger.Instance().DeleteSession(NIM.Session.NIMSessionType.kNIMSessionTypeP2P, _accId);
+                        var accId = (string)cmd.Tag;
+                        WDTalkingManagerBridger.Instance().DeleteSession(NIM.Session.NIMSessionType.kNIMSessionTypeP2P, accId);
                     }
                     FirstLoadClassPersonList();
                 }
