@@ -408,8 +408,7 @@ namespace VeldaRel.Views.Login
 
         private void NavigateTo(DradarelClientType type)
         {
-            bool b = CanNavigateTo();
-            if (!b) return;
+            if (!CanNavigateTo()) return;
 
             HideAdvert();
 
