@@ -504,8 +504,7 @@ namespace VeldaRel.Views.Teacher.MyCourse.Course
                 return;
             }
 
-            bool bl = PublicBusiness.TeacherSubjectList.Any(t => _detailsViewModel.SubjectId == t.Id);
-            if (!bl)
+            if (!PublicBusiness.TeacherSubjectList.Any(t => _detailsViewModel.SubjectId == t.Id))
             {
                 ToastMessage("课件科目不是当前教师所教科目。");
                 return;
