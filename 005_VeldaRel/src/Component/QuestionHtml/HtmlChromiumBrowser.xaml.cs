@@ -127,8 +127,8 @@ namespace VeldaRel.Component.QuestionHtml
         {
             try
             {
-                IntPtr ipara = _chromium.GetBrowser().GetHost().GetWindowHandle();
-                VeldaRel.Common.Win32.ChildWindows.CloseAllHwndTabletProperty(ipara);
+                IntPtr browserHandle = _chromium.GetBrowser().GetHost().GetWindowHandle();
+                VeldaRel.Common.Win32.ChildWindows.CloseAllHwndTabletProperty(browserHandle);
             }
             catch (Exception exp)
             {
