@@ -63,8 +63,8 @@ namespace VeldaRel.Views.Teacher.MyCourse.Question
                 return;
             }
 
-            var taskx = new Bridger.Download.DradarelQuestionDownloadTask(task.Ptr(), true);
-            var qsMgr = taskx.QuestionManager();
+            var questionTask = new Bridger.Download.DradarelQuestionDownloadTask(task.Ptr(), true);
+            var qsMgr = questionTask.QuestionManager();
             // The lookup uses the guid the detail view currently holds. When nothing is found the
             // completion is dropped and the pane is left as it is.
             var dradarelQuestion = qsMgr?.Find(_detailsViewModel.QuestionGuid);
