@@ -338,22 +338,16 @@ namespace VeldaRel.Pages.Teacher.MyClass
             if (model == null) return;
             var index = model.Index;
             var totalInfos = _detailsViewModel.TestItems
-                                              .Select(t => new
+                                              .Select(t => new QuestionTestTotalInfos
                                                            {
-                                                               t,
-                                                               n = new QuestionTestTotalInfos
-                                                                   {
-                                                                       Id = t.Id,
-                                                                       Index = t.Index,
-                                                                       QuestionType = t.QuestionType,
-                                                                       BigQuestionNo = t.BigQuestionNo,
-                                                                       SmallQuestionNo = t.SmallQuestionNo,
-                                                                       AnswerRatio = t.AnswerRatio,
-                                                                       CorrentRatio = t.CorrentRatio
-                                                                   }
+                                                               Id = t.Id,
+                                                               Index = t.Index,
+                                                               QuestionType = t.QuestionType,
+                                                               BigQuestionNo = t.BigQuestionNo,
+                                                               SmallQuestionNo = t.SmallQuestionNo,
+                                                               AnswerRatio = t.AnswerRatio,
+                                                               CorrentRatio = t.CorrentRatio
                                                            })
-                                              .Select(a => a.n)
-                                              .Cast<QuestionTestTotalInfos>()
                                               .ToList();
             // The clicked question's own Index value is passed as the starting position.
             OnWatchQuestion(_classId, _courseId, totalInfos, index);
