@@ -297,10 +297,8 @@ namespace VeldaRel.Pages.Teacher.MyClass
 
                 // The first course list of each class uses the date filter in its reset state.
                 DateFilter.Reset();
-                // The course list follows the class whose details just arrived, taken from the
-                // command's own parameters rather than from the field, which a later click may
-                // already have changed.
-                _classId = ((VeldaRel.Business.Params.ClassDetailOfTeacherParam)cmd.UriParam).ClassId;
+                // The course list follows the class whose details just arrived; the check above
+                // has made sure that is still the selected class in _classId.
                 FirstLoadClassCourseList();
             }
         }
