@@ -687,7 +687,7 @@ namespace VeldaRel.Pages.ClassTest
 
 						DradarelCourseCategory cate = q.Category();
 
-						string wujName = q.Name();
+						string questionName = q.Name();
 
 						PostAddActivityQuestionCommand(_uploadQuestionModel.SourceFileUrl,
 							 (short)subQuestionInfo.objective_answer,
@@ -696,7 +696,7 @@ namespace VeldaRel.Pages.ClassTest
 							 cate.StudyStage,
 							 cate.Grade,
 							 cate.Subject,
-							wujName);
+							questionName);
 						break;
 					case UploadPartType.AddQuestionInfo:
 						OnUploadStep(type);
