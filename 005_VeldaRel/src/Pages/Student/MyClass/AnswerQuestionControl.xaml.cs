@@ -148,13 +148,13 @@ namespace VeldaRel.Pages.Student.MyClass
                         return;
                     }
 
-                    var mkz = App.MarkingPackageManager().Find(_answerQuestionsViewModel.CurrentAnswerViewModel.NotationFileGuid);
-                    if(mkz == null)
+                    var markingPackage = App.MarkingPackageManager().Find(_answerQuestionsViewModel.CurrentAnswerViewModel.NotationFileGuid);
+                    if(markingPackage == null)
                     {
                         return;
                     }
 
-                    _answerQuestionsViewModel.CurrentAnswerViewModel.SetNotationPackage(mkz);
+                    _answerQuestionsViewModel.CurrentAnswerViewModel.SetNotationPackage(markingPackage);
                 }
                     break;
 
