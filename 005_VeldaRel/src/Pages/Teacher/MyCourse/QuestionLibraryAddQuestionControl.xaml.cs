@@ -91,8 +91,8 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             // Wrap the finished task's pointer to reach its question manager. The question is
             // looked up by the GUID stored in GetCloudQuestionInfo_NotifyResult before the
             // download started.
-            var wat = new DradarelQuestionDownloadTask(task.Ptr(), true);
-            var manager = wat.QuestionManager();
+            var questionTask = new DradarelQuestionDownloadTask(task.Ptr(), true);
+            var manager = questionTask.QuestionManager();
             var question = manager?.Find(_detailsViewModel.QuestionGuid);
             if (question == null) return;
 
