@@ -833,19 +833,19 @@ namespace VeldaRel.Pages.ClassTest
             // start a new sub-activity.
             if (isLib)
             {
-                DradarelQuestionSubActivity exactivity = activity.FindByQuestion(guid);
-                if (exactivity != null)
+                DradarelQuestionSubActivity existingSubActivity = activity.FindByQuestion(guid);
+                if (existingSubActivity != null)
                 {
                     return 2;
                 }
             }
 
-            DradarelQuestionManager questionAppendInfo = App.LocalDradarelCourseManager().QuestionLibrary();
-            if (questionAppendInfo == null)
+            DradarelQuestionManager questionLibrary = App.LocalDradarelCourseManager().QuestionLibrary();
+            if (questionLibrary == null)
             {
                 return -1;
             }
-            DradarelQuestion question = questionAppendInfo.Find(guid);
+            DradarelQuestion question = questionLibrary.Find(guid);
             if (question == null) return -1;
 
             DradarelQuestionSubActivity test = _inClassTeacher.StartQuestionSubActivity(question);
