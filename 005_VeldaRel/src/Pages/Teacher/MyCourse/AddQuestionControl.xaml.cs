@@ -766,10 +766,10 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 
 		private void DeleteOptionTexts()
 		{
-			var capType = OptionTextListBox.SelectedItems;
-			if (null == capType || capType.Count == 0) return;
+			var selectedItems = OptionTextListBox.SelectedItems;
+			if (null == selectedItems || selectedItems.Count == 0) return;
 			// Copied into a list so the removal does not walk the live SelectedItems collection.
-			var selected = capType.Cast<QuestionOption>().ToList();
+			var selected = selectedItems.Cast<QuestionOption>().ToList();
 			_questionViewModel.Remove(selected);
 		}
 
