@@ -85,7 +85,7 @@ namespace VeldaRel.Pages.MsgCenter
         {
             // Read before the handlers are detached, so the owner learns whether unread messages
             // remain when it closes.
-            var recoverSpeakerWindow = WDTalkingManagerBridger.Instance().HasNoSeeMsg();
+            var hasNoSeeMsg = WDTalkingManagerBridger.Instance().HasNoSeeMsg();
             var instance = WDTalkingManagerBridger.Instance();
             instance.NotifyRecvNewMsg -= Instance_NotifyNewMsg;
             instance.NotifyShowCover -= Instance_NotifyShowCover;
@@ -93,7 +93,7 @@ namespace VeldaRel.Pages.MsgCenter
             instance.LoginState -= Instance_LoginState;
             HideLastMsgControl();
             HideClassMsgControl();
-            OnFinish(recoverSpeakerWindow);
+            OnFinish(hasNoSeeMsg);
         }
 
         protected virtual void OnFinish(bool hasNoSeeMsg)
