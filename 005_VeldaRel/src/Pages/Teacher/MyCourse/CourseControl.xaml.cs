@@ -1183,9 +1183,9 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             {
                 // Cloud deletion sends course Ids. The whole control stays disabled until
                 // DeleteCloudCourse_NotifyResult runs.
-                var guids = selectedItems.Select(t => t.Id).ToList();
+                var courseIds = selectedItems.Select(t => t.Id).ToList();
                 ShowLoadStateLayout(3, LoadState.Loading);
-                PostNewDeleteCloudCourseCommand(guids);
+                PostNewDeleteCloudCourseCommand(courseIds);
             }
             else if (_sourceType == CourseSourceType.Local)
             {
