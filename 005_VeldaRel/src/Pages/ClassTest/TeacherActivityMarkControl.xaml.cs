@@ -429,7 +429,7 @@ namespace VeldaRel.Pages.ClassTest
             // 加载的时候就把老师讲解、批阅图层设置显示
             int count = dradarelQuestion.GetSubQuestionCount();
 
-            List<int> rects = new List<int>();
+            List<int> noList = new List<int>();
             for (int i = 0; i < count; i++)
             {
                 DradarelSubQuestionInfo info = dradarelQuestion.GetSubQuestionInfo(i);
@@ -437,7 +437,7 @@ namespace VeldaRel.Pages.ClassTest
                 // 讲解
                 if (_isExplain)
                 {
-                    rects.Add(info.no);
+                    noList.Add(info.no);
                 }
                 // 批阅
                 else
@@ -446,14 +446,14 @@ namespace VeldaRel.Pages.ClassTest
                         info.type == QuestionType.Survey ||
                         info.type == QuestionType.Listen)
                     {
-                        rects.Add(info.no);
+                        noList.Add(info.no);
                     }
                 }
             }
 
-            if (rects.Count > 0)
+            if (noList.Count > 0)
             {
-                HtmlChromiumBrowserFunc.SetTeacherLayer(Chromium, rects);
+                HtmlChromiumBrowserFunc.SetTeacherLayer(Chromium, noList);
             }
         }
 
