@@ -323,7 +323,7 @@ namespace VeldaRel.Pages.ClassTest
 				// Success is shown before the download starts. The question content fills in
 				// later, in DownloadCompleted.
 				ShowLayout(LoadState.Success);
-				var qui = (QuestionDetailModel)cmd.Model;
+				var questionDetail = (QuestionDetailModel)cmd.Model;
 				var cacheDradarel = App.CacheDradarelCourseManager();
 				var manager = cacheDradarel.QuestionLibrary();
 				if (manager == null)
@@ -335,17 +335,17 @@ namespace VeldaRel.Pages.ClassTest
 				var downloadTask = App.DownloadTaskManager().CreateQuestionTask(manager);
 				// Version and InfoVersion are cast to int. The file URL is the configured question
 				// root followed directly by FileName.
-				downloadTask.SetInfo(qui.Guid,
-					(int)qui.Version,
-					PublicBusiness.RootUrlListModel.QuestionFileUrl + qui.FileName,
-					qui.Name,
-					(int)qui.InfoVersion,
-					qui.SchoolStageId,
-					qui.GradeId,
-					qui.SubjectId,
-					PublicBusiness.GetStageName(qui.SchoolStageId),
-					PublicBusiness.GetGradeName(qui.GradeId),
-					PublicBusiness.GetSubjectName(qui.SubjectId));
+				downloadTask.SetInfo(questionDetail.Guid,
+					(int)questionDetail.Version,
+					PublicBusiness.RootUrlListModel.QuestionFileUrl + questionDetail.FileName,
+					questionDetail.Name,
+					(int)questionDetail.InfoVersion,
+					questionDetail.SchoolStageId,
+					questionDetail.GradeId,
+					questionDetail.SubjectId,
+					PublicBusiness.GetStageName(questionDetail.SchoolStageId),
+					PublicBusiness.GetGradeName(questionDetail.GradeId),
+					PublicBusiness.GetSubjectName(questionDetail.SubjectId));
 				var downloadRequest = new DownloadRequest
 				{
 					Sponsor = this,
