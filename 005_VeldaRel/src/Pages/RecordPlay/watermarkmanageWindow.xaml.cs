@@ -53,11 +53,11 @@ namespace VeldaRel.Pages.RecordPlay
             {
                 // Owner is needed for CenterOwner placement. ShowDialog blocks until a button
                 // closes the window.
-                var dradarel = new WatermarkManageWindow { Owner = Application.Current.MainWindow };
+                var window = new WatermarkManageWindow { Owner = Application.Current.MainWindow };
                 // Preset so that a close without any button press reports cancel.
-                dradarel._suc = -1;
-                dradarel.ShowDialog();
-                return dradarel._suc;
+                window._suc = -1;
+                window.ShowDialog();
+                return window._suc;
             }
             catch (Exception e)
             {
