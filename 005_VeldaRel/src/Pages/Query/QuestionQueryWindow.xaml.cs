@@ -1,4 +1,4 @@
-using Dragoon.Windows.Themes;
+using Microsoft.Windows.Themes;
 using System;
 using System.Collections.Generic;
 using System.Windows;
