@@ -232,7 +232,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 
             _extInfo.Save();
             // Only raised when something was saved, because unchanged sets return early above.
-            OnRelatedInfoCountChanged((int) _extInfo.Count());
+            OnRelatedInfoCountChanged(_extInfo.Count());
         }
 
         /// <summary>
