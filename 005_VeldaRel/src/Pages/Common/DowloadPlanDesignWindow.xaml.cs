@@ -68,13 +68,13 @@ namespace VeldaRel.Pages.Common
         /// </summary>
         private void ShowProgress(float progress, bool downloading = false)
         {
-            var progress1 = progress;
+            var progressValue = progress;
             if (downloading)
             {
-                progress1 = 0.2f + (progress * 0.8f);
+                progressValue = 0.2f + (progress * 0.8f);
             }
-            ProgressTextBlock.Text = progress1.ToString("P");
-            ProgressBar.Value = progress1;
+            ProgressTextBlock.Text = progressValue.ToString("P");
+            ProgressBar.Value = progressValue;
         }
 
         public void DownloadCompleted(DradarelDownloadTask task, bool suc, string errorDescription)
