@@ -379,11 +379,10 @@ namespace VeldaRel.Pages.Common
                 }
                 else
                 {
-                    var path = _fileName;
                     // Explorer's /select switch opens the folder with the file highlighted. The
                     // directory constant and the file name are joined with no separator, so the
                     // constant must end in one.
-                    string argument = "/select,\"" + SiteConst.ResourceDownloaderPath + path + "\"";
+                    string argument = "/select,\"" + SiteConst.ResourceDownloaderPath + _fileName + "\"";
                     Process.Start("explorer.exe ", argument);
                 }
             }
