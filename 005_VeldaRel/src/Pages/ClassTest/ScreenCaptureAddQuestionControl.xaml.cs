@@ -148,7 +148,7 @@ namespace VeldaRel.Pages.ClassTest
         {
             // The slider value is offset by 2, so 0 gives 2 options and 2 gives 4. The cast
             // truncates, so snapping to ticks keeps the count whole.
-            var optionCount = (int)(Slider.Value / 1) + 2;
+            var optionCount = (int)Slider.Value + 2;
             AlreadyContainOptionCountTextBlock.Text = Convert.ToString(optionCount);
             SetOptions(optionCount);
         }

@@ -624,7 +624,7 @@ namespace VeldaRel.Pages.Teacher.MyCourse
 		{
 			// Slider position 0 means two options, and each step adds one. The initial value 2
 			// gives 2 + 2 = 4, which matches the "4" set on reset.
-			var count = (int)(Slider.Value / 1) + 2;
+			var count = (int)Slider.Value + 2;
 			AlreadyContainOptionCountTextBlock.Text = Convert.ToString(count);
 			SetOptions(count);
 		}
