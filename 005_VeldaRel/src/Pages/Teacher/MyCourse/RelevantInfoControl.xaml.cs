@@ -260,8 +260,8 @@ namespace VeldaRel.Pages.Teacher.MyCourse
                         item.Content = extInfo.Url();
                         break;
                     case DradarelCourseExtItemType.DradarelCourseExtItemTypeCourse:
-                        var type1 = extInfo.CourseLocationType();
-                        item.LocationType = type1;
+                        var locationType = extInfo.CourseLocationType();
+                        item.LocationType = locationType;
                         item.Guid = extInfo.CourseGuid();
                         // The stored id is unsigned. SaveExtInfo casts it back the same way.
                         item.Id = (int) extInfo.CourseId();
