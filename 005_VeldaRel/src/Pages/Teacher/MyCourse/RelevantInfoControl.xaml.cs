@@ -373,12 +373,12 @@ namespace VeldaRel.Pages.Teacher.MyCourse
             switch (index)
             {
                 case 0:
-                    var item1 = new RelevantInfoItem { Type = DradarelCourseExtItemType.DradarelCourseExtItemTypeText };
-                    AddWebSiteOrText(ref item1, true);
+                    var textItem = new RelevantInfoItem { Type = DradarelCourseExtItemType.DradarelCourseExtItemTypeText };
+                    AddWebSiteOrText(ref textItem, true);
                     break;
                 case 1:
-                    var item2 = new RelevantInfoItem { Type = DradarelCourseExtItemType.DradarelCourseExtItemTypeUrl };
-                    AddWebSiteOrText(ref item2, true);
+                    var urlItem = new RelevantInfoItem { Type = DradarelCourseExtItemType.DradarelCourseExtItemTypeUrl };
+                    AddWebSiteOrText(ref urlItem, true);
                     break;
                 case 2:
                     relevantCourseControl.Visibility = Visibility.Visible;
