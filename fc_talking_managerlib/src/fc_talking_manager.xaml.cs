@@ -738,10 +738,10 @@ namespace fc_talking_managerlib
                 if (result.Code != NIM.ResponseCode.kNIMResSuccess)
                 {
                     fc_talking_manager_logger.WriteLog("HandleLoginResult: step Link failed--------------------------Code: {0}\n", result.Code);
+					// A failed link step also ends the login attempt. A successful one leaves it in
+					// progress until the login step, which alone decides the value of _bLogin.
+					_bLoginProgressing = false;
                 }
-				// A failed link step also ends the login attempt. Only the login step decides the
-				// value of _bLogin.
-				_bLoginProgressing = false;
 				OnLoginStatus(result.Code);
             }
             else if (result.LoginStep == NIM.NIMLoginStep.kNIMLoginStepLogin)
@@ -1375,7 +1375,7 @@ namespace fc_talking_managerlib
 			{
 				foreach (var ele in pNew.Inlines)
 				{
-					if (ele != null && !pOld.Inlines.Contains(ele))
+					if (ele != null && (pOld == null || !pOld.Inlines.Contains(ele)))
 					{
 						while (nTotal > nLimit)
 						{
@@ -1585,7 +1585,7 @@ namespace fc_talking_managerlib
 			var newPara = new Paragraph();
 
 			// 获取各段信息
-			foreach (Paragraph paragraph in targetBox.Document.Blocks)
+			foreach (Paragraph paragraph in targetBox.Document.Blocks.OfType<Paragraph>())
 			{
 				// A paragraph with no inlines ends the scan. Later paragraphs are not collected.
 				if (paragraph.Inlines.Count == 0)
@@ -1704,7 +1704,7 @@ namespace fc_talking_managerlib
 		private List<Inline> GetLineFromDOC(FlowDocument doc)
 		{
 			List<Inline> list = new List<Inline>();
-			foreach (Block elem in doc.Blocks)
+			foreach (Block elem in doc.Blocks.OfType<Paragraph>())
 			{
 				foreach (var inl in (elem as Paragraph).Inlines)
 				{
