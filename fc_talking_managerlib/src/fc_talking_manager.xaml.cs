@@ -473,6 +473,7 @@ namespace fc_talking_managerlib
 					}
 
 					_bLoginProgressing = true;
+					_bLogOutCalledInLoginProcess = false;
 
 					_selfId = selfId;
 					_fc_friends_helper.SetSelfID(_selfId);
