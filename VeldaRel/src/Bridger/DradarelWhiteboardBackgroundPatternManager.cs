@@ -1,7 +1,10 @@
 using VeldaRel.Common;
 using VeldaRel.Log;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
+using VeldaRel.Common.BitmapConvert;
 
 namespace VeldaRel.Bridger
 {
@@ -28,10 +31,11 @@ namespace VeldaRel.Bridger
         public delegate void DradarelReleaseImageEventHandle(IntPtr image);
 
         /// <summary>
-        /// Kept as a field so the LoadPattern delegate stays referenced after Init returns.
+        /// Kept as a field so the LoadPattern and ReleaseImage delegates stay referenced after Init returns.
         /// </summary>
         private DradarelWhiteboardBackgroundPatternEvent _event;
         private readonly string _path;
+        private readonly IList<DradarelImagePtrConverter> _converterList = new List<DradarelImagePtrConverter>();
 
         // Define the methods to call dll
         [DllImport("fc_whiteboard.dll", CallingConvention = CallingConvention.StdCall)]
@@ -107,24 +111,34 @@ namespace VeldaRel.Bridger
 
         public void Init()
         {
-            _event = new DradarelWhiteboardBackgroundPatternEvent { LoadPattern = OnDradarelLoadPattern };
+            _event = new DradarelWhiteboardBackgroundPatternEvent { LoadPattern = OnDradarelLoadPattern, ReleaseImage = OnDradarelReleaseImage };
             // Zero is passed as the native path. File names are resolved against _path in
             // OnDradarelLoadPattern instead.
             WhiteboardBackgroundPatternInit(_ptr, IntPtr.Zero, _event);
         }
 
         /// <summary>
-        /// The file name arrives as an ANSI string. The returned pointer is whatever
-        /// BitmapConverter builds from the loaded bitmap.
+        /// The file name arrives as an ANSI string. The returned pointer belongs to a converter that
+        /// is kept listed until native code hands it back through OnDradarelReleaseImage.
         /// </summary>
         protected virtual IntPtr OnDradarelLoadPattern(IntPtr ptr)
         {
             string filename = Marshal.PtrToStringAnsi(ptr);
 
             System.Windows.Media.Imaging.BitmapImage img = BitmapLoader.CreateNoPosition(_path + filename, UriKind.Absolute);
-            IntPtr imgPtr = BitmapConverter.BitmapImageToDradarelImagePtr(img);
+            DradarelImagePtrConverter converter = new DradarelImagePtrConverter(img);
+            _converterList.Add(converter);
+            IntPtr imgPtr = converter.Ptr;
 
             return imgPtr;
+        }
+
+        protected virtual void OnDradarelReleaseImage(IntPtr ptr)
+        {
+            DradarelImagePtrConverter converter = _converterList.FirstOrDefault(t => t.Ptr == ptr);
+            if (converter == null) return;
+            _converterList.Remove(converter);
+            converter.Dispose();
         }
 
         public int PatternCount()
