@@ -17,7 +17,7 @@ public class DradarelGraphicsDirectory : DradarelDirectoryItem
     private static extern IntPtr GraphicsDirectoryThumbnail(IntPtr ptr, ref DradarelRgb24 color, [MarshalAs(UnmanagedType.I1)]bool fill);
 
     [DllImport("fc_whiteboard.dll",CallingConvention = CallingConvention.StdCall)]
-    private static extern int GraphicsDirectorySetPolygonGraphics(IntPtr ptr, int count, ref DradarelPointF vertexs);
+    private static extern int GraphicsDirectorySetPolygonGraphics(IntPtr ptr, int count, DradarelPointF[] vertexs);
 
     [DllImport("fc_whiteboard.dll",CallingConvention = CallingConvention.StdCall)]
     private static extern int GraphicsDirectorySetCircleGraphics(IntPtr ptr, float radius);
@@ -48,9 +48,9 @@ public class DradarelGraphicsDirectory : DradarelDirectoryItem
         return path;
     }
 
-    public int SetPolygonGraphics(int count, DradarelPointF vertexs)
+    public int SetPolygonGraphics(int count, DradarelPointF[] vertexs)
     {
-        var ret = GraphicsDirectorySetPolygonGraphics(BasePtr, count, ref vertexs);
+        var ret = GraphicsDirectorySetPolygonGraphics(BasePtr, count, vertexs);
         return ret;
     }
 
