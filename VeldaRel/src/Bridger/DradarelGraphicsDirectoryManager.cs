@@ -162,16 +162,16 @@ public class DradarelGraphicsDirectoryManager : DradarelRef, IDisposable
     }
 
     /// <summary>
-    /// Append and Remove pass only the native pointer of the package. A null item throws before any
+    /// Append and Remove pass only the native pointer of the directory. A null item throws before any
     /// native call.
     /// </summary>
-    public int Append(DradarelMarkingPackage item)
+    public int Append(DradarelGraphicsDirectory item)
     {
         var ret = GraphicsDirectoryManagerAppend(BasePtr, item.Ptr());
         return ret;
     }
 
-    public int Remove(DradarelMarkingPackage item)
+    public int Remove(DradarelGraphicsDirectory item)
     {
         var ret = GraphicsDirectoryManagerRemove(BasePtr, item.Ptr());
         return ret;
