@@ -117,7 +117,7 @@ namespace VeldaRel.Bridger
         /// <summary>
         /// A null item throws NullReferenceException at item.Ptr() before the native call.
         /// </summary>
-        public int Append(DradarelCourseExtInfo item)
+        public int Append(DradarelGeneralFile item)
         {
             int errorCode = GeneralFileManagerAppend(BasePtr, item.Ptr());
             return errorCode;
@@ -125,7 +125,7 @@ namespace VeldaRel.Bridger
 
         [DllImport("fc_course_question.dll", CallingConvention = CallingConvention.StdCall)]
         protected static extern int GeneralFileManagerRemove(IntPtr ptr, IntPtr item);
-        public int Remove(DradarelCourseExtInfo item)
+        public int Remove(DradarelGeneralFile item)
         {
             int errorCode = GeneralFileManagerRemove(BasePtr, item.Ptr());
             return errorCode;
