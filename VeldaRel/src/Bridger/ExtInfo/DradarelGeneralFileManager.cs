@@ -166,7 +166,7 @@ namespace VeldaRel.Bridger.ExtInfo
 		/// <summary>添加至管理队列</summary>
 		/// <param name="item"></param>
 		/// <returns>int</returns>
-		public int Append(DradarelCourseExtInfo item)
+		public int Append(DradarelGeneralFile item)
         {
             int r = GeneralFileManagerAppend(BasePtr, item.Ptr());
             return r;
@@ -175,7 +175,7 @@ namespace VeldaRel.Bridger.ExtInfo
         /// <summary>移除管理队列</summary>
         /// <param name="item"></param>
         /// <returns>int</returns>
-        public int Remove(DradarelCourseExtInfo item)
+        public int Remove(DradarelGeneralFile item)
         {
             int r = GeneralFileManagerRemove(BasePtr, item.Ptr());
             return r;
