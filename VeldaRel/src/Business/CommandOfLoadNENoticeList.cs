@@ -32,7 +32,7 @@ namespace VeldaRel.Business
                     Model = model.Result;
                     LoadResult = model.Result.PageIndex < 1 || model.Result.Items.Count >= model.Result.PageSize
                                   ? LoadResult.Success
-                                  : LoadResult.NoResult;
+                                  : LoadResult.AllLoaded;
                 }
                 else
                 {
