@@ -178,5 +178,17 @@ namespace VeldaRel.Tests
             Assert.Equal("2016-05-01", row.Fields["Date"].ToString());
             Assert.Equal("4", row.Fields["Count"].ToString());
         }
+
+        [Fact]
+        public void ShortLastPageOfNeNoticesReportsAllLoaded()
+        {
+            // The notice viewer stops asking for more pages only on AllLoaded.
+            var cmd = new CommandOfLoadNeNoticeList { DeliveryParam = new NeNoticeParams { AccountId = 1, PageIndex = 2, PageSize = 10, TypeCode = 1 } };
+
+            HandleAgainst(cmd, "{\"Success\":true,\"Message\":\"\",\"Result\":{\"PageIndex\":2,\"PageSize\":10,\"TotalCount\":11,\"Items\":[{\"ClassTeaStuId\":5,\"Status\":0}]}}");
+
+            Assert.Equal(LoadResult.AllLoaded, cmd.LoadResult);
+            Assert.Single(((PagedList<NeNoticeModel>)cmd.Model).Items);
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace VeldaRel.Business.Cmd
             if (LoadResult != LoadResult.LoadFail)
             {
                 var items = (PagedList<NeNoticeModel>)Model;
-                LoadResult = items.PageIndex < 1 || items.Items.Count >= items.PageSize ? LoadResult.HaveMore : LoadResult.NoMore;
+                LoadResult = items.PageIndex < 1 || items.Items.Count >= items.PageSize ? LoadResult.HaveMore : LoadResult.AllLoaded;
             }
         }
     }
