@@ -454,11 +454,11 @@ namespace VeldaRel.Pages.ClassTest
         {
             if (_sourceType == TestActivitySourceType.Cloud)
             {
-                FirstLoadLocalActivityList();
+                FirstLoadCloudActivityList();
             }
             else
             {
-                FirstLoadCloudActivityList();
+                FirstLoadLocalActivityList();
             }
         }
 
