@@ -230,6 +230,11 @@ namespace VeldaRel.Views.Common.Whiteboard
             {
                 WhiteBoardCanvas.CaptureMouse();
             }
+            else
+            {
+                /* 按下仅用于结束图片编辑，不开始绘制 */
+                _isMouseDone = false;
+            }
         }
 
         private void WhiteBoardCanvas_OnMouseMove(object sender, MouseEventArgs e)
@@ -268,6 +273,12 @@ namespace VeldaRel.Views.Common.Whiteboard
             if (!result)
             {
                 WhiteBoardCanvas.CaptureStylus();
+            }
+            else
+            {
+                /* 按下仅用于结束图片编辑，不开始绘制 */
+                _isStylusDone = false;
+                ImageEditer.IsEnabled = true;
             }
         }
 
