@@ -673,12 +673,12 @@ namespace VeldaRel.Common.Const
         /// <summary>
         /// 批题界面错题默认图片
         /// </summary>
-        public static readonly string CuotiPictureUrl = AppDomain.CurrentDomain.BaseDirectory + @"images\ui\studcnt_class_weidati.png";
+        public static readonly string CuotiPictureUrl = AppDomain.CurrentDomain.BaseDirectory + @"images\ui\studcnt_class_cuoti.png";
 
         /// <summary>
         /// 批题界面未答题默认图片
         /// </summary>
-        public static readonly string WeidatiPictureUrl = AppDomain.CurrentDomain.BaseDirectory + @"images\ui\studcnt_class_cuoti.png";
+        public static readonly string WeidatiPictureUrl = AppDomain.CurrentDomain.BaseDirectory + @"images\ui\studcnt_class_weidati.png";
 
         /// <summary>
         /// 批题界面错题图片
