@@ -1750,8 +1750,8 @@ namespace VeldaRel.Common
         public static readonly BitmapImage ListenQuestionImage = BitmapLoader.CreateNoPosition(ListenQuestionPictureUrl, UriKind.Absolute);                        //听力题图片(显示到浏览器xaml端)
         public static readonly BitmapImage ComprehensiveQuestionImage = BitmapLoader.CreateNoPosition(ComprehensiveQuestionPictureUrl, UriKind.Absolute);        //综合题图片(显示到浏览器xaml端)
 
-        public static readonly string CuotiPictureUrl = BaseDirectoryPath + "images\\ui\\studcnt_class_weidati.png";                           //错题图片url
-        public static readonly string WeidatiPictureUrl = BaseDirectoryPath + "images\\ui\\studcnt_class_cuoti.png";                           //未答题图片url
+        public static readonly string CuotiPictureUrl = BaseDirectoryPath + "images\\ui\\studcnt_class_cuoti.png";                           //错题图片url
+        public static readonly string WeidatiPictureUrl = BaseDirectoryPath + "images\\ui\\studcnt_class_weidati.png";                           //未答题图片url
 
         public static readonly BitmapImage WrongQuestionImage = BitmapLoader.CreateNoPosition(CuotiPictureUrl, UriKind.Absolute);                                 //错题图片url(显示到浏览器xaml端)
         public static readonly BitmapImage NoAnswerQuestionImage = BitmapLoader.CreateNoPosition(WeidatiPictureUrl, UriKind.Absolute);                           //未答题图片url(显示到浏览器xaml端)
