@@ -926,6 +926,12 @@ namespace VeldaRel.Views.Common.Whiteboard
         WatermarkPop _watermarkPop;
         private void OnImportMusic()
         {
+            // A failed temp-course replace leaves no recorder, and no music can be imported then.
+            if (_recorder == null || _voice == null)
+            {
+                return;
+            }
+
             var file = FileFilterDialog.OpenMusicFile("选择音乐文件", "音乐文件|*.wav;*.mp3;*.wma;");
             if (string.IsNullOrWhiteSpace(file))
             {
